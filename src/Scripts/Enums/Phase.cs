@@ -1,0 +1,11 @@
+public enum Phase {
+	StartingHand,
+	Stand,
+	Draw,
+	Clock,
+	Main,
+	Climax,
+	Attack,
+	Encore,
+	End
+}
