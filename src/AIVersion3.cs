@@ -642,7 +642,7 @@ public class AIVersion3 : AI
                 {
                     return ratioCalculated >= ratio;
                 }
-                else if (ratioType == CompareType.Equals)
+                else if (ratioType == CompareType.Equal)
                 {
                     return ratioCalculated == ratio;
                 }
@@ -661,7 +661,7 @@ public class AIVersion3 : AI
                 {
                     return ratioCalculated >= ratio;
                 }
-                else if (ratioType == CompareType.Equals)
+                else if (ratioType == CompareType.Equal)
                 {
                     return ratioCalculated == ratio;
                 }
@@ -680,7 +680,7 @@ public class AIVersion3 : AI
                 {
                     return ratioCalculated >= ratio;
                 }
-                else if (ratioType == CompareType.Equals)
+                else if (ratioType == CompareType.Equal)
                 {
                     return ratioCalculated == ratio;
                 }

@@ -67,7 +67,13 @@ public partial class AIVersion6 : AI {
 		ComboRequiresFullStage,
 		CleanCut,
 		OffTrait,
-		SacrificeToSave
+		SacrificeToSave,
+		CostValue,
+		PriorityIfStanding,
+		OnDamageEffect,
+		DelayActivation,
+		CastOff,
+		CanLevelIgnoreColor
 	};
 
 	private enum PowerGainSourceType {
@@ -78,7 +84,8 @@ public partial class AIVersion6 : AI {
 		PlayClimax,
 		Assist,
 		Backstage,
-		OnStage
+		OnStage,
+		Boost
 	};
 
 	private enum FirstTurnDiscardCommand {
@@ -86,7 +93,8 @@ public partial class AIVersion6 : AI {
 		KeepCopies,
 		KeepSecond,
 		DiscardIfKeeping,
-		DiscardIfKeepingLessThan
+		DiscardIfKeepingLessThan,
+		KeepAll
 	};
 
 	private enum ConditionFunction {
@@ -181,14 +189,19 @@ public partial class AIVersion6 : AI {
 		StartMainPhase,
 		EndMainPhase,
 		ShouldClock,
-		ShouldEncore3
-	}
-
-	private enum HeaderItem {
-		ColorPriority,
-		Experience,
-		ActMode,
-		BackstageMode
+		ShouldEncore3,
+		MainDeckValue,
+		ClimaxValue,
+		AttackerPowerPreference,
+		ReverseOpponentValue,
+		PlayFromHand,
+		StockValue,
+		SoulModifierValue,
+		SoulLossValue,
+		RestValue,
+		MemoryValue,
+		HandValue,
+		ForceHandValue
 	}
 
 	private enum GameAction {
@@ -291,10 +304,10 @@ public partial class AIVersion6 : AI {
 
 						if (sectionCommand == ActionSectionCommand.PlayBackstage) {
 							succeeded = false;
-							IOrderedEnumerable<CardZone> zones = backstageZones.Where(agp).OrderByDescending(bs.agu.anu).ThenByDescending(agq);
+							IOrderedEnumerable<CardZone> zones = backstageZones.Where(zone => !committedBackstage.Contains(zone.topCard)).OrderByDescending(zone => zone.topCard == null ? 1 : 0).ThenByDescending(zone => zone.topCard != null ? -GetPriority(SectionName.BackstageValue, zone.topCard) : 0);
 							IOrderedEnumerable<DeckCard> candidates = player.hand.GetContents()
 								.Where(card => card.CanPlayFromHand() && TestCondition(paramStr, card) && card.IsCharacter())
-								.OrderByDescending(agr);
+								.OrderByDescending(card => GetPriority(SectionName.BackstageValue, card));
 							if (candidates.Count() > 0 && zones.Count() > 0) {
 								DeckCard card = candidates.First();
 								AILog("Playing character to backstage [" + card.name + "] in action section.");
@@ -309,7 +322,7 @@ public partial class AIVersion6 : AI {
 							succeeded = false;
 							IOrderedEnumerable<DeckCard> candidates = player.hand.GetContents()
 								.Where(card => card.IsCharacter() && card.CanPlayFromHand() && TestCondition(paramStr, card))
-								.OrderByDescending(ags);
+								.OrderByDescending(card => GetPriority(SectionName.PlayFromHand, card));
 							if (candidates.Count() > 0) {
 								GameActionPlan plan = new GameActionPlan();
 								plan.action = GameAction.PlayCharacter;
@@ -325,8 +338,8 @@ public partial class AIVersion6 : AI {
 							succeeded = false;
 							IOrderedEnumerable<DeckCard> candidates = player.hand.GetContents()
 								.Where(card => card.IsCharacter() && card.CanPlayFromHand() && TestCondition(paramStr, card))
-								.OrderByDescending(agt)
-								.ThenBy(bs.agu.anv);
+								.OrderByDescending(card => GetPriority(SectionName.AttackerValue, card))
+								.ThenBy(card => card.GetCost(null));
 							if (candidates.Count() > 0) {
 								List<CardZone> attackerZones = GetUnassignedAttackerZones();
 								DeckCard card = candidates.First();

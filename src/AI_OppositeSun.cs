@@ -209,8 +209,8 @@ public partial class AIVersion6 : AI
 						chosenCard = options.OrderByDescending(x => x.GetLevel() > power)
 							.ThenByDescending(x => x.WouldBeReversed(power))
 							.ThenByDescending(x => x.GetComboLevel(player) != 3 && player.level >= 3)
-							.ThenByDescending(x => x.IsResting() && x.CountCombo(player) > 0 && player.game.opposingPlayer.level < 3)
-							.ThenByDescending(x => (player.game.phase == Phase.Attack || player.game.phase == Phase.Climax) && player.attackingCharacter && player.attackingCharacter.GetTriggerIcon() == TriggerIcon.Stock)
+							.ThenByDescending(x => x.position == CardPosition.Rest && x.CountCombo(player) > 0 && player.opponent.level < 3)
+							.ThenByDescending(x => (player.game.phase == Phase.Attack || player.game.phase == Phase.Climax) && player.attackingCharacter && player.attackingCharacter.GetTriggerIcons().Contains(TriggerIcon.Bag))
 							.ThenByDescending(x => x.IsClimax())
 							.ThenBy(x => GetPriority(SectionName.LevelValue, x))
 							.FirstOrDefault();
@@ -236,7 +236,7 @@ public partial class AIVersion6 : AI
 				case AIChoiceContext.GiveFreeEncore:
                     chosenCard = options.OrderByDescending(x => x.GetLevel() > settings.value)
                         .ThenByDescending(x => x.WouldBeReversed(settings.value))
-                            .ThenByDescending(x => x.IsResting() && x.CountCombo(player) > 0)
+                            .ThenByDescending(x => x.position == CardPosition.Rest && x.CountCombo(player) > 0)
 							.ThenByDescending(x => x.GetLevel() <= settings.value)
 							.ThenBy(x => GetPriority(SectionName.LevelValue, x))
 							.FirstOrDefault();
@@ -283,8 +283,6 @@ public partial class AIVersion6 : AI
 					break;
 				case AIChoiceContext.MoveToBackStageOrOpponent:
 					break;
-				case AIChoiceContext.PlaceOnStage:
-					break;
 				case AIChoiceContext.PlaceOnStageRested:
 				case AIChoiceContext.PlaceOnStageStanding when player.game.phase == Phase.Encore || player.game.turnPlayer != player:
 					//To make this easier, lets figure out what the lowest values currently are in each defending and backstage position and store them as integers.
@@ -298,7 +296,7 @@ public partial class AIVersion6 : AI
 						{
 							if(player.attackingCharacter != card)
 							{
-								if(card.position != CardPosition.Back)
+								if(card.position != CardPosition.Stand)
 								{
 									int defenderValue = GetPriority(SectionName.DefenderValue, card);
 									if(defenderValue < lowestDefenderValue)
@@ -325,16 +323,16 @@ public partial class AIVersion6 : AI
 					AILog("Lowest backstage value = " + lowestBackstageValue);
 					//Now we check
 					chosenCard = options.Where(
-						x => x.WouldBeReversed(50 - player.ReversePower) == false
-							&& x.CountCombo(player.game.opposingPlayer) == 0
+						x => x.WouldBeReversed(GetExtraPowerFromFutureEffects(x)) == false
+							&& x.CountCombo(player.opponent) == 0
 							&& (
-								x.position == CardPosition.Back
+								x.position == CardPosition.Stand
 								&& ((GetPriority(SectionName.BackstageValue, x) > lowestBackstageValue
 									&& (x.CountCombo(player) > 0 || x.GetComboLevel(player) == 3))
-									|| (player.hand.CountFriends(player.game.opposingPlayer.attackingCharacter) > 0
-										&& player.game.opposingPlayer.level >= 3)
+									|| (player.hand.CountFriends(player.opponent.attackingCharacter) > 0
+										&& player.opponent.level >= 3)
 								)
-								|| x.position != CardPosition.Back
+								|| x.position != CardPosition.Stand
 								&& (GetPriority(SectionName.DefenderValue, x) > lowestDefenderValue
 								|| (GetPriority(SectionName.DefenderValue, x) > 0
 									&& player.level < 3
@@ -357,8 +355,8 @@ public partial class AIVersion6 : AI
 					break;
 				case AIChoiceContext.PlaceOnStageStanding when player.game.turnPlayer == player && player.game.phase != Phase.Encore:
 					chosenCard = options.OrderByDescending(x => x.CanAttackAnything())
-						.ThenByDescending(x => !x.WouldBeReversed(50 - player.ReversePower))
-						.ThenByDescending(x => x.CountCombo(player.game.opposingPlayer) == 0)
+						.ThenByDescending(x => !x.WouldBeReversed(GetExtraPowerFromFutureEffects(x)))
+						.ThenByDescending(x => x.CountCombo(player.opponent) == 0)
 						.First();
 					break;
 				case AIChoiceContext.Random:
@@ -374,7 +372,7 @@ public partial class AIVersion6 : AI
 						.ThenByDescending(x => GetPriority(SectionName.BackstageValue, x))
 						.ThenByDescending(x => GetPriority(SectionName.DefenderValue, x))
 						.ThenByDescending(x => GetPriority(SectionName.StandbyValue, x))
-						.ThenByDescending(x => x.GetComboLevel(player.game.opposingPlayer))
+						.ThenByDescending(x => x.GetComboLevel(player.opponent))
 						.ThenByDescending(x => GetPriority(SectionName.SoulModifierValue, x))
 						.ThenByDescending(x => GetPriority(SectionName.LevelValue, x))
 						.ThenBy(x => GetPriority(SectionName.SearchValue, x))
@@ -391,7 +389,7 @@ public partial class AIVersion6 : AI
 					break;
 				case AIChoiceContext.Stand:
 					chosenCard = options.OrderByDescending(x => x.CountCombo(player))
-						.ThenByDescending(x => x.WouldBeReversed(50 - player.ReversePower) == false)
+						.ThenByDescending(x => x.WouldBeReversed(GetExtraPowerFromFutureEffects(x)) == false)
 						.ThenByDescending(x => x.GetComboLevel(player) > player.level)
 						.ThenByDescending(x => GetPriority(SectionName.StandbyValue, x))
 						.ThenBy(x => GetPriority(SectionName.SearchValue, x))
@@ -422,7 +420,7 @@ public partial class AIVersion6 : AI
 			{
 				if(card.Networkowner == player)
 				{
-					card.ApplyEffect(new AppliedEffect(AppliedEffectType.AILabel, randomLabel, true));
+					card.ApplyEffect(new AppliedEffect(AppliedEffectType.AILabel, randomLabel, true, false));
 				}
 			}
 		}

@@ -148,7 +148,7 @@ public partial class AIVersion5 : AI
 		{
 			if(card.IsCharacter() && card.GetIdentity().level == 0)
 			{
-				yield return StartCoroutine(player.PayStock(1, null));
+				yield return StartCoroutine(player.PayStock(1));
 				yield return StartCoroutine(player.PlaceCardOnStage(card, player.middleCenterStage, false, null, null, false));
 			}
 		}
@@ -178,12 +178,50 @@ public partial class AIVersion5 : AI
 				}
 				else
 				{
-					yield return StartCoroutine(DoNormalStuff());
+					yield return StartCoroutine(MainPhaseActionLines());
 				}
 			}
 
 			yield break;
 		}
+	}
+
+	/// <summary> keeps a one-combo strategy, set by a Strategy(OneCombo, card name) command, only while its combo card is on stage or in hand and a climax is in hand </summary>
+	private void ChooseStrategy()
+	{
+		if (currentStrategy != Strategy.OneCombo && currentStrategy != Strategy.OneComboSaveTwo)
+		{
+			return;
+		}
+		bool haveComboCard = player.GetCardsInLocation(GameLocation.Stage).Concat(player.hand.GetContents()).Any(card => card.name.ToLower() == strategyString.ToLower());
+		if (!haveComboCard || !player.hand.GetContents().Any(card => card.IsClimax()))
+		{
+			currentStrategy = Strategy.Normal;
+		}
+	}
+
+	/// <summary> coroutine: plays the strategy's combo character to the center stage and plans a climax to go with it, once. OneComboSaveTwo keeps 2 stock aside </summary>
+	private IEnumerator DoOneCombo()
+	{
+		tempReservedStock = currentStrategy == Strategy.OneComboSaveTwo ? 2 : 0;
+		List<DeckCard> onStage = player.GetCardsInLocation(GameLocation.Stage);
+		DeckCard comboCard = player.hand.GetContents().FirstOrDefault(card => card.name.ToLower() == strategyString.ToLower() && card.IsCharacter() && card.CanPlayFromHand());
+		if (comboCard != null && !onStage.Any(card => card.name.ToLower() == strategyString.ToLower()) && PlayingCharacterIsResourceSafe(comboCard))
+		{
+			CardZone zone = ChooseSlotToPlaceCard(comboCard, player.GetStageSlots(false, true, false, true, null), false);
+			if (zone != null)
+			{
+				yield return StartCoroutine(player.PayStock(comboCard.GetCost(null)));
+				yield return StartCoroutine(player.PlaceCardOnStage(comboCard, zone, false, null, null, false));
+				yield return StartCoroutine(player.game.CheckQueue());
+			}
+		}
+		DeckCard climax = player.hand.GetContents().Where(card => card.IsClimax() && player.HasMatchingColor(card)).OrderByDescending(card => GetValueFromCard(card, CardValue.PlayCx, onStage)).FirstOrDefault();
+		if (climax != null && !player.climaxBlocked)
+		{
+			PlanClimax(climax);
+		}
+		currentStrategy = Strategy.Normal;
 	}
 
 
@@ -212,7 +250,7 @@ public partial class AIVersion5 : AI
 				{
 					if(action.actionType == CardActionType.UseAct && MayUseAct(card, action.actNumber))
 					{
-						int priority = GetValueFromCardEffect(card, EffectValue.ActPriority, cardSection: CardSection.Act, actNumber: action.actNumber);
+						int priority = GetValueFromCardEffect(card, EffectValue.ActPriority, card, CardSection.Act, action.actNumber);
 						if(priority > maxActPriority)
 						{
 							actNumber = action.actNumber;
@@ -318,14 +356,14 @@ public partial class AIVersion5 : AI
 							
 							if(chosenZone != null)
 							{
-								yield return StartCoroutine(player.PayStock(chara.GetCost(null), null));
+								yield return StartCoroutine(player.PayStock(chara.GetCost(null)));
 								yield return StartCoroutine(player.PlaceCardOnStage(chara, chosenZone, false, null, null, false));
 							}
 						}						
 					}
 					if(chosenResult.card.IsEvent())
 					{
-						yield return StartCoroutine(player.PlayEvent(chosenResult.card, null));
+						yield return StartCoroutine(player.PlayEvent(chosenResult.card));
 					}
 				}
 			}
@@ -630,7 +668,7 @@ public partial class AIVersion5 : AI
 		{
 			if (openBackstage.Count > 0 && card.position == CardPosition.Rest && card.CanMove())
 			{
-				yield return StartCoroutine(CardZone.SwapContents(card.location, openBackstage[0], null));
+				yield return StartCoroutine(CardZone.SwapContents(card.location, openBackstage[0]));
 				openBackstage.RemoveAt(0);
 			}
 		}
@@ -669,8 +707,15 @@ public partial class AIVersion5 : AI
 	DeckCard ChooseOverplayTarget(DeckCard excludedCard, DeckCard playedCard)
 	{
 		var onStageCards = player.GetCardsInLocation(GameLocation.Stage);
-		var overplayTarget = onStageCards.Where(card => card != excludedCard).Where(card => overplayableCharacters.Contains(card)).OrderByDescending(card => HasValueFromCard(card, CardValue.ElderCard, onStageCards)).ThenByDescending(card => GetValueFromCard(card, CardValue.OverplayValue, onStageCards)).ThenBy(card => card.strength.GetValue(playedCard));
+		be strength = new be { abf = this, excludedCard = excludedCard, playedCard = playedCard, onStage = onStageCards };
+		var overplayTarget = onStageCards.Where(card => card != excludedCard).Where(card => overplayableCharacters.Contains(card)).OrderByDescending(card => HasValueFromCard(card, CardValue.ElderCard, onStageCards)).ThenByDescending(card => GetValueFromCard(card, CardValue.OverplayValue, onStageCards)).ThenBy(strength.abk);
 		return overplayTarget.FirstOrDefault();
+	}
+
+	/// <summary> true iff the AI file gives the card a positive value (values such as ElderCard default to 0) </summary>
+	bool HasValueFromCard(DeckCard card, CardValue value, List<DeckCard> alreadyChecked)
+	{
+		return GetValueFromCard(card, value, alreadyChecked) > 0;
 	}
 
 	public override IEnumerator AIClimaxPhase()
@@ -687,7 +732,13 @@ public partial class AIVersion5 : AI
 
 	public override IEnumerator AICounterStep(DeckCard attacker, DeckCard defender)
 	{
-		yield break;
+		return new bg(0) { attacker = attacker, defender = defender, abq = this };
+	}
+
+	/// <summary> order of the counters in hand for the counter step: lowest BackupPriority first </summary>
+	private int sy(DeckCard card)
+	{
+		return GetValueFromCard(card, CardValue.BackupPriority);
 	}
 	
 	

@@ -463,7 +463,8 @@ public enum AutoEffectLabel
     OnRestedFromReversed,
     OnRestedFromStanding,
     OnOpponentDirectAttacks,
-    OnOpponentSideAttacks
+    OnOpponentSideAttacks,
+    RevivalCounter
 }
 
 public enum CardActionType
@@ -650,6 +651,7 @@ public enum CompareType
 {
     Exactly,
     Equal = 0,
+    AreEqual = 0,
     OrMore,
     OrHigher = 1,
     OrLess,
@@ -797,7 +799,8 @@ public enum EffectNoteType
     DontAskIf,
     Brainstorm,
     OnlyUseIf,
-    NeverUse
+    NeverUse,
+    NoRealEffectsIf
 }
 
 public enum EffectSpeedType

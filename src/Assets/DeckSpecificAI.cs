@@ -740,7 +740,7 @@ public class DeckSpecificAI: AI
                 List<CardAction> actions = target.GetActionList(false, player);
                 foreach (CardAction action in actions)
                 {
-                    if (action.actionType == CardActionType.PlayCharacter)
+                    if (action.actionType == CardActionType.PlayFromHand)
                     {
                         CardZone slot = ChooseSlotToPlaceCard(target, new List<CardZone>(new CardZone[] { player.leftBackstage, player.rightBackstage, player.leftCenterStage, player.middleCenterStage, player.rightCenterStage }), false);
                         if (slot)

@@ -3,6 +3,26 @@ using UnityEngine;
 using Mirror;
 public partial class DeckCard : NetworkBehaviour {
 
+	public NetworkBehaviour.NetworkBehaviourSyncVar ___ownerNetId;
+	public NetworkBehaviour.NetworkBehaviourSyncVar ____locationNetId;
+	public NetworkBehaviour.NetworkBehaviourSyncVar ____realLocationNetId;
+	public Player Networkowner { get { return owner; } set { owner = value; } }
+	public bool NetworkonStage { get { return onStage; } set { onStage = value; } }
+	public bool NetworkplayedThisTurn { get { return playedThisTurn; } set { playedThisTurn = value; } }
+	public CardPosition Networkposition { get { return position; } set { position = value; } }
+	public CardZone Network_location { get { return _location; } set { _location = value; } }
+	public CardZone Network_realLocation { get { return _realLocation; } set { _realLocation = value; } }
+	public bool Networkonline_visibleToOwner { get { return online_visibleToOwner; } set { online_visibleToOwner = value; } }
+	public bool Networkonline_visibleToOpponent { get { return online_visibleToOpponent; } set { online_visibleToOpponent = value; } }
+	public int NetworkstoredLevel { get { return storedLevel; } set { storedLevel = value; } }
+	public bool NetworkspecialFaceDown { get { return specialFaceDown; } set { specialFaceDown = value; } }
+	public CardColor NetworksavedColor { get { return savedColor; } set { savedColor = value; } }
+	public int NetworksavedLevel { get { return savedLevel; } set { savedLevel = value; } }
+	public int NetworksavedCost { get { return savedCost; } set { savedCost = value; } }
+	public int NetworksavedPower { get { return savedPower; } set { savedPower = value; } }
+	public int NetworksavedSoul { get { return savedSoul; } set { savedSoul = value; } }
+	public string NetworksavedPreviewText { get { return savedPreviewText; } set { savedPreviewText = value; } }
+
 	public override void DeserializeSyncVars(NetworkReader reader, bool initialState)
 	{
 		base.DeserializeSyncVars(reader, initialState);
@@ -140,4 +160,20 @@ public partial class DeckCard : NetworkBehaviour {
 		public List<string> effectNames = new List<string>(); //The names of the effect blocks
 		public List<int> effectStartLineNumbers = new List<int>(); //The starting line numbers of these effect blocks
 	}
+}
+
+public partial class Player : NetworkBehaviour {
+
+	public bool Network_busy { get { return _busy; } set { _busy = value; } }
+	public bool Network_searchOpen { get { return _searchOpen; } set { _searchOpen = value; } }
+	public bool NetworkactionListOpen { get { return actionListOpen; } set { actionListOpen = value; } }
+	public bool NetworkansweringQuestion { get { return answeringQuestion; } set { answeringQuestion = value; } }
+	public bool NetworkchoiceFailed { get { return choiceFailed; } set { choiceFailed = value; } }
+	public int NetworkchoiceMax { get { return choiceMax; } set { choiceMax = value; } }
+	public int NetworkchoiceMin { get { return choiceMin; } set { choiceMin = value; } }
+	public bool NetworkchoiceUsingDeckViewer { get { return choiceUsingDeckViewer; } set { choiceUsingDeckViewer = value; } }
+	public bool NetworkchoosingSlot { get { return choosingSlot; } set { choosingSlot = value; } }
+	public bool NetworkchosenCardsNeedDifferentNames { get { return chosenCardsNeedDifferentNames; } set { chosenCardsNeedDifferentNames = value; } }
+	public bool NetworkisPlayer2 { get { return isPlayer2; } set { isPlayer2 = value; } }
+	public bool NetworkmakingChoice { get { return makingChoice; } set { makingChoice = value; } }
 }

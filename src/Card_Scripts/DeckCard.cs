@@ -3,18 +3,15 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Mirror;
-using Mirror.Examples.Basic;
 using System.Linq;
 using TMPro;
 using System;
 using System.Text.RegularExpressions;
-using static RunScripts;
-using static AbilityIcon;
 using Random = UnityEngine.Random;
 
 public partial class DeckCard : NetworkBehaviour
 {
-    public bool TestIfStatement(string line, DeckCard effectOwner, List<DeckCard> targetList, List<CardEffect> ignoredEffects, DeckCard[] savedTargets)
+    public bool TestIfStatement(string line, DeckCard effectOwner = null, List<DeckCard> targetList = null, List<CardEffect> ignoredEffects = null, DeckCard[] savedTargets = null)
 	{
         line = line.Trim();
         string additionalText = "Line: " + line;
@@ -896,7 +893,7 @@ public partial class DeckCard : NetworkBehaviour
                 }
             }
             //This is the range that corresponds with the AIs - used to call the AI Version of the script
-            if (ic >= IfCondition.AIC_Removal_CanBeChosen && ic <= IfCondition.AIB_Initiative_None_Possible_Next_Turn)
+            if (ic >= IfCondition.AI_CONDITIONS_START && ic <= IfCondition.AI_CONDITIONS_END)
             {
                 if (effectOwner.Networkowner.ai)
 				{
@@ -1053,7 +1050,7 @@ public partial class DeckCard : NetworkBehaviour
                 }
                 foreach (DeckCard savedTarget in savedTargets)
                 {
-                    string[] savedTargetsTraits = savedTarget.GetTraits(ignoredEffects);
+                    List<string> savedTargetsTraits = savedTarget.GetTraits(ignoredEffects);
                     foreach (string savedTargetTrait in savedTargetsTraits)
                     {
                         if (HasTrait(savedTargetTrait, ignoredEffects))
@@ -1073,7 +1070,7 @@ public partial class DeckCard : NetworkBehaviour
                 foreach (DeckCard savedTarget in savedTargets)
                 {
 
-                    string[] savedTargetsTraits = savedTarget.GetTraits(ignoredEffects);
+                    List<string> savedTargetsTraits = savedTarget.GetTraits(ignoredEffects);
                     int commonTraits = 0;
                     foreach (string savedTargetTrait in savedTargetsTraits)
                     {
@@ -1226,7 +1223,7 @@ public partial class DeckCard : NetworkBehaviour
                 Debug.Log(debugMessage);
                 return true;
             }
-            if (ic >= IfCondition.Energy_Minimum_Based_On_Conditions && ic <= IfCondition.IgnoreTraitsTraitSet)
+            if (ic >= IfCondition.AI_VERSION_3_CONDITION_START && ic <= IfCondition.AI_VERSION_3_CONDITION_END)
             {
                 return AIVersion3.TestAIIfCondition(ic, words, this);
             }

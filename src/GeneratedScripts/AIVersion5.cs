@@ -5,7 +5,7 @@ using System.Linq;
 
 public partial class AIVersion5: AI
 {
-	int GetValueFromCardEffect (DeckCard card, EffectValue value, DeckCard cardGivingEffect, CardSection section, int effectNumber, int givenEffectNumber)
+	int GetValueFromCardEffect (DeckCard card, EffectValue value, DeckCard cardGivingEffect, CardSection section, int effectNumber = 0, int givenEffectNumber = 0)
 	{
 		int foundValue = -1;
 		int currentParenthesisLevel = 0;
@@ -98,7 +98,7 @@ public partial class AIVersion5: AI
 								{
 									List<string> funcParams = SplitAtCommas (GetInsideOfParentheses (unparsedParameters, param2start));
 
-									if (unparsedParameters.Substring (0, param2start).ToLower() == "jokerchange" && value == EffectValue.ReturnValue)
+									if (unparsedParameters.Substring (0, param2start).ToLower() == "jokerchange" && value == EffectValue.Answer)
 									{
 										if (card.onStage)
 										{
@@ -317,7 +317,7 @@ public partial class AIVersion5: AI
 					}
 					if (currentLine.StartsWith ("Tag(", true, null)) {
 						string unparsedParameters = GetInsideOfParentheses (currentLine, currentLine.IndexOf ("("));
-						if (unparsedParameters.ToLower ().Trim () == tag.Trim ()) {
+						if (unparsedParameters.ToLower ().Trim () == tag.Trim ().ToLower ()) {
 							return true;
 						}
 					}
@@ -475,7 +475,7 @@ public partial class AIVersion5: AI
 		return false;
 	}
 
-	float EvaluateNumber (string str, DeckCard card) 
+	float EvaluateNumber (string str, DeckCard card = null) 
 	{
 		float number;
 		if (float.TryParse (str, out number)) {
@@ -558,7 +558,7 @@ public partial class AIVersion5: AI
 				case (ReadableValue.PotentialAttackers):
 					int attackerCount = 0;
 					foreach (DeckCard c in player.GetCardsInLocation (GameLocation.Stage)) {
-						if (c.position == CardFacingPosition.Normal) {
+						if (c.position == CardPosition.Stand) {
 							if (c.CanMove () || player.GetCardsInLocation (GameLocation.CenterStage).Contains (c)) {
 								attackerCount += 1;
 							}
@@ -569,7 +569,7 @@ public partial class AIVersion5: AI
 				case (ReadableValue.IdealAttackers):
 					attackerCount = 0;
 					foreach (DeckCard c in player.GetCardsInLocation (GameLocation.Stage)) {
-						if (c.position == CardFacingPosition.Normal) {
+						if (c.position == CardPosition.Stand) {
 							if (c.CanMove () || player.GetCardsInLocation (GameLocation.CenterStage).Contains (c)) {
 								if (!heldBackstage.Contains(c)) {
 									attackerCount += 1;
@@ -604,7 +604,7 @@ public partial class AIVersion5: AI
 				case (ReadableValue.AttackerCount):
 					int r = 0;
 					foreach (DeckCard c in player.GetCardsInLocation (GameLocation.CenterStage)) {
-						if (c.position == CardFacingPosition.Normal) {
+						if (c.position == CardPosition.Stand) {
 							r += 1;
 						}
 					}

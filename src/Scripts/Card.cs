@@ -130,6 +130,8 @@ public partial class DeckCard : NetworkBehaviour {
     public bool AI_FreeRest;
     public bool AI_PrioritiseReverse;
     public bool AI_Obsolete;
+    public bool hasBeenUsed; // attacked or used an act this turn
+    public bool hasBeenRested; // rested this turn
 
     private static int valueOfX;
 
@@ -317,36 +319,7 @@ public partial class DeckCard : NetworkBehaviour {
         backFaceRenderer.material.SetTextureScale("_MainTex", new Vector2(1, 1));
     }
 
-    [ClientRpc]
-    public void Rpc_Initialize(string id, GameObject owner) {
-        identity = CardLibrary.GetCard(id);
-
-        Texture image = CardLibrary.GetImage(identity);
-
-        MeshRenderer frontFaceRenderer = frontFace.GetComponent<MeshRenderer>();
-        
-        if(gameObject.GetComponent<DeckCard>()) {
-            if (MainMenuSingleton.instance && MainMenuSingleton.instance.useUnlitShaders) {
-                frontFaceRenderer.material = MainMenuSingleton.instance.unlitShaderMaterial;
-            }
-            frontFaceRenderer.material.SetTexture("_MainTex", image);
-
-            Networkowner = owner.GetComponent<Player>();
-            writtenEffects.Clear();
-            foreach (CardEffect effect in identity.cardEffectList) {
-                writtenEffects.Add(effect.Clone());
-            }
-            if (Networkowner.cardSleeveTexture != null) {
-                MeshRenderer backFaceRenderer = backFace.GetComponent<MeshRenderer>();
-                backFaceRenderer.material.SetTexture("_MainTex", Networkowner.cardSleeveTexture);
-            }
-        }
-        if (isClient) {
-            isClientInitialized = true;
-        }
-    }
-
-    public IEnumerator Flip(bool setFaceUp) {
+    public IEnumerator Flip(bool setFaceUp = false) {
         if (isServer) {
             Rpc_Flip(setFaceUp);
         }
@@ -375,14 +348,6 @@ public partial class DeckCard : NetworkBehaviour {
         if (isServer) {
             UpdateOnlineVisibility();
         }
-    }
-
-    [ClientRpc]
-    void Rpc_Flip(bool faceUp) {
-        if (isServer) {
-            return;
-        }
-        StartCoroutine(Flip(faceUp));
     }
 
     public IEnumerator Move(Vector3 targetPos, bool dontLift = false) {
@@ -422,14 +387,6 @@ public partial class DeckCard : NetworkBehaviour {
         }
     }
 
-    [ClientRpc]
-    void Rpc_Move(Vector3 targetPos, bool dontLift) {
-        if (isServer) {
-            return;
-        }
-        StartCoroutine(Move(targetPos,dontLift));
-    }
-
     public IEnumerator AnimateShuffle(Vector3 targetPos) {
         if (isServer) {
             Rpc_AnimateShuffle(targetPos);
@@ -447,14 +404,6 @@ public partial class DeckCard : NetworkBehaviour {
         }
         transform.position = targetPos;
         moving = false;
-    }
-
-    [ClientRpc]
-    void Rpc_AnimateShuffle(Vector3 targetPos) {
-        if (isServer) {
-            return;
-        }
-        StartCoroutine(AnimateShuffle(targetPos));
     }
 
     public IEnumerator QuickMove(Vector3 targetPos) {
@@ -478,14 +427,6 @@ public partial class DeckCard : NetworkBehaviour {
             transform.rotation = location.transform.rotation;
         }
         moving = false;
-    }
-
-    [ClientRpc]
-    void Rpc_QuickMove(Vector3 targetPos) {
-        if (isServer) {
-            return;
-        }
-        StartCoroutine(QuickMove(targetPos));
     }
 
     public IEnumerator ChangeBattlePosition(CardPosition pos) {
@@ -552,31 +493,11 @@ public partial class DeckCard : NetworkBehaviour {
         return Quaternion.Euler(0, isFaceUp ? 0 : -180, 0);
     }
 
-    [ClientRpc]
-    void Rpc_ChangeBattlePosition(CardPosition pos) {
-        StartCoroutine(ChangeBattlePosition(pos));
-    }
-
     public void SetSparkles(bool state) {//boolean to determine activation of sparkly particles
         attentionGrabbingParticles.SetActive(state);
         if (isServer) {
             Rpc_SetSparkles(state);
         }
-    }
-
-    [ClientRpc]
-    void Rpc_SetSparkles(bool state) {
-        attentionGrabbingParticles.SetActive(state);
-    }
-
-    [ClientRpc]
-    void Rpc_SetGreatPerformanceParticles(bool state) {
-        greatPerformanceParticles.SetActive(state);
-    }
-
-    [ClientRpc]
-    void Rpc_SetSpecialText(string text) {
-        specialText.SetText(text);
     }
 
     public void SetLocation(CardZone newLocation) {

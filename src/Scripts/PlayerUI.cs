@@ -320,7 +320,7 @@ public class PlayerUI : MonoBehaviour
 		this.deckViewer.OpenSelectionBox(
 			options: options,
 			mode: mode,
-			owner: this.player,
+			selectingPlayer: this.player,
 			message: message,
 			min: min,
 			max: max,
@@ -352,9 +352,9 @@ public class PlayerUI : MonoBehaviour
 		);
 		this.deckViewer.OpenSelectionBox(
 			options: options,
-			allTargets: allTargets,
+			fullList: allTargets,
 			mode: mode,
-			owner: this.player,
+			selectingPlayer: this.player,
 			message: message,
 			min: min,
 			max: max,
@@ -616,9 +616,9 @@ public class PlayerUI : MonoBehaviour
 		this.quickViewer.ClearAllButtons();
 		this.quickViewer.OpenSelectionBox(
 			options: allTargets,
-			allTargets: allTargets,
+			fullList: allTargets,
 			mode: DeckViewMode.QuickView,
-			owner: this.player,
+			selectingPlayer: this.player,
 			message: title,
 			min: 0,
 			max: 0,
@@ -692,7 +692,7 @@ public class PlayerUI : MonoBehaviour
 		if (this.player.game.gameMode == GameManager.GameMode.Online)
 		{
 			this.player.myNetworkPlayer.Cmd_MultipleChoiceQuestionAnswer(
-				answer: this.dropdownChoice.value
+				num: this.dropdownChoice.value
 			);
 		}
 		else
@@ -726,8 +726,8 @@ public class PlayerUI : MonoBehaviour
 			);
 		message.Setup(
 			text: text,
-			cards: cards,
-			owner: player
+			cardList: cards,
+			localPlayer: player
 		);
 		UIObjectScalerType2 sizeCache
 			= message.GetComponent<UIObjectScalerType2>();

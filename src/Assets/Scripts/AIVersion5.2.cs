@@ -243,6 +243,13 @@ public partial class AIVersion5 : AI
         return choices.OrderByDescending(zone => SlotValueAfterPlayingCard(card, zone, preferBackstage)).ThenByDescending(zone => zone.GetNetOutput()).ThenByDescending(zone => zone.GetActivateOutput()).ThenBy(zone => UnityEngine.Random.value).FirstOrDefault();
     }
 
+    /// <summary> value of a slot for the card once played there: open or overplayable slots first, then the row the card prefers, then its predicted power there </summary>
+    private int SlotValueAfterPlayingCard(DeckCard card, CardZone zone, bool preferBackstage)
+    {
+        bo slot = new bo { adq = this, card = card, onStage = player.GetCardsInLocation(GameLocation.Stage), preferBackstage = preferBackstage };
+        return slot.adr(zone) * 1000000 + slot.ads(zone) * 100000 + slot.adv(zone);
+    }
+
     /// <summary> plays a card and then chooses targets for the played card's effect activations </summary>
     private IEnumerator ActivateBuffSource(BuffSource source, DeckCard target)
     {
@@ -282,7 +289,7 @@ public partial class AIVersion5 : AI
                 Debug.Log("Playing character to activate buff source. " + source.effectOwner.name);
 
                 // plan on using the card's effects
-                if (source.timing == BuffTiming.Auto || source.timing == BuffTiming.SelfOnPlay)
+                if (source.timing == BuffTiming.OnPlay || source.timing == BuffTiming.SelfOnPlay)
                 {
                     PlannedEffectTarget target2 = new PlannedEffectTarget();
                     target2.effectCategory = CardEffectCategory.Auto;
@@ -483,7 +490,7 @@ public partial class AIVersion5 : AI
     {
         foreach (SavedResource savedResource in savedResources)
         {
-            if (savedResource.usage == Usage.Cost && savedResource.cardSavedFor.ToLower() == card.name.ToLower())
+            if (savedResource.usage == ResourceUsage.PlayCard && savedResource.cardSavedFor.ToLower() == card.name.ToLower())
             {
                 return true;
             }
@@ -631,7 +638,7 @@ public partial class AIVersion5 : AI
         }
         int total = 500;
         if (value == CardValue.BackupPower || value == CardValue.GetReversedValue || value == CardValue.ClimaxPower ||
-            value == CardValue.ClimaxTargetCount || value == CardValue.PlayCx || value == CardValue.WaitingRoomValue || value == CardValue.ClockValue)
+            value == CardValue.ClimaxTargetCount || value == CardValue.PlayCx || value == CardValue.WaitingRoomValue || value == CardValue.ClockValue || value == CardValue.ElderCard)
         {
             total = 0;
         }
@@ -815,11 +822,11 @@ public partial class AIVersion5 : AI
             }
             else
             {
-                if (effect.originCategory == CardEffectCategory.Backup && effect.category == CardEffectCategory.Act)
+                if (effect.originCategory == CardEffectCategory.Cont && effect.category == CardEffectCategory.Act)
                 {
                     return GetValueFromCardEffect(card, value, effect.originCard, CardSection.ContGivenAct, effect.originEffectNumber, 0);
                 }
-                if (effect.originCategory == CardEffectCategory.Backup && effect.category == CardEffectCategory.Auto)
+                if (effect.originCategory == CardEffectCategory.Cont && effect.category == CardEffectCategory.Auto)
                 {
                     return GetValueFromCardEffect(card, value, effect.originCard, CardSection.ContGivenAuto, effect.originEffectNumber, 0);
                 }

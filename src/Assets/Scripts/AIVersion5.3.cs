@@ -61,6 +61,7 @@ public partial class AIVersion5 : AI
     class DefendingCardZoneData
     {
         public int power;
+        public int level;
         public DeckCard character;
         public CardZone attackerZone;
         public CardZone defenderZone;
@@ -144,7 +145,7 @@ public partial class AIVersion5 : AI
         public CardRequirement handRequirement;
     }
 
-    private List<BuffSource> CreateBuffSourcePlan(DeckCard card, CardZone zone, int minPowerIncrease, out int totalPowerIncrease, bool getMaximumPower)
+    private List<BuffSource> CreateBuffSourcePlan(DeckCard card, CardZone zone, int minPowerIncrease, out int totalPowerIncrease, bool getMaximumPower = false)
     {
         List<BuffSource> plan = new List<BuffSource>();
         totalPowerIncrease = 0;
@@ -243,7 +244,7 @@ public partial class AIVersion5 : AI
 
         if (plannedClimax == null)
         {
-            var sortedClimaxes = player.hand.GetContents().Where((climax) => climax.name == "Memory Maze" || climax.GetName().EndsWith(" Climax") && climax.IsPlayable(player)).OrderBy((climax) => GetValueFromCard(climax, CardValue.HandNumber, new List<DeckCard>()));
+            var sortedClimaxes = player.hand.GetContents().Where((climax) => climax.name == "Memory Maze" || climax.name.EndsWith(" Climax") && climax.CanPlayFromHand()).OrderBy((climax) => GetValueFromCard(climax, CardValue.HandNumber, new List<DeckCard>()));
             if (sortedClimaxes.Count() > 0)
             {
                 BuffSource fromClimax = new BuffSource();

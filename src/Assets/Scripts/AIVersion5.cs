@@ -105,7 +105,7 @@ public partial class AIVersion5 : AI
         {
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.WaitingRoomValue, player.waitingRoom.GetContents())).ThenBy(card => card.life);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.WaitingRoomValue, player.waitingRoom.GetContents())).ThenBy(card => card.GetPower());
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -137,7 +137,7 @@ public partial class AIVersion5 : AI
         {
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Attacker, player.GetCardsInLocation(GameLocation.Stage))).ThenByDescending(card => card.startingPower).ThenBy(card => card.startingSoul);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Attacker, player.GetCardsInLocation(GameLocation.Stage))).ThenByDescending(card => card.originalPower).ThenBy(card => card.GetIdentity().soul);
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -155,7 +155,7 @@ public partial class AIVersion5 : AI
             //This would be used to prioritize characters to level in the order that you'd want them in this scenario.
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Level, player.levelZone.GetContents())).ThenByDescending(card => card.startingLevel).ThenBy(card => UnityEngine.Random.value);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Level, player.levelZone.GetContents())).ThenByDescending(card => card.originalLevel).ThenBy(card => UnityEngine.Random.value);
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -180,7 +180,7 @@ public partial class AIVersion5 : AI
         {
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => card.alwaysMemoryFaceDown).ThenByDescending(card => card.startingPower);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => CheckCardForTag(card, "AlwaysMemoryFaceDown")).ThenByDescending(card => card.originalPower);
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -197,7 +197,7 @@ public partial class AIVersion5 : AI
             //Flicker as much as we're allowed to, in the order of biggest value to least.
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.Where(card => !card.alwaysMemoryFaceDown).OrderByDescending(card => card.startingPower).ThenByDescending(card => card.startingSoul);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.Where(card => !CheckCardForTag(card, "AlwaysMemoryFaceDown")).OrderByDescending(card => card.originalPower).ThenByDescending(card => card.GetIdentity().soul);
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -213,7 +213,7 @@ public partial class AIVersion5 : AI
         {
             while (chosenCards.Count < amount && remainingOptions.Count > 0)
             {
-                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Attacker, player.GetCardsInLocation(GameLocation.Stage))).ThenByDescending(card => card.startingPower).ThenBy(card => UnityEngine.Random.value);
+                IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Attacker, player.GetCardsInLocation(GameLocation.Stage))).ThenByDescending(card => card.originalPower).ThenBy(card => UnityEngine.Random.value);
                 if (values.Count() > 0)
                 {
                     chosenCards.Add(values.First());
@@ -568,7 +568,7 @@ public partial class AIVersion5 : AI
             .ThenBy(card => neededColors.Contains(card.GetColor()) ? 100 : 200)
             .ThenBy(card => card.locationIsKnowable ? (colorsInFutureClock.Contains(card.GetColor()) ? 0 : 1) : 2)
             .ThenBy(card => colorsInFutureClock.Contains(card.GetColor()) ? 0 : 100)
-            .ThenBy(card => card.startingLevel)
+            .ThenBy(card => card.originalLevel)
             .ThenBy(card => UnityEngine.Random.value);
         return options2.FirstOrDefault();
     }

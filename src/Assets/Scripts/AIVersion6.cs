@@ -357,7 +357,7 @@ public partial class AIVersion6 : AI
         AIFileSection section = GetFileSection(sectionName);
         if (section != null)
         {
-            yield return StartCoroutine(PerformActionLines(section.lines));
+            yield return StartCoroutine(ParseActionSection(section.lines));
         }
     }
 

@@ -179,6 +179,29 @@ public class CardZone : NetworkBehaviour {
 		return count;
 	}
 
+	public int CountFriends(DeckCard card) {
+		int count = 0;
+		foreach (DeckCard friend in contents) {
+			if (friend != card && friend.IsComboWith(card)) {
+				count++;
+			}
+		}
+		return count;
+	}
+
+	// AI slot choice (AIVersion5.ChooseSlotToPlaceCard): 1 for a center stage slot a placed character can still attack from, i.e. empty or holding a character that is not standing
+	public int GetNetOutput() {
+		if (owner && (this == owner.leftCenterStage || this == owner.middleCenterStage || this == owner.rightCenterStage) && (topCard == null || topCard.position != CardPosition.Stand)) {
+			return 1;
+		}
+		return 0;
+	}
+
+	// AI slot choice: 1 for an empty slot (placing there sends no character to the waiting room)
+	public int GetActivateOutput() {
+		return size == 0 ? 1 : 0;
+	}
+
 	private void QuickAdjustment() {
 		for (int i = 0; i < contents.Count; i++) {
 			DeckCard thisCard = contents[i];

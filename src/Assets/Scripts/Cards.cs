@@ -128,8 +128,8 @@ public partial class DeckCard : NetworkBehaviour
         return AI_AutosToUse.Contains(number);
     }
 
-    public IEnumerator DoEffect(CardEffect effect, DeckCard otherCard, CardEffectCategory cardEffectCategory, int effectNumber, List<DeckCard> startingTargetOverride = null)
+    public IEnumerator DoEffect(CardEffect effect, DeckCard otherCard = null, CardEffectCategory cardEffectCategory = CardEffectCategory.None, int effectNumber = 0, List<DeckCard> startingTargetOverride = null)
     {
-        yield break;
+        return ResolveAuto(effect, otherCard, effectNumber, cardEffectCategory, startingTargetOverride);
     }
 }

@@ -15,7 +15,7 @@ public partial class DeckCard : NetworkBehaviour
     /// </summary>
     /// <param name="ignoredEffects">Used for calculations within this method. Do not use this on the initial call of the method.</param>
     /// <returns></returns>
-    private List<CardEffect> GetContinuousEffects(List<CardEffect> ignoredEffects)
+    private List<CardEffect> GetContinuousEffects(List<CardEffect> ignoredEffects = null)
     {
         if (specialFaceDown)
             return new List<CardEffect>();
@@ -109,7 +109,7 @@ public partial class DeckCard : NetworkBehaviour
         dirtyContEffects = false;
         return effectsToParse;
     }
-    public List<CardEffect> ContinuousEffectsFromTextAndAutoAct(List<CardEffect> ignoredEffects, bool givesEffectsOnly)
+    public List<CardEffect> ContinuousEffectsFromTextAndAutoAct(List<CardEffect> ignoredEffects, bool givesEffectsOnly = false)
     {
         List<CardEffect> foundEffects = new List<CardEffect>();
         foreach (CardEffect eff in writtenEffects)
@@ -225,7 +225,7 @@ public partial class DeckCard : NetworkBehaviour
         {
             foreach (CardEffect eff in autoActs.ToArray())
             {
-                if (eff.label == CardLabel.Encore)
+                if (eff.label == (int)AutoEffectLabel.Encore)
                 {
                     autoActs.Remove(eff);
                 }
@@ -426,7 +426,7 @@ public partial class DeckCard : NetworkBehaviour
                     }
                 }
                 // Attacks
-                if (Networkowner.game.turnPlayer == Networkowner && Networkowner.game.phase == Phase.Attack && Networkowner.game.combatStep == CombatStep.Attack)
+                if (Networkowner.game.turnPlayer == Networkowner && Networkowner.game.phase == Phase.Attack && Networkowner.game.combatStep == CombatStep.None)
                 {
                     if (Networkowner.GetCardsInLocation(GameLocation.CenterStage).Contains(this) && position == CardPosition.Standing)
                     {
@@ -599,6 +599,14 @@ public partial class DeckCard : NetworkBehaviour
         {
             Networkowner.lastDamageTaken = value;
         }
+        if (timing == AutoEffectLabel.OnAttack || timing == AutoEffectLabel.OnUseThisCardsAct)
+        {
+            hasBeenUsed = true;
+        }
+        if (timing == AutoEffectLabel.OnRested)
+        {
+            hasBeenRested = true;
+        }
         if (specialFaceDown)
             return;
         bool overrideAutoActivationLocationCheck = false;
@@ -751,7 +759,7 @@ public partial class DeckCard : NetworkBehaviour
         {
             foreach (CardEffect eff in writtenEffects)
             {
-                if (eff.category == CardEffectCategory.Auto && eff.label == CardLabel.Shift)
+                if (eff.category == CardEffectCategory.Auto && eff.label == (int)AutoEffectLabel.Shift)
                 {
                     Networkowner.game.QueueAction(eff, Networkowner, this, EffectSpeedType.Normal);
                 }

@@ -28,7 +28,7 @@ public partial class DeckCard : NetworkBehaviour
     /// <param name="targets">Usually a single target, but can be a list of targets if TOTALLEVEL is among the value types</param>
     /// <param name="ignoredEffects">List of continuous effects not to take into account in operations</param>
     /// <returns>Integer value, typically about some property of one or more cards</returns>
-    public int GetComparableValue(ComparableValue vtype, DeckCard effectOwner, List<DeckCard> targets, List<CardEffect> ignoredEffects) {
+    public int GetComparableValue(ComparableValue vtype, DeckCard effectOwner, List<DeckCard> targets = null, List<CardEffect> ignoredEffects = null) {
         if (ignoredEffects == null) {
             ignoredEffects = new List<CardEffect>();
         }
@@ -95,7 +95,7 @@ public partial class DeckCard : NetworkBehaviour
         }
 
         //Opponent-centric
-        if (vtype == ComparableValue.Targets) {
+        if (vtype == ComparableValue.TargetCount) {
             if (targets != null) {
                 return targets.Count;
             }
@@ -167,7 +167,7 @@ public partial class DeckCard : NetworkBehaviour
             int otherStanding = 0;
             foreach (DeckCard card in Networkowner.GetCardsInLocation(GameLocation.Stage, null)) {
                 if (card != this) {
-                    if (card.position == CardPosition.FrontStand) {
+                    if (card.position == CardPosition.Stand) {
                         otherStanding++;
                     }
                 }

@@ -65,7 +65,7 @@ public class AppliedEffect
 
     public List<AutoEffectLabel> specialUntilTimings = new List<AutoEffectLabel>();
 
-    public AppliedEffect(AppliedEffectType effectType, int amount, bool untilEndOfOpponentsTurn, bool opponentsEffect)
+    public AppliedEffect(AppliedEffectType effectType, int amount, bool untilEndOfOpponentsTurn = false, bool opponentsEffect = false)
     {
         this.effectType = effectType;
         this.amount = amount;
@@ -87,7 +87,7 @@ public class AppliedEffect
         this.opponentsEffect = opponentsEffect;
     }
 
-    public AppliedEffect(AppliedEffectType effectType, string str, bool untilEndOfOpponentsTurn, bool opponentsEffect)
+    public AppliedEffect(AppliedEffectType effectType, string str, bool untilEndOfOpponentsTurn = false, bool opponentsEffect = false)
     {
         this.effectType = effectType;
         stringParam = str;

@@ -9,7 +9,7 @@ using System.Linq;
 public partial class Player : NetworkBehaviour
 {
 
-    [UnityEngine.Serializable]
+    [System.Serializable]
     public class ScheduledEffect
     {
         public CardEffect effect;
@@ -93,7 +93,7 @@ public partial class Player : NetworkBehaviour
                 button.onClick.AddListener(() => game.selectedAction = choice.queuedAction);
                 image.texture = CardLibrary.GetImage(action.card.GetIdentity());
                 text.SetText(CardLibrary.TryTranslatingTraits(action.autoEffect.text));
-                if (action.card.onStage || (action.autoEffect.label == AutoEffectLabel.OnMoveToWaitingRoom && action.card.location == action.card.Networkowner.waitingRoom))
+                if (action.card.onStage || (action.autoEffect.label == (int)AutoEffectLabel.OnSentFromStageToWaitingRoom && action.card.location == action.card.Networkowner.waitingRoom))
                 {
                     choice.positionIcon.gameObject.SetActive(true);
                     if (action.card.location == action.card.Networkowner.leftCenterStage || action.card.previousPosition == action.card.Networkowner.leftCenterStage)
@@ -132,7 +132,7 @@ public partial class Player : NetworkBehaviour
         }
     }
 
-    public IEnumerator CheckForEmptyDeck(bool ignoreScryArea, bool fromDamage)
+    public IEnumerator CheckForEmptyDeck(bool ignoreScryArea = false, bool fromDamage = false)
     {
         if (deck.size != 0)
         {
@@ -184,7 +184,7 @@ public partial class Player : NetworkBehaviour
         }
     }
 
-    public IEnumerator TakeDamage(int damage, DeckCard dealer, bool fromAuto)
+    public IEnumerator TakeDamage(int damage, DeckCard dealer = null, bool fromAuto = false)
     {
         if (damage <= 0)
         {

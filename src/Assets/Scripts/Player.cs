@@ -410,7 +410,7 @@ public partial class Player : NetworkBehaviour
     /// <param name="max"></c>The maximum amount of cards to choose (can be greater than the list size).</param>
     /// <param name="requirement"></c>A requirement the cards must meet (can be null).</param>
     /// <returns></c>An object used to wait until the coroutine has finished.</returns>
-    public IEnumerator ChooseCards(GameLocation location, int min, int max, CardRequirement requirement)
+    public IEnumerator ChooseCards(GameLocation location, int min, int max, CardRequirement requirement = null)
     {
         if (min > max)
         {
@@ -482,7 +482,7 @@ public partial class Player : NetworkBehaviour
         NetworkchoiceUsingDeckViewer = false;
     }
 
-    public IEnumerator ChooseCardsFromListWithDeckViewer(List<DeckCard> options, List<DeckCard> allTargets, int min, int max, string message, AIChoiceSettings aiSettings, DeckCard effectOwner, bool withDifferentNames = false)
+    public IEnumerator ChooseCardsFromListWithDeckViewer(List<DeckCard> options, List<DeckCard> allTargets, int min, int max, string message, AIChoiceSettings aiSettings = null, DeckCard effectOwner = null, bool withDifferentNames = false)
     {
         NetworkchosenCardsNeedDifferentNames = withDifferentNames;
         ClearSelectedCards();

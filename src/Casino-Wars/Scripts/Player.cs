@@ -132,277 +132,6 @@ public partial class Player : NetworkBehaviour
 		yield return StartCoroutine(game.CheckQueue());
 	}
 
-	public IEnumerator DirectAttack(DeckCard card)
-    {
-		// an attack starts with the attacker declaring they are attacking
-		// similarly to before effects, they check for After Attacking effects
-		attackingCharacter.waitingRoomAfterBattle = false; // this has to be turned off in case directAttacking is called while sending	a card to the waiting room after battle
-		directAttacking = true;
-		game.combatStep = CombatStep.Attack;
-		CheckTimingForAll(AutoEffectLabel.AfterAttacking, card);
-		opponent.CheckTimingForAll(AutoEffectLabel.AfterOpponentAttacking, card);
-
-		// Place the pointers inside special slots
-
-		if (!isAI)
-		{
-			if (game.gameMode == GameManager.GameMode.Online)
-			{
-				myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, -1);
-				opponent.myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, -1);
-			}
-			else
-			{
-				StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, -1));
-				StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, -1));
-			}
-		}
-		else
-		{
-			StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, -1));
-			StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, -1));
-		}
-		yield return new WaitForSeconds(1f);
-
-
-		yield return StartCoroutine(game.CheckQueue());
-
-		// Attack Step
-		if (directAttacking && (opponent.GetGameLocation(card) == GameLocation.Stage || opponent.GetGameLocation(card) == GameLocation.BackStage))
-        {
-			card.solo = true;
-			game.goingFirstInsideBattle = 2;
-			yield return StartCoroutine(game.DoDamageStep(card, null));
-
-			if (game.skipDamageStep)
-			{
-				card.solo = false;
-				yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				// TD
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage))
-				{
-					yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				}
-				PostAttack();
-				yield break;
-			}
-
-			//	Counter Step	//
-			yield return StartCoroutine(opponent.CounterStep(attackingCharacter, card));
-
-			if (game.skipToEndOfBattle)
-			{
-				card.solo = false;
-				yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				// TD
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage))
-				{
-					yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				}
-				PostAttack();
-				yield break;
-			}
-			/*		Attack Step Finished		*/
-
-			card.solo = false;
-
-			//	Damage Step	//
-			yield return StartCoroutine(game.DoDamageStep(card, null));
-
-			if (game.skipDamageStep)
-			{
-				yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				// TD
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage))
-				{
-					yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				}
-				PostAttack();
-				yield break;
-			}
-			// Damage step finished
-
-			yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-			// TD
-			if(attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage))
-            {
-				yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-			}
-
-			//	End Of Battle
-			yield return StartCoroutine(game.CheckQueue());
-		}
-
-		// Attack finished
-		PostAttack();
-	}
-
-	public IEnumerator SideAttack(DeckCard card, DeckCard target)
-    {
-		game.combatStep = CombatStep.Attack;
-		attackingCharacter.waitingRoomAfterBattle = false;
-
-
-		// an attack starts with the attacker declaring they are attacking
-		// check for "before attack" effects of the attacker
-		// check for "before your opponent attacks" effects of the enemy player
-		CheckTimingForAll(AutoEffectLabel.AfterAttacking, card);
-		opponent.CheckTimingForAll(AutoEffectLabel.AfterOpponentAttacking, card);
-
-		if(!isAI)
-		{
-			if (game.gameMode == GameManager.GameMode.Online)
-			{
-				myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, target.netId);
-				opponent.myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, target.netId);
-			}
-			else
-			{
-				StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-				StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-			}
-		}
-		else
-		{
-			StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-			StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-		}
-		yield return new WaitForSeconds(1f);
-
-
-		yield return StartCoroutine(game.CheckQueue());
-
-		// Attack Step
-		if (opponent.GetGameLocation(target) == GameLocation.Stage || opponent.GetGameLocation(target) == GameLocation.BackStage)
-		{
-			card.solo = true;
-			game.goingFirstInsideBattle = 2;
-			yield return StartCoroutine(game.DoDamageStep(card, null));
-
-			if (game.skipDamageStep)
-			{
-				card.solo = false;
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				PostAttack();
-				yield break;
-			}
-
-			//	Counter Step	//
-			yield return StartCoroutine(opponent.CounterStep(attackingCharacter, target));
-
-			if (game.skipToEndOfBattle)
-			{
-				card.solo = false;
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				PostAttack();
-				yield break;
-			}
-			/*		Attack Step Finished		*/
-
-			card.solo = false;
-			target.canBeRested = false;
-
-			//	Damage Step	//
-			yield return StartCoroutine(game.DoDamageStep(card, target));
-
-			if (game.skipDamageStep)
-			{
-				target.canBeRested = true;
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				PostAttack();
-				yield break;
-			}
-			// Damage step finished
-			target.canBeRested = true;
-
-			if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-
-			//	End Of Battle
-			yield return StartCoroutine(game.CheckQueue());
-		}
-
-		// Attack finished
-		PostAttack();
-	}
-
-	public IEnumerator FrontalAttack(DeckCard card, DeckCard target)
-    {
-		game.combatStep = CombatStep.Attack;
-		// an attack starts with the attacker declaring they are attacking
-		CheckTimingForAll(AutoEffectLabel.AfterAttacking, card);
-		opponent.CheckTimingForAll(AutoEffectLabel.AfterOpponentAttacking, card);
-		attackingCharacter.waitingRoomAfterBattle = false;
-
-		if (!isAI)
-		{
-			if (game.gameMode == GameManager.GameMode.Online)
-			{
-				myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, target.netId);
-				opponent.myNetworkPlayer.TargetPlacePointer("PointerDown", attackingCharacter.netId, target.netId);
-			}
-			else
-			{
-				StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-				StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-			}
-		}
-		else
-		{
-			StartCoroutine(ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-			StartCoroutine(opponent.ui.PlacePointer(PointerType.Down, attackingCharacter.slot, target.slot));
-		}
-		yield return new WaitForSeconds(1f);
-
-
-		yield return StartCoroutine(game.CheckQueue());
-
-		// Attack Step
-		if (opponent.GetGameLocation(target) == GameLocation.Stage || opponent.GetGameLocation(target) == GameLocation.BackStage)
-		{
-			game.goingFirstInsideBattle = 2;
-			target.canBeRested = false;
-
-			//	Damage Step	//
-			yield return StartCoroutine(game.DoDamageStep(card, target));
-
-			if (game.skipDamageStep)
-			{
-				target.canBeRested = true;
-				if(attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				PostAttack();
-				yield break;
-			}
-
-			//	Counter Step	//
-			yield return StartCoroutine(opponent.CounterStep(attackingCharacter, target));
-
-			if (game.skipToEndOfBattle)
-			{
-				target.canBeRested = true;
-				if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-				PostAttack();
-				yield break;
-			}
-			/*		Attack Step Finished		*/
-
-
-			// Damage Step Finished
-			target.canBeRested = true;
-
-			if (!opponent.CheckCardInField(target))
-			{
-				attackingCharacter.waitingRoomAfterBattle = false;
-			}
-
-			if (attackingCharacter.HasAppliedEffect(AppliedEffectType.TakesDoubleDamage)) yield return StartCoroutine(opponent.CheckForEmptyDeck(true, false));
-
-			//	End Of Battle
-			yield return StartCoroutine(game.CheckQueue());
-		}
-
-		// Attack finished
-		PostAttack();
-	}
 	void PostAttack()
     {
 		game.combatStep = CombatStep.None;
@@ -576,7 +305,7 @@ public partial class Player : NetworkBehaviour
 			if (opponent.ui) opponent.ui.DisplayBigText("Opponent's Turn", 1.5f);
 		}
 
-		DeckCard[] stage = GetCardsInLocation(GameLocation.Stage);
+		DeckCard[] stage = GetCardsInLocation(GameLocation.Stage).ToArray();
 		foreach (DeckCard c in stage)
 		{
 			if (!c.dontStandDuringNextStandPhase && !c.HasAppliedEffect(AppliedEffectType.CannotStand))
@@ -598,7 +327,7 @@ public partial class Player : NetworkBehaviour
 		if (!ClockingIsDeadly() && hand.size > 0)
 		{
 			bool canClock = true;
-			DeckCard[] stage = GetCardsInLocation(GameLocation.Stage);
+			DeckCard[] stage = GetCardsInLocation(GameLocation.Stage).ToArray();
 			foreach (DeckCard c in stage)
 			{
 				if (c.HasAppliedEffect(AppliedEffectType.CannotClock)) canClock = false;
@@ -770,7 +499,7 @@ public partial class Player : NetworkBehaviour
 		if (!isAI && ((game.gameMode == GameManager.GameMode.Online && myNetworkPlayer.chooseEncoreOrder) || (ui && ui.selectEncoreOrderToggle.isOn)))
 		{
 			List<DeckCard> restedCharacters = new List<DeckCard>();
-			DeckCard[] stageCards = GetCardsInLocation(GameLocation.Stage);
+			DeckCard[] stageCards = GetCardsInLocation(GameLocation.Stage).ToArray();
 			foreach (DeckCard c in stageCards)
 			{
 				if (c.position == CardPosition.Reverse)
@@ -805,7 +534,7 @@ public partial class Player : NetworkBehaviour
 			}
 		}
 
-		DeckCard[] stage = GetCardsInLocation(GameLocation.Stage);
+		DeckCard[] stage = GetCardsInLocation(GameLocation.Stage).ToArray();
 		foreach (DeckCard c in stage)
 		{
 			if (c.position == CardPosition.Reverse)

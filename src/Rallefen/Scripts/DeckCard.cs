@@ -493,11 +493,6 @@ public partial class DeckCard : NetworkBehaviour {
 		UpdatePreviewText();
 	}
 
-	[ClientRpc]
-	void Rpc_SetStageUIActive(bool state) {
-		stageUI.SetActive(state);
-	}
-
 	void OnEndTurn() {
 		foreach (AppliedEffect appliedEffect in appliedEffects.ToArray()) {
 			appliedEffect.appliedThisTurn = false;
@@ -507,6 +502,8 @@ public partial class DeckCard : NetworkBehaviour {
 		}
 
 		playedThisTurn = false;
+		hasBeenUsed = false;
+		hasBeenRested = false;
 	}
 
 	public void OnEndMyTurn() {
@@ -712,6 +709,46 @@ public partial class DeckCard : NetworkBehaviour {
 		return identity.IsComboWith(other.identity);
 	}
 
+	public int CountCombo(Player who) { // Number of who's cards in hand and on stage that combo with this card
+		List<DeckCard> cards = who.GetCardsInLocation(GameLocation.Hand);
+		cards.AddRange(who.GetCardsInLocation(GameLocation.Stage));
+		int count = 0;
+		foreach (DeckCard card in cards) {
+			if (card != this && IsComboWith(card)) {
+				count++;
+			}
+		}
+		return count;
+	}
+
+	public int GetComboLevel(Player who) { // Level from which this card's combo with who's cards can be used, 0 without a partner
+		int level = 0;
+		foreach (DeckCard card in who.myCards) {
+			if (card != this && IsComboWith(card)) {
+				level = Mathf.Max(level, Mathf.Max(GetLevel(), card.GetLevel()));
+			}
+		}
+		return level;
+	}
+
+	public bool WouldBeReversed(int powerChange) {
+		DeckCard facing = GetFacing();
+		return facing != null && GetPower() + powerChange <= facing.GetPower();
+	}
+
+	public bool CanAttackAnything() {
+		return !HasAppliedEffect(AppliedEffectType.CannotAttack) && !(HasAppliedEffect(AppliedEffectType.CannotFrontalAttack) && HasAppliedEffect(AppliedEffectType.CannotSideAttack) && HasAppliedEffect(AppliedEffectType.CannotDirectAttack));
+	}
+
+	public bool HasFriendsInLocation(GameLocation location) {
+		foreach (DeckCard card in owner.GetCardsInLocation(location)) {
+			if (card != this && IsComboWith(card)) {
+				return true;
+			}
+		}
+		return false;
+	}
+
 	public WeissCard GetIdentity() {
 		return identity;
 	}
@@ -890,7 +927,7 @@ public partial class DeckCard : NetworkBehaviour {
 
 	}
 
-	public List<string> GetAllNames(List<CardEffect> ignoredEffects) { // Returns a list of this card's name and any other names added by effects
+	public List<string> GetAllNames(List<CardEffect> ignoredEffects = null) { // Returns a list of this card's name and any other names added by effects
 		if (!dirtyNames) {
 			return savedNames;
 		}
@@ -926,7 +963,7 @@ public partial class DeckCard : NetworkBehaviour {
 		return tempNames;
 	}
 
-	public bool SameNameAs(DeckCard other, List<CardEffect> ignoredEffects) { // Can be used to see if two cards are the same card by name (including name gains)
+	public bool SameNameAs(DeckCard other, List<CardEffect> ignoredEffects = null) { // Can be used to see if two cards are the same card by name (including name gains)
 		if (specialFaceDown) {
 			return false;
 		}
@@ -944,7 +981,7 @@ public partial class DeckCard : NetworkBehaviour {
 		return false;
 	}
 
-	public bool HasName(string str, List<CardEffect> ignoredEffects) {
+	public bool HasName(string str, List<CardEffect> ignoredEffects = null) {
 		
 		if (specialFaceDown) {
 			return false;

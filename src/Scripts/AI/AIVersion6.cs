@@ -18,7 +18,7 @@ public partial class AIVersion6 : AI {
     private string searchTargetIf;
     private string costTargetIf;
     private bool willUseNextAuto = false;
-    private CardZone powerGainTargetZone = CardZone.Stock;
+    private CardZone powerGainTargetZone = null;
     private DeckCard plannedClimax = null;
 
     private bool keepOpenBackstage = false;
@@ -279,7 +279,7 @@ public partial class AIVersion6 : AI {
         return 0;
     }
 
-    float TestConditionFunction(ConditionFunction condition, string[] parameters, DeckCard card, string originalStatement) {
+    float TestConditionFunction(ConditionFunction condition, string[] parameters = null, DeckCard card = null, string originalStatement = "") {
         if (condition == ConditionFunction.True)
             return 1;
         if (condition == ConditionFunction.False)
@@ -429,7 +429,7 @@ public partial class AIVersion6 : AI {
             return 0;
         } else if (condition == ConditionFunction.CanReverseOpponent) {
             return (player.GetCardsInLocation(GameLocation.Facing, card).Count > 0
-                && (card.position == CardPosition.Back || (player.attackingCharacter == card))
+                && (card.position == CardPosition.Stand || (player.attackingCharacter == card))
                 && player.GetCardsInLocation(GameLocation.Facing, card)[0].GetPower() <= card.GetPower() + GetExtraPowerFromFutureEffects(card)) ? 1 : 0;
         } else if (condition == ConditionFunction.TopStockIs) {
             return (player.stock.topCard != null && TestCondition(parameters[0], player.stock.topCard)) ? 1 : 0;
@@ -462,7 +462,7 @@ public partial class AIVersion6 : AI {
         } else if (condition == ConditionFunction.CardSoul) {
             return card.GetSoul();
         } else if (condition == ConditionFunction.Standing) {
-            return card.position == CardPosition.Back ? 1 : 0;
+            return card.position == CardPosition.Stand ? 1 : 0;
         } else if (condition == ConditionFunction.Rested) {
             return card.position == CardPosition.Rest ? 1 : 0;
         } else if (condition == ConditionFunction.Reversed) {
@@ -503,7 +503,7 @@ public partial class AIVersion6 : AI {
             if (placesToMoveTo.Count < 3)
                 return 1;
             foreach (DeckCard target in placesToMoveTo) {
-                if (target.position != CardPosition.Back && player.attackingCharacter != target)
+                if (target.position != CardPosition.Stand && player.attackingCharacter != target)
                     return 1;
             }
             return 0;

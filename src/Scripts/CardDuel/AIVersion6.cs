@@ -596,7 +596,7 @@ public partial class AIVersion6 : AI
     public override List<DeckCard> ChooseCardsToRest(List<DeckCard> options, int amount)
     {
         var sorted = options.OrderByDescending(c => c.hasBeenUsed ? 1 : 0).ThenByDescending(
-            c => c.GetPosition() == CardPosition.Reverse ? 1 : 0).
+            c => c.position == CardPosition.Reverse ? 1 : 0).
             ThenByDescending(c => c.hasBeenRested ? 1 : 0).
             ThenByDescending(c => GetPriority(SectionName.RestValue, c));
 

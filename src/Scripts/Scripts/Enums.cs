@@ -94,7 +94,14 @@ public enum AIChoiceContext
 	ShouldUseAuto,
 	Flicker,
 	AddToOpponentsHand,
-	LoseSoul
+	LoseSoul,
+	GiveReversePower,
+	KeepForMemory,
+	MemoryFaceUp,
+	MoveToBackStageOrOpponent,
+	RefreshyWizard,
+	HandOrStage,
+	Standby
 }
 
 public enum AICommands

@@ -68,7 +68,7 @@ public partial class AIVersion5 : AI
 
                 if (Enum.TryParse(line, true, out tempSection)) // if this is a header
                 {
-                    if ((tempSection != FileSection.Normal) || (player.game.firstTurn)) // check if we are in the correct section
+                    if ((tempSection != FileSection.MainPhase) || (player.game.firstTurn)) // check if we are in the correct section
                     {
                         if (!(player.game.firstTurn && (tempSection == FileSection.GoingFirst)))
                         {
@@ -595,7 +595,7 @@ public partial class AIVersion5 : AI
             }
 
 
-            DeckCard[] sortedOptions = candidates.Where(a => a.CanPlayFromHand()).OrderByDescending(b => GetValueFromCard(b, CardValue.Hand, onStage)).ThenByDescending(c => GetValueFromCard(c, CardValue.CounterBlastPriority, onStage)).ThenBy(d => d.lastValue).ToArray();
+            DeckCard[] sortedOptions = candidates.Where(a => a.CanPlayFromHand()).OrderByDescending(b => GetValueFromCard(b, CardValue.Hand, onStage)).ThenByDescending(c => GetValueFromCard(c, CardValue.CounterBlastPriority, onStage)).ThenBy(d => UnityEngine.Random.value).ToArray();
 
             for (int i = 0; i < 2; i++)
             {
@@ -640,15 +640,15 @@ public partial class AIVersion5 : AI
                 List<DeckCard> characters = player.GetCardsInLocation(GameLocation.Hand);
 
                 IOrderedEnumerable<DeckCard> onStageOptions = characters.Where(a => a.IsCharacter())
-                    .OrderByDescending(b => base.GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage))
-                    .ThenBy(c => c.lastValue);
+                    .OrderByDescending(b => GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage))
+                    .ThenBy(c => UnityEngine.Random.value);
 
                 if (onStageOptions.Count() > 0)
                 {
                     DeckCard targetCard = onStageOptions.First();
                     IOrderedEnumerable<CardZone> zoneOptions =
-                        stageZones.OrderByDescending(d => base.GetValueFromCard(targetCard, CardValue.StagePriorityHand, onStage))
-                        .ThenBy(e => e.lastValue);
+                        stageZones.OrderByDescending(d => GetValueFromCard(targetCard, CardValue.StagePriorityHand, onStage))
+                        .ThenBy(e => UnityEngine.Random.value);
 
                     yield return StartCoroutine(player.PayStock(targetCard.GetCost()));
                     yield return StartCoroutine(player.PlaceCardOnStage(targetCard, zoneOptions.First()));
@@ -661,14 +661,14 @@ public partial class AIVersion5 : AI
                     List<DeckCard> backstageCharacters = player.GetCardsInLocation(GameLocation.BackStage);
 
                     IOrderedEnumerable<DeckCard> versatileOptions = backstageCharacters.Where(a => a.IsCharacter())
-                        .OrderBy(b => base.GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage));
+                        .OrderBy(b => GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage));
 
                     if (versatileOptions.Count() > 0)
                     {
                         DeckCard targetCard = versatileOptions.First();
                         IOrderedEnumerable<CardZone> zoneOptions = stageZones.OrderByDescending
-                            (d => base.GetValueFromCard(targetCard, CardValue.StagePriorityBackstage, onStage))
-                            .ThenBy(e => e.lastValue);
+                            (d => GetValueFromCard(targetCard, CardValue.StagePriorityBackstage, onStage))
+                            .ThenBy(e => UnityEngine.Random.value);
 
                         yield return StartCoroutine(CardZone.SwapContents(targetCard.location, zoneOptions.First()));
 
@@ -723,7 +723,7 @@ public partial class AIVersion5 : AI
             }
 
 
-            List<DefendingCardZoneData> zones = defenders.OrderByDescending(d => getSoulTrigger(d)).ThenBy(e => e.lastValue).ToList();
+            List<DefendingCardZoneData> zones = defenders.OrderByDescending(d => GetZoneReversePriority(d)).ThenBy(e => UnityEngine.Random.value).ToList();
 
             foreach (DefendingCardZoneData data in zones.ToArray())
             {
@@ -799,7 +799,7 @@ public partial class AIVersion5 : AI
                         IOrderedEnumerable<DeckCard> challenge = possibleAttackers.Where(
                             a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] > (data.power + netOppBackup)
                             && predictedLevelInSlot[possibleAttackers.IndexOf(a)] == ((cost0Bomb == false) ? data.level + 1 : 0))
-                            .OrderByDescending(b => base.GetValueFromCard(b, CardValue.LevelUpPriority, onStage))
+                            .OrderByDescending(b => GetValueFromCard(b, CardValue.LevelUpPriority, onStage))
                             .ThenByDescending(c => predictedPowerInSlot[possibleAttackers.IndexOf(c)]);
 
                         if (challenge.Count() > 0)
@@ -815,7 +815,7 @@ public partial class AIVersion5 : AI
                                 && ((maxPowerIncreaseInSlot[possibleAttackers.IndexOf(a)] == 0)
                                 || predictedLevelInSlot[possibleAttackers.IndexOf(a)] != ((cost0Bomb == false) ? data.level + 1 : 0))
                                 && ((a.IsCharacter() == false) || a.GetIdentity().level == a.GetLevel()))
-                                .OrderByDescending(b => base.GetValueFromCard(b, CardValue.DeckSearchPriority, onStage))
+                                .OrderByDescending(b => GetValueFromCard(b, CardValue.DeckSearchPriority, onStage))
                                 .ThenByDescending(c => predictedPowerInSlot[possibleAttackers.IndexOf(c)]);
 
                             if (untap.Count() > 0)
@@ -836,11 +836,11 @@ public partial class AIVersion5 : AI
                         {
                             IOrderedEnumerable<DeckCard> buffable = possibleAttackers.Where(
                                 a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] + maxPowerIncreaseInSlot[possibleAttackers.IndexOf(a)] > (data.power + netOppBackup))
-                                .OrderByDescending(b => base.GetValueFromCard(b, CardValue.AttackPriority, onStage))
+                                .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage))
                                 .ThenByDescending(c => (predictedLevelInSlot[possibleAttackers.IndexOf(c)] == ((cost0Bomb == false) ? data.level + 1 : 0)) ? 1 : 0)
                                 .ThenByDescending(d => maxPowerIncreaseInSlot[possibleAttackers.IndexOf(d)])
                                 .ThenByDescending(e => predictedPowerInSlot[possibleAttackers.IndexOf(e)])
-                                .ThenByDescending(f => base.GetValueFromCard(f, CardValue.Hand, onStage));
+                                .ThenByDescending(f => GetValueFromCard(f, CardValue.Hand, onStage));
 
                             if (buffable.Count() > 0)
                             {
@@ -877,7 +877,7 @@ public partial class AIVersion5 : AI
                             IOrderedEnumerable<DeckCard> beatsWithoutBackup = possibleAttackers.Where(
                                 a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] > data.power)
                                 .OrderByDescending(b => predictedPowerInSlot[possibleAttackers.IndexOf(b)])
-                                .ThenByDescending(c => base.GetValueFromCard(c, CardValue.AttackPriority, onStage));
+                                .ThenByDescending(c => GetValueFromCard(c, CardValue.AttackPriority, onStage));
 
                             if (beatsWithoutBackup.Count() > 0)
                             {
@@ -888,8 +888,8 @@ public partial class AIVersion5 : AI
 
                         if (cardToAttackWith == null)
                         {
-                            IOrderedEnumerable<DeckCard> twiceLevel = possibleAttackers.Where(a => base.GetValueFromCard(a, CardValue.ComboPriority, onStage) > 0)
-                                .OrderByDescending(b => base.GetValueFromCard(b, CardValue.AttackPriority, onStage));
+                            IOrderedEnumerable<DeckCard> twiceLevel = possibleAttackers.Where(a => GetValueFromCard(a, CardValue.ComboPriority, onStage) > 0)
+                                .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage));
 
                             if (twiceLevel.Count() > 0)
                             {
@@ -902,8 +902,8 @@ public partial class AIVersion5 : AI
                     {
                         IOrderedEnumerable<DeckCard> directAttackers = possibleAttackers.Where(
                             a => a.IsCharacter())
-                            .OrderByDescending(b => base.GetValueFromCard(b, CardValue.AttackPriority, onStage))
-                            .ThenByDescending(c => base.GetValueFromCard(c, CardValue.Hand, onStage));
+                            .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage))
+                            .ThenByDescending(c => GetValueFromCard(c, CardValue.Hand, onStage));
 
                         if (directAttackers.Count() > 0)
                         {
@@ -1090,7 +1090,7 @@ public partial class AIVersion5 : AI
 
                         IOrderedEnumerable<DeckCard> sortedOptions8 = options8
                             .OrderByDescending(y => y.onStage ? 1 : 0)
-                            .ThenByDescending(z => base.GetValueFromCard(z, CardValue.Backstage, onStage));
+                            .ThenByDescending(z => GetValueFromCard(z, CardValue.Backstage, onStage));
 
                         if (sortedOptions8.Count() > 0)
                         {
@@ -1104,7 +1104,7 @@ public partial class AIVersion5 : AI
                         List<DeckCard> options9 = possibleAttackers;
 
                         IOrderedEnumerable<DeckCard> sortedOptions9 = options9
-                            .OrderByDescending(y => base.GetValueFromCard(y, CardValue.Stock, onStage))
+                            .OrderByDescending(y => GetValueFromCard(y, CardValue.Stock, onStage))
                             .ThenByDescending(z => z.onStage ? 1 : 0);
 
                         if (sortedOptions9.Count() > 0)

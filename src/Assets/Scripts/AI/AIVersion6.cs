@@ -140,7 +140,7 @@ public partial class AIVersion6 : AI
 			{
 				if (backstageAvailable)
 				{
-					var suited = backstages.Cast<CardZone>().Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.GetPosition().x);
+					var suited = backstages.Cast<CardZone>().Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.transform.position.x);
 					if (suited.Count() > 0)
 					{
 						return suited.First();
@@ -150,7 +150,7 @@ public partial class AIVersion6 : AI
 				{
 					var overplay = backstages.Cast<CardZone>().Where(zone => !CheckForCardLabel(zone.topCard, CardLabel.BackstageCategory) && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, card))
 					                         .OrderBy(zone => GetPriority(SectionName.BackstageValue, zone.topCard))
-					                         .ThenBy(zone => zone.GetPosition().x);
+					                         .ThenBy(zone => zone.transform.position.x);
 					if (overplay.Count() > 0)
 					{
 						AILog("Overplaying [" + overplay.First().topCard.name + "] on backstage. (check 1)");
@@ -171,7 +171,7 @@ public partial class AIVersion6 : AI
 					                           .OrderByDescending(zone => zone.size == 0 ? 1 : 0)
 					                           .ThenBy(zone => zone.size > 0 ? GetPriority(SectionName.DefenderValue, zone.topCard) : 0)
 					                           .ThenByDescending(zone => GetPowerFacingZone(zone))
-					                           .ThenBy(zone => zone.GetPosition().x);
+					                           .ThenBy(zone => zone.transform.position.x);
 					if (replaceChoices.Count() > 0)
 					{
 						return replaceChoices.First();
@@ -214,7 +214,7 @@ public partial class AIVersion6 : AI
 				                                     (zone.size == 0 || zone.topCard.position == CardPosition.Reverse))
 				                      .Where(zone => GetPowerFacingZone(zone) < strongestOpponentPower)
 				                      .OrderByDescending(zone => GetPowerFacingZone(zone))
-				                      .ThenBy(zone => zone.GetPosition().x)
+				                      .ThenBy(zone => zone.transform.position.x)
 				                      .ToList();
 				if (overPlayChoices.Count > 0)
 				{
@@ -224,7 +224,7 @@ public partial class AIVersion6 : AI
 
 			if (backstageAvailable)
 			{
-				var suited = backstages.Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.GetPosition().x);
+				var suited = backstages.Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.transform.position.x);
 				if (suited.Count() > 0)
 				{
 					return suited.First();
@@ -235,7 +235,7 @@ public partial class AIVersion6 : AI
 			{
 				var overplay = backstages.Where(zone => zone.size == 1 && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, zone.topCard))
 				                         .OrderBy(zone => (float)GetPriority(SectionName.BackstageValue, zone.topCard))
-				                         .ThenBy(zone => zone.GetPosition().x);
+				                         .ThenBy(zone => zone.transform.position.x);
 				if (overplay.Count() > 0)
 				{
 					AILog("Overplaying [" + overplay.First().topCard.name + "] on backstage (check 2).");
@@ -246,8 +246,8 @@ public partial class AIVersion6 : AI
 			AILog("AI Overplaying with place on stage from waiting room fallback");
 			var overPlay = choices.OrderByDescending(zone => zone.size)
 			                      .ThenByDescending(zone => GetPowerFacingZone(zone))
-			                      .ThenBy(zone => zone.position.z)
-			                      .ThenBy(zone => zone.GetPosition().x);
+			                      .ThenBy(zone => zone.transform.position.z)
+			                      .ThenBy(zone => zone.transform.position.x);
 			if (overPlay.Count() > 0)
 			{
 				return overPlay.First();
@@ -257,10 +257,10 @@ public partial class AIVersion6 : AI
 		{
 			var stagesOrderedByZoneValue = stages
 			                               .Where(zone => choices.Contains(zone))
-			                               .Where(zone => zone.size == 0 && zone.position.z == 1)
+			                               .Where(zone => zone.size == 0 && zone.transform.position.z == 1)
 			                               .OrderByDescending(zone => zone != player.leftCenterStage ? GetPowerFacingZone(zone) : 6000)
-			                               .ThenByDescending(zone => zone.topCard != null ? zone.topCard.PredictPowerOnStage(zone.position) + zone.topCard.GetSoul() : 0)
-			                               .ThenBy(zone => zone.GetPosition().x);
+			                               .ThenByDescending(zone => zone.topCard != null ? PredictPowerOnStage(zone.topCard, zone) + zone.topCard.GetSoul() : 0)
+			                               .ThenBy(zone => zone.transform.position.x);
 			if (stagesOrderedByZoneValue.Count() > 0)
 			{
 				return stagesOrderedByZoneValue.First();
@@ -271,7 +271,7 @@ public partial class AIVersion6 : AI
 			                                           (zone.size == 0 || zone.topCard != player.attackingCharacter))
 			                            .OrderBy(zone => zone.size > 0 ? GetPriority(SectionName.AttackerValue, zone.topCard) : 0)
 			                            .ThenByDescending(zone => zone != player.leftCenterStage ? GetPowerFacingZone(zone) : 6000)
-			                            .ThenBy(zone => zone.GetPosition().x);
+			                            .ThenBy(zone => zone.transform.position.x);
 			if (orderedByInverseValue.Count() > 0)
 			{
 				return orderedByInverseValue.First();
@@ -326,7 +326,7 @@ public partial class AIVersion6 : AI
 
 	public override IEnumerator AIMainPhase()
 	{
-		yield return StartCoroutine(AIPlaceFromMulligan());
+		yield return StartCoroutine(MainPhase());
 		yield return StartCoroutine(AutoBackstage());
 		yield return StartCoroutine(AfterPlacingSecondAttacker());
 	}

@@ -91,7 +91,7 @@ public class DeckSelector : MonoBehaviour
         seriesDropdown.AddOptions(new List<string>(new string[] {"Any Series" } ));
         seriesDropdown.AddOptions(CardLibrary.GetAllSeries());
 
-    DeckSavingAndLoading.BuildDefaultDecks(forceRebuild: false);
+    DeckSavingAndLoading.BuildDefaultDecks(overrideChanges: false, overrideAI: false);
         LoadDeckList();
         gameObject.SetActive(true);
         SortByDate();

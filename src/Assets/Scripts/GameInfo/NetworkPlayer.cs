@@ -211,7 +211,7 @@ public class NetworkPlayer : NetworkBehaviour
     }
 
     [Command]
-    public void Cmd_CardClicked(DeckCard card, bool fromButton)
+    public void Cmd_CardClicked(DeckCard card, bool fromButton = false)
     {
         if (!myPlayer.searchOpen || fromButton)
         {
@@ -233,7 +233,7 @@ public class NetworkPlayer : NetworkBehaviour
     }
 
     [TargetRpc]
-    public void Target_SetPhaseButton(bool visible, string text)
+    public void Target_SetPhaseButton(bool visible, string text = "")
     {
         ui.PhaseButtonVisible(visible);
         ui.SetPhaseButtonText(text);
@@ -401,7 +401,7 @@ public class NetworkPlayer : NetworkBehaviour
     }
 
     [TargetRpc]
-    public void Target_OpenDeckViewer(List<DeckCard> options, DeckViewMode mode, string message, int min, int max, CardZone zone, bool revealFromBottom)
+    public void Target_OpenDeckViewer(List<DeckCard> options, DeckViewMode mode, string message, int min, int max, CardZone zone = null, bool revealFromBottom = false)
     {
         foreach (DeckCard card in myPlayer.myCards)
         {

@@ -387,7 +387,7 @@ public partial class DeckCard : NetworkBehaviour
             {
                 try
                 {
-                    if (command == ContEffectLine.Assist)
+                    if (command == ContEffectLine.GainPower)
                     {
 
                         gainedEffects.Add(new AppliedEffect(AppliedEffectType.ChangePower, int.Parse(words[1]), false, false));

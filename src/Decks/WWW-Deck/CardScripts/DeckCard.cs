@@ -2628,7 +2628,7 @@ public partial class DeckCard : NetworkBehaviour
                                                 var scheduled = Networkowner.ScheduleEffect(queuedEffect,target, new List<DeckCard>() { target });                                      
                                                 if (effectLineCommand == AutoActEffectLine.ScheduleEffectUntilEndOfTurnForTargets || effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffectForTargets)
                                                 {
-                                                    scheduled.cancelTiming = lastingIsSet ? AutoEffectLabel.MandatoryOpponentsTurn : AutoEffectLabel.Mandatory;
+                                                    scheduled.cancelTiming = lastingIsSet ? AutoEffectLabel.EndOfOpponentsTurn : AutoEffectLabel.EndOfTurn;
                                                     lastingIsSet = false;
                                                 }
                                                 if (effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffectForTargets)
@@ -2642,7 +2642,7 @@ public partial class DeckCard : NetworkBehaviour
                                             var scheduled = Networkowner.ScheduleEffect(queuedEffect,this, new List<DeckCard>());
                                             if (effectLineCommand == AutoActEffectLine.ScheduleEffectUntilEndOfTurn || effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffect)
                                             {
-                                                scheduled.cancelTiming = lastingIsSet ? AutoEffectLabel.MandatoryOpponentsTurn : AutoEffectLabel.Mandatory;
+                                                scheduled.cancelTiming = lastingIsSet ? AutoEffectLabel.EndOfOpponentsTurn : AutoEffectLabel.EndOfTurn;
                                                 lastingIsSet = false;
                                             }
                                             if (effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffect)
@@ -2898,7 +2898,7 @@ public partial class DeckCard : NetworkBehaviour
                                 else if (Networkowner.opponent.ui != null)
                                 {
                                     Networkowner.opponent.ui.OpenDeckViewer(Networkowner.hand.GetContents(), DeckViewMode.View, "Your opponent reveals their hand.", 0, 0);
-                                    yield return new WaitUntil(() => !Networkowner.opponent.ui.deckViewerPanel.activeSelf);
+                                    yield return new WaitUntil(() => !Networkowner.opponent.ui.deckViewerOpen);
                                 }
                             }
                             if (effectLineCommand == AutoActEffectLine.RevealOpponentHand)
@@ -2921,7 +2921,7 @@ public partial class DeckCard : NetworkBehaviour
                                 else if (Networkowner.ui != null)
                                 {
                                     Networkowner.ui.OpenDeckViewer(Networkowner.opponent.hand.GetContents(), DeckViewMode.View, "Your opponent reveals their hand.", 0, 0);
-                                    yield return new WaitUntil(() => !Networkowner.ui.deckViewerPanel.activeSelf);
+                                    yield return new WaitUntil(() => !Networkowner.ui.deckViewerOpen);
                                 }
                             }
                             if (effectLineCommand == AutoActEffectLine.StockSwap)
@@ -3688,7 +3688,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.TriggerCustomEvent)
                             {
-                                Networkowner.CheckTimingForAll(AutoEffectLabel.CustomEventTrigger, this, new string[] { condition }, 0, effect);
+                                Networkowner.CheckTimingForAll(AutoEffectLabel.OnCustomEvent, this, new string[] { condition }, 0, effect);
                             }
                             if (effectLineCommand == AutoActEffectLine.PushTargets)
                             {

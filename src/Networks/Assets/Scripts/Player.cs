@@ -450,7 +450,7 @@ public partial class Player : NetworkBehaviour
         Debug.Log("multiple choice answer " + choice);
     }
 
-    public IEnumerator AskYesNoQuestion(string question, DeckCard card, AIChoiceSettings aiSettings, List<DeckCard> targets, CardEffect effect, bool obviousYes = false)
+    public IEnumerator AskYesNoQuestion(string question, DeckCard card = null, AIChoiceSettings aiSettings = null, List<DeckCard> targets = null, CardEffect effect = null, bool obviousYes = false)
     {
         if (!busy)
         {
@@ -495,7 +495,7 @@ public partial class Player : NetworkBehaviour
         }
     }
 
-    public IEnumerator AskMultipleChoiceQuestion(string question, string[] choices, DeckCard card, AIChoiceSettings choiceSettings, List<DeckCard> targets, CardEffect effect)
+    public IEnumerator AskMultipleChoiceQuestion(string question, string[] choices, DeckCard card, AIChoiceSettings choiceSettings, List<DeckCard> targets = null, CardEffect effect = null)
     {
         if (isAI)
         {
@@ -838,7 +838,7 @@ public partial class Player : NetworkBehaviour
         }
     }
 
-    public List<CardZone> GetStageSlots(bool emptyOnly, bool allowCenterStage, bool allowBackstage, bool allowImmovable, DeckCard effectOwner = null)
+    public List<CardZone> GetStageSlots(bool emptyOnly, bool allowCenterStage, bool allowBackstage, bool allowImmovable = true, DeckCard effectOwner = null)
     {
         List<CardZone> results = new List<CardZone>();
 

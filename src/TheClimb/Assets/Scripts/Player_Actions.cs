@@ -20,7 +20,7 @@ public partial class Player : NetworkBehaviour {
 
         List<DeckCard> usedCostCards = new List<DeckCard>();
         if(cost.and != null) {
-            string[] names = cost.and.GetResonates();
+            List<string> names = cost.and.GetResonates();
             foreach(string n in names) {
                 DeckCard checkCard = null;
                 foreach(DeckCard c in hand.GetContents()) {
@@ -406,7 +406,7 @@ public partial class Player : NetworkBehaviour {
             optional = true;
         }
         if(isAI) {
-            ai.ChooseEffectTargets(validChoices, new AIChoiceSettings(AIChoiceContext.AddToHand), optional);
+            ai.ChooseEffectTargets(validChoices, new AIChoiceSettings(AIChoiceContext.AddToHand, 0, 0, CardEffectCategory.None, ""), optional, 1, null);
         } else {
             ClearSelectedCards();
                 if(game.gameMode == GameManager.GameMode.Online) {
@@ -498,7 +498,7 @@ public partial class Player : NetworkBehaviour {
                         });
                         foreach(CardAction action in cardActions) {
                             #region CharacterPlay
-                            if(action.actionType == CardActionType.PlayCharacter && card.Networkowner == this) {
+                            if(action.actionType == CardActionType.PlayFromHand && card.Networkowner == this) {
                                 actionStrings.Add("Play Character");
                                 tooltips.Add("");
                                 actions.Add(delegate {
@@ -688,9 +688,9 @@ public partial class Player : NetworkBehaviour {
                                     }
                                     searchOpen = true;
                                     if(game.gameMode == GameManager.GameMode.Online) {
-                                    myNetworkPlayer.Target_OpenDeckViewer(card.location.GetContents(), DeckViewMode.View, name);
+                                    myNetworkPlayer.Target_OpenDeckViewer(card.location.GetContents(), DeckViewMode.View, name, 0, 0);
                                 } else {
-                                        ui.OpenDeckViewer(card.location.GetContents(), DeckViewMode.View, name);
+                                        ui.OpenDeckViewer(card.location.GetContents(), DeckViewMode.View, name, 0, 0);
                                     }
                                     searchOpen = true;
                                     if(!wasSearch) {

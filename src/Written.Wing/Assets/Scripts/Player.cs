@@ -5,7 +5,7 @@ using Mirror;
 
 public partial class Player : NetworkBehaviour
 {
-    public IEnumerator PlaceOnStage(DeckCard card, CardZone slot, bool currentOccupantBecomesMarkers = false, DeckCard placingEffectCard = null, CardEffect placingEffect = null, bool rested = false)
+    public IEnumerator PlaceCardOnStage(DeckCard card, CardZone slot, bool rested = false, DeckCard placingEffectCard = null, CardEffect placingEffect = null, bool currentOccupantBecomesMarkers = false)
     {
         card.Networkposition = CardPosition.Stand;
         if ((card.Networkowner != slot.owner) && (slot.owner != null) && (card.Networkowner != null))
@@ -160,7 +160,7 @@ public partial class Player : NetworkBehaviour
     }
 
 
-    public IEnumerator SendCharacterFromStageToElsewhere(DeckCard card, CardZone destination, bool overplay = false, bool onTop = true)
+    public IEnumerator SendCharacterFromStageToElsewhere(DeckCard card, CardZone destination, bool onTop = true, bool overplay = false)
     {
         if (destination == waitingRoom)
         {
@@ -221,7 +221,7 @@ public partial class Player : NetworkBehaviour
         }
     }
 
-    public IEnumerator UseHandActionAbility(CardEffect effect, DeckCard card)
+    public IEnumerator UseHandAction(DeckCard card, CardEffect effect)
     {
         busy = true;
 
@@ -232,7 +232,7 @@ public partial class Player : NetworkBehaviour
 
         if (effect.text.Split(new char[] { '"' })[0].ToLower().Contains("resonate"))
         {
-            CheckTimingForAll(AutoEffectLabel.OnUseResonate, card, effect: effect);
+            CheckTimingForAll(AutoEffectLabel.OnUseResonate, card, triggeringEffect: effect);
         }
 
         yield return StartCoroutine(card.DoEffect(effect));
@@ -249,7 +249,7 @@ public partial class Player : NetworkBehaviour
     }
 
 
-    public IEnumerator PlayFromHand(DeckCard card)
+    public IEnumerator PlayEvent(DeckCard card)
     {
         busy = true;
         cardNamesPlayedThisTurn.Add(card.name);

@@ -127,7 +127,7 @@ public class DeckViewer : MonoBehaviour
                 cardButtons.Add(button);
             }
         }
-		if(mode == DeckViewMode.Inspect)
+		if(mode == DeckViewMode.View)
 		{
 			doneButtonText.SetText("Close");
 			doneButton.gameObject.SetActive(true);

@@ -65,12 +65,15 @@ public partial class AIVersion5 : AI
     {
         Normal,
         Fever,
-        FillStage
+        FillStage,
+        OneCombo,
+        OneComboSaveTwo
     }
 
     private enum StrategyFunction
     {
-        ClockColors
+        ClockColors,
+        GetINeededColors
     }
 
     private enum PowerSourcesFunction
@@ -166,7 +169,20 @@ public partial class AIVersion5 : AI
         ClimaxPower,
         ClimaxTargetCount,
         PlayCx,
-        BackupPriority
+        BackupPriority,
+        Attacker,
+        AutoAttack,
+        ComboPriority,
+        CounterBlastPriority,
+        DeckSearchPriority,
+        ElderCard,
+        HandNumber,
+        Level,
+        LevelUpPriority,
+        PlayOnFirstTurn,
+        StagePriorityBackstage,
+        StagePriorityHand,
+        Stock
     }
 
     private enum EffectValue
@@ -235,7 +251,8 @@ public partial class AIVersion5 : AI
         GreatPerformance,
         CanLeaveWhenClimaxPlayed,
         CanReturnToHandWhenAttacked,
-        CannotBeReversedByCost0
+        CannotBeReversedByCost0,
+        KeyCharacter
     }
 
     private enum ReadableValue
@@ -272,36 +289,6 @@ public partial class AIVersion5 : AI
         ClimaxInDeck,
         HighestOpponentPower,
         LowestOpponentPower
-    }
-
-    private partial class ay : IEnumerator<object>, IEnumerator, IDisposable
-    {
-        private void zi()
-        {
-            yb = -1;
-            yy.Dispose();
-        }
-
-        object IEnumerator<object>.Current
-        {
-            get
-            {
-                return yc;
-            }
-        }
-
-        void IEnumerator.Reset()
-        {
-            throw new NotSupportedException();
-        }
-
-        object IEnumerator.Current
-        {
-            get
-            {
-                return yc;
-            }
-        }
     }
 
     private class be

@@ -77,8 +77,8 @@ public partial class AIVersion6 : AI
 
             //now check if any climax offer a combo
             IOrderedEnumerable<DeckCard> comboCards = availableClimax.Where(card => card.IsClimax())
-                .Where(card => relevantCombos.Contains(card.GetIdentity().faceTitle))
-                .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().faceTitle));
+                .Where(card => relevantCombos.Contains(card.GetIdentity().name))
+                .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().name));
             if (comboCards.Count() > 0)
             {
                 plannedClimax = comboCards.First();
@@ -121,7 +121,7 @@ public partial class AIVersion6 : AI
                 {
                     IOrderedEnumerable<DeckCard> climaxOptions = availableClimax
                     .Where(card => card.IsClimax())
-                    .Where(card => card.GetIdentity().dressup != 0) //dressup
+                    .Where(card => card.GetIdentity().trigger == TriggerIcon.Standby) //dressup
                     .Where(card => duplicatesInHand.Contains(card)) //discard a duplicate climax in hand
                     .OrderByDescending(card => card.GetIdentity().cost) //choose the one with the highest cost.
                     .ThenByDescending(card => CardColor.Red == card.GetColor(null) ? 1 : 0) //choose a climax
@@ -144,10 +144,10 @@ public partial class AIVersion6 : AI
                         {
                             IOrderedEnumerable<DeckCard> climaxOptions = availableClimax
                             .Where(card => card.IsClimax())
-                            .Where(card => card.GetIdentity().dressup == 0) //dressup
-                            .Where(card => IsColor(card, CardColor.Yellow))
+                            .Where(card => card.GetIdentity().trigger != TriggerIcon.Standby) //dressup
+                            .Where(card => card.IsColor(CardColor.Yellow))
                             .Where(card => duplicatesInHand.Contains(card)) //discard a duplicate climax in hand
-                            .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().faceTitle)) //gotta get those combos
+                            .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().name)) //gotta get those combos
                             .ThenByDescending(card => card.GetIdentity().cost) //choose the one with the highest cost.
                             .ThenBy(card => GetPriority(SectionName.ClimaxValue, card));
                             if (climaxOptions.Count() > 0)
@@ -168,11 +168,11 @@ public partial class AIVersion6 : AI
                     {
                         IOrderedEnumerable<DeckCard> climaxOptions = availableClimax
                         .Where(card => card.IsClimax())
-                        .Where(card => card.GetIdentity().dressup == 0) //dressup
-                        .Where(card => IsColor(card, CardColor.Red))
-                        .Where(card => IsColor(player, card) || card.GetIdentity().cost == 0)
+                        .Where(card => card.GetIdentity().trigger != TriggerIcon.Standby) //dressup
+                        .Where(card => card.IsColor(CardColor.Red))
+                        .Where(card => player.HasColor(card.GetColor()) || card.GetIdentity().cost == 0)
                         .Where(card => duplicatesInHand.Contains(card)) //discard a duplicate climax in hand
-                        .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().faceTitle)) //gotta get those combos
+                        .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().name)) //gotta get those combos
                         .ThenByDescending(card => card.GetIdentity().cost) //choose the one with the highest cost.
                         .ThenBy(card => GetPriority(SectionName.ClimaxValue, card));
                         if (climaxOptions.Count() > 0)
@@ -211,7 +211,7 @@ public partial class AIVersion6 : AI
             List<DeckCard> attackableCards = new List<DeckCard>();
             foreach (var item in player.GetCardsInLocation(GameLocation.CenterStage))
             {
-                if (item.position == CardPosition.FRONT)
+                if (item.position == CardPosition.Stand)
                 {
                     List<CardAction> possibleActions = item.GetActionList(false, player);
                     foreach (var action in possibleActions)
@@ -378,7 +378,7 @@ public partial class AIVersion6 : AI
                 {
                     if (bstage.GetLevel() > player.opponent.level && bstage.HasAppliedEffect(AppliedEffectType.CannotBeChosen) == false)
                     {
-                        if (bstage.position == CardPosition.FRONT || player.opponent.attackingCharacter == bstage)
+                        if (bstage.position == CardPosition.Stand || player.opponent.attackingCharacter == bstage)
                         {
                             doEarlyBackup = true;
                         }
@@ -431,9 +431,9 @@ public partial class AIVersion6 : AI
     public override GameManager.QueuedAction ChooseEffectToResolveFirst(List<GameManager.QueuedAction> actions)
     {
         return actions
-            .OrderByDescending(act => (act.source.IsCharacter() && CheckForCardLabel(act.source, CardLabel.CastOff, act.parentTriggerString)) ? 1 : 0) //cast-off goes first since the tracker coin usually runs out
-            .ThenByDescending(act => act.source.IsClimax() ? 1 : 0) //climaxes before cards, since there's a higher chance I want to cast-off that card
-            .ThenByDescending(act => (act.source.IsEvent() && CheckForCardLabel(act.source, CardLabel.DelayActivation)) ? 1 : 0) //events like hebe posing
+            .OrderByDescending(act => (act.card.IsCharacter() && CheckForCardLabel(act.card, CardLabel.CastOff, GetAutoNumberFromEffectText(act.card, act.autoEffect.text), out _)) ? 1 : 0) //cast-off goes first since the tracker coin usually runs out
+            .ThenByDescending(act => act.card.IsClimax() ? 1 : 0) //climaxes before cards, since there's a higher chance I want to cast-off that card
+            .ThenByDescending(act => (act.card.IsEvent() && CheckForCardLabel(act.card, CardLabel.DelayActivation)) ? 1 : 0) //events like hebe posing
             .FirstOrDefault();
     }
     int GetAutoNumberFromEffectText(DeckCard card, string effectText)
@@ -504,7 +504,7 @@ public partial class AIVersion6 : AI
                 if (attackTarget == null || attackTarget.HasAppliedEffect(AppliedEffectType.GreatPerformance) == false) //great performance means the cast off must set where it is.
                 {
                     onlyCastOff = true;
-                    if (castOffAttacker.position == CardPosition.FRONT && (plannedAttacks.Count() == 0 || CheckForCardLabel(castOffAttacker, CardLabel.DontAttackWithOnlyCopy) == false || TestCondition("Have(1,[" + castOffAttacker.name + "])", castOffAttacker)))
+                    if (castOffAttacker.position == CardPosition.Stand && (plannedAttacks.Count() == 0 || CheckForCardLabel(castOffAttacker, CardLabel.DontAttackWithOnlyCopy) == false || TestCondition("Have(1,[" + castOffAttacker.name + "])", castOffAttacker)))
                     {
                         possibleAttackers.Add(castOffAttacker);
                     }
@@ -517,7 +517,7 @@ public partial class AIVersion6 : AI
         {
             foreach (DeckCard card in player.GetCardsInLocation(GameLocation.Stage))
             {
-                if (card.position == CardPosition.FRONT)
+                if (card.position == CardPosition.Stand)
                 {
                     if (card.CanMove() || ((attackTarget == null || attackTarget.HasAppliedEffect(AppliedEffectType.GreatPerformance)) && (player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) == true)))
                     {
@@ -615,7 +615,7 @@ public partial class AIVersion6 : AI
             }
         }
     }
-    IEnumerator PositionCardAsAttacker(DeckCard bestAttacker, CardZone targetZone, DeckCard attackTarget, GameActionPlan planToObtain)
+    IEnumerator PositionCardAsAttacker(DeckCard bestAttacker, CardZone targetZone, DeckCard attackTarget, GameActionPlan planToObtain = null)
     {
         //Figure out if the card is already there
         if (bestAttacker.onStage)
@@ -738,6 +738,10 @@ public partial class AIVersion6 : AI
             .ThenBy(card => CardIsBombAgainst(card, placedCard) ? 1 : 0)
             .ThenByDescending(card => GetLevelDescrepancy(card, placedCard))
             .First();
+    }
+    int GetLevelDescrepancy(DeckCard card, DeckCard placedCard)
+    {
+        return placedCard.GetLevel() - card.GetLevel();
     }
     CardZone GetEmptyStagePosition()
     {

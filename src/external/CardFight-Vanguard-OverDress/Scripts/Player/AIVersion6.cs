@@ -488,7 +488,7 @@ public partial class AIVersion6 : AI
         bool hasStandingAttacker = false;
         foreach (var centerCard in player.GetCardsInLocation(GameLocation.CenterStage, null))
         {
-            if (centerCard.position == FieldPosition.Stand)
+            if (centerCard.position == CardPosition.Stand)
             {
                 hasStandingAttacker = true;
             }
@@ -546,7 +546,7 @@ public partial class AIVersion6 : AI
 
         foreach (var backstageCard in player.GetCardsInLocation(GameLocation.BackStage, null))
         {
-            if (backstageCard.position == FieldPosition.Stand && CheckForCardLabel(backstageCard, CardLabel.ActRestSelfToGivePower, out string actLabel))
+            if (backstageCard.position == CardPosition.Stand && CheckForCardLabel(backstageCard, CardLabel.ActRestSelfToGivePower, out string actLabel))
             {
                 string[] actArguments = SplitAtCommasNotInsideParenthesis(actLabel);
                 foreach (var action in backstageCard.GetActionList(false, player))

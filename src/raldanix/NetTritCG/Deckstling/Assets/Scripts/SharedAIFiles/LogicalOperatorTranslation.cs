@@ -82,7 +82,7 @@ public partial class AIVersion5 : AI
 					return 1f;
 				}
 			}
-			else if (functionName == IfFunction.CanPlayMoreThanCharactersInZone && System.Enum.TryParse(parameters[0], out GameLocation insertedGameLocation) && int.TryParse(parameters[1], out int insertedAmount))
+			else if (functionName == IfFunction.LocationContains && System.Enum.TryParse(parameters[0], out GameLocation insertedGameLocation) && int.TryParse(parameters[1], out int insertedAmount))
 			{
 				foreach (DeckCard deckCard in player.GetCardsInLocation(insertedGameLocation, card))
 				{
@@ -284,7 +284,7 @@ public partial class AIVersion5 : AI
 			{
 				foreach (DeckCard deckCard in player.GetCardsInLocation(GameLocation.CenterStage))
 				{
-					if (deckCard != card && deckCard.position == PositionState.FrontStand)
+					if (deckCard != card && deckCard.position == CardPosition.Stand)
 					{
 						return 1f;
 					}
@@ -302,7 +302,7 @@ public partial class AIVersion5 : AI
 				}
 				foreach (DeckCard deckCard in player.GetCardsInLocation(GameLocation.Stage))
 				{
-					if (TestIfStatement(paramString, deckCard) && deckCard.position == PositionState.FrontStand)
+					if (TestIfStatement(paramString, deckCard) && deckCard.position == CardPosition.Stand)
 					{
 						amount--;
 					}
@@ -459,6 +459,7 @@ public partial class AIVersion5 : AI
 		if (data.character)
 		{
 			data.power = data.character.GetPower(null);
+			data.level = data.character.GetLevel(null);
 			if (data.character.HasTag(AICardTags.EarlyPlayBomb))
 			{
 				data.zoneTags.Add(new ZoneTagAndInt(ZoneTag.EarlyPlayBomb, 0));
@@ -606,7 +607,7 @@ public partial class AIVersion5 : AI
 		List<DeckCard> lookAt = new List<DeckCard>();
 		foreach (DeckCard deckCard in player.GetCardsInLocation(GameLocation.Stage))
 		{
-			if (deckCard.position == PositionState.FrontStand)
+			if (deckCard.position == CardPosition.Stand)
 			{
 				if (GetValueFromCard(deckCard, CardValue.ReversePriority, lookAt) > 500 && GetCardPowerInZone(deckCard, player.GetZone(GameLocation.Facing, data.character)) >= data.power)
 				{
@@ -783,7 +784,7 @@ public partial class AIVersion5 : AI
 		effects = card.GetAutoEffects(null);
 		foreach (CardEffect effect in effects)
 		{
-			AutoEffectLabel label = effect.label;
+			AutoEffectLabel label = (AutoEffectLabel)effect.label;
 			if (!label.ToString().StartsWith("OnPlaced") && label != AutoEffectLabel.OnPlay && label != AutoEffectLabel.Encore)
 			{
 				return false;

@@ -1,0 +1,14 @@
+using Xunit;
+
+public class MainMenuTests
+{
+	[Fact]
+	public void StartUpShowsVersionAndFillsTheDeckLists()
+	{
+		string screen = new HostSession().Run("show", "quit");
+		Assert.Contains("Loading Default Decks", screen);
+		Assert.Contains("Version ", screen);
+		Assert.Contains("playerDeckChoice: dropdown [*Azure Starter", screen);
+		Assert.Contains("AI_Crimson", screen);
+	}
+}
