@@ -110,8 +110,21 @@ public static class Host
 		List<GameObject> found = Runtime.AllObjects()
 			.Where(g => PathOf(g) == name || PathOf(g).EndsWith("/" + name))
 			.OrderBy(g => g.activeInHierarchy ? 0 : 1).ToList();
+		if (found.Count == 0)
+			// An entry made at run time is named after its prefab: it may be named by the text it shows instead.
+			found = Runtime.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<TMP_Text>() is TMP_Text t && t.text == name)
+				.Select(Clickable).ToList();
 		if (found.Count < pick) throw new Exception("no object " + name + (pick > 1 ? "#" + pick : ""));
 		return found[pick - 1];
+	}
+
+	// The nearest object at or above go that takes input.
+	static GameObject Clickable(GameObject go)
+	{
+		for (Transform t = go.transform; t != null; t = t.parent)
+			if (t.GetComponent<Button>() != null || t.GetComponent<Toggle>() != null || t.GetComponent<TMP_Dropdown>() != null || t.GetComponent<TMP_InputField>() != null)
+				return t.gameObject;
+		return go;
 	}
 
 	static void Click(GameObject go, int button)
@@ -176,25 +189,29 @@ public static class Host
 		dropdown.value = index;
 	}
 
-	// The screen: each active object with what it shows.
+	// The screen: each active object with what it shows, in tree order.
 	public static void Show()
 	{
-		foreach (GameObject go in Runtime.AllObjects().Where(g => g.activeInHierarchy))
+		foreach (GameObject go in Runtime.AllObjects().Where(g => g.transform.parent == null)) ShowTree(go, 0);
+	}
+
+	static void ShowTree(GameObject go, int depth)
+	{
+		if (!go.activeInHierarchy) return;
+		List<string> parts = new List<string>();
+		foreach (Component c in Runtime.ComponentsOf(go))
 		{
-			List<string> parts = new List<string>();
-			foreach (Component c in Runtime.ComponentsOf(go))
+			switch (c)
 			{
-				switch (c)
-				{
-					case TMP_Text t when t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
-					case TMP_InputField f: parts.Add("input \"" + f.text + "\""); break;
-					case TMP_Dropdown d: parts.Add("dropdown [" + string.Join(", ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)) + "]"); break;
-					case Toggle tg: parts.Add("toggle " + (tg.isOn ? "on" : "off")); break;
-					case Button bt: parts.Add(bt.interactable ? "button" : "button (disabled)"); break;
-				}
+				case TMP_Text t when t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
+				case TMP_InputField f: parts.Add("input \"" + f.text + "\""); break;
+				case TMP_Dropdown d: parts.Add("dropdown [" + string.Join(", ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)) + "]"); break;
+				case Toggle tg: parts.Add("toggle " + (tg.isOn ? "on" : "off")); break;
+				case Button bt: parts.Add(bt.interactable ? "button" : "button (disabled)"); break;
+				case AudioSource a when a.isPlaying && a.clip != null: parts.Add("audio " + a.clip.name + " playing"); break;
 			}
-			int depth = PathOf(go).Count(ch => ch == '/');
-			Console.WriteLine(new string(' ', depth * 2) + go.name + (parts.Count > 0 ? ": " + string.Join(" ", parts) : ""));
 		}
+		Console.WriteLine(new string(' ', depth * 2) + go.name + (parts.Count > 0 ? ": " + string.Join(" ", parts) : ""));
+		foreach (Transform child in go.transform) ShowTree(child.gameObject, depth + 1);
 	}
 }

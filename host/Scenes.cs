@@ -7,5 +7,8 @@ public static partial class Scenes
 	public static void RegisterAll()
 	{
 		RegisterMainMenu();
+		RegisterDeckEditor();
+		RegisterOptions();
+		RegisterDuel();
 	}
 }

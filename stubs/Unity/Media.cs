@@ -68,8 +68,9 @@ namespace UnityEngine
 		public bool loop;
 		public float volume = 1;
 		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = clip != null;
-		public void Stop() => isPlaying = false;
+		// The audio device is not rebuilt: playing is recorded, and told in the log.
+		public void Play() { isPlaying = clip != null; if (isPlaying) Debug.Log("audio " + gameObject.name + ": play " + clip.name); }
+		public void Stop() { if (isPlaying) Debug.Log("audio " + gameObject.name + ": stop " + clip.name); isPlaying = false; }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
 		{
 			GameObject go = new GameObject("One shot audio");

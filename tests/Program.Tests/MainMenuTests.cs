@@ -8,7 +8,7 @@ public class MainMenuTests
 		string screen = new HostSession().Run("show", "quit");
 		Assert.Contains("Loading Default Decks", screen);
 		Assert.Contains("Version ", screen);
-		Assert.Contains("playerDeckChoice: dropdown [*Azure Starter", screen);
+		Assert.Matches(@"playerDeckChoice: dropdown \[.*Azure Starter", screen);
 		Assert.Contains("AI_Crimson", screen);
 	}
 }

@@ -1,0 +1,18 @@
+using Xunit;
+
+public class OptionsTests
+{
+	[Fact]
+	public void ASettingSurvivesARestartAndReachesTheGamesFlag()
+	{
+		HostSession first = new HostSession();
+		first.Run("click Settings", "click Music/On", "click UnlitShaders/On", "click Options/MainMenu", "quit");
+		Assert.True(MainMenuSingleton.instance.useMusic);
+
+		string screen = new HostSession(first.PrefsFolder).Run("click Settings", "show", "quit");
+		Assert.True(MainMenuSingleton.instance.useMusic);
+		Assert.True(MainMenuSingleton.instance.useUnlitShaders);
+		Assert.False(MainMenuSingleton.instance.opponentCustomSleevesVisible);
+		Assert.Contains("Music: \"Music\"\n      On: button (disabled)\n        Label: \"On\"\n      Off: button\n", screen.Replace("\r", ""));
+	}
+}
