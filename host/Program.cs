@@ -204,7 +204,7 @@ public static class Host
 			switch (c)
 			{
 				case TMP_Text t when t.text.Length > 0: parts.Add("\"" + t.text.Replace("\n", "\\n") + "\""); break;
-				case TMP_InputField f: parts.Add("input \"" + f.text + "\""); break;
+				case TMP_InputField f: parts.Add("input \"" + f.text.Replace("\n", "\\n") + "\""); break;
 				case TMP_Dropdown d: parts.Add("dropdown [" + string.Join(", ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)) + "]"); break;
 				case Toggle tg: parts.Add("toggle " + (tg.isOn ? "on" : "off")); break;
 				case Button bt: parts.Add(bt.interactable ? "button" : "button (disabled)"); break;

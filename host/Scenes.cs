@@ -10,5 +10,7 @@ public static partial class Scenes
 		RegisterDeckEditor();
 		RegisterOptions();
 		RegisterDuel();
+		RegisterOnline();
+		RegisterSteam();
 	}
 }

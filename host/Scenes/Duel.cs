@@ -340,7 +340,7 @@ public static partial class Scenes
 	static TriggerSymbolAnimation TriggerSymbolAnimationPrefab()
 	{
 		TriggerSymbolAnimation icon = UIPrefab<TriggerSymbolAnimation>("TriggerIcon");
-		icon.gameObject.AddComponent<Image>();
+		icon.gameObject.AddComponent<Image>().material = new Material();
 		return icon;
 	}
 
@@ -387,7 +387,7 @@ public static partial class Scenes
 }
 
 // What the table shows of a card: its name and the zone it lies in, as the object's name ("Hand/Crimson Recruit",
-// "Opponent Stock/..."; a face-down card of the opponent or a deck card shows no name).
+// "Opponent Stock/..."; a face-down card of the opponent, a deck card or the opponent's hand shows "card").
 public class CardNameTag : MonoBehaviour
 {
 	DeckCard card;
@@ -401,7 +401,7 @@ public class CardNameTag : MonoBehaviour
 	{
 		if (card.owner == null || card.location == null || card.GetIdentity() == null) return;
 		bool opponent = card.owner.isPlayer2;
-		bool hidden = !card.faceUp && (opponent || card.location == card.owner.deck);
+		bool hidden = (!card.faceUp && (opponent || card.location == card.owner.deck)) || (opponent && card.location.hiddenFromOpponent);
 		name = (opponent ? "Opponent " : "") + card.location.name + "/" + (hidden ? "card" : card.GetIdentity().name);
 	}
 }

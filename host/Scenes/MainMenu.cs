@@ -19,6 +19,7 @@ public static partial class Scenes
 	{
 		MainMenuSingleton singleton = new GameObject("MainMenuSingleton").AddComponent<MainMenuSingleton>();
 		singleton.errorMessagePrefab = ErrorMessagePrefab();
+		singleton.unlitShaderMaterial = new Material { name = "Unlit" };
 
 		Canvas canvas = UIObject<Canvas>("Canvas", null);
 		MainMenuNew menu = UIObject<MainMenuNew>("MainMenu", canvas.transform);

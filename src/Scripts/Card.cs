@@ -135,7 +135,7 @@ public partial class DeckCard : NetworkBehaviour {
 
     private static int valueOfX;
 
-    private static List<DeckCard> ItAntecedent;
+    private static List<DeckCard> ItAntecedent = new List<DeckCard>();
 
     CardEffect[] savedContEffects;
     CardEffect[] savedEffects;

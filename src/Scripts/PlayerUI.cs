@@ -202,7 +202,7 @@ public class PlayerUI : MonoBehaviour
 	}
 	public void SetClockButtonText(string text)
 	{
-		this.clockDoneButton.GetComponentInChildren<TextMeshProUGUI>().SetText(text);
+		this.clockDoneButton.GetComponentInChildren<TextMeshProUGUI>(true).SetText(text);
 	}
 	public void PhaseButtonEnabled(bool state)
 	{

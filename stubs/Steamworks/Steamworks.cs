@@ -78,6 +78,11 @@ namespace Steamworks
 		static readonly List<Callback<T>> registered = new List<Callback<T>>();
 		readonly DispatchDelegate func;
 
+		static Callback()
+		{
+			SteamAPI.onShutdown += registered.Clear;
+		}
+
 		Callback(DispatchDelegate func)
 		{
 			this.func = func;
@@ -116,10 +121,21 @@ namespace Steamworks
 	public static class SteamAPI
 	{
 		internal static readonly Queue<Action> pending = new Queue<Action>();
+		internal static Action onShutdown;
 
 		public static bool Init()
 		{
 			return true;
+		}
+
+		// The end of the Steam session (the SteamManager goes with the process): callbacks, queued results and the
+		// lobbies this process knew are gone.
+		public static void Shutdown()
+		{
+			pending.Clear();
+			onShutdown?.Invoke();
+			SteamMatchmaking.lobbies.Clear();
+			SteamStandIn.CurrentUser = SteamStandIn.LocalUser;
 		}
 
 		public static void RunCallbacks()
@@ -149,13 +165,18 @@ namespace Steamworks
 		{
 			SteamAPI.RunCallbacks();
 		}
+
+		void OnDestroy()
+		{
+			SteamAPI.Shutdown();
+		}
 	}
 
 	public static class SteamUser
 	{
 		public static CSteamID GetSteamID()
 		{
-			return SteamStandIn.LocalUser;
+			return SteamStandIn.CurrentUser;
 		}
 	}
 
@@ -163,7 +184,7 @@ namespace Steamworks
 	{
 		public static string GetPersonaName()
 		{
-			return SteamStandIn.LocalName;
+			return SteamStandIn.CurrentUser == SteamStandIn.SecondUser ? SteamStandIn.SecondName : SteamStandIn.LocalName;
 		}
 	}
 
@@ -183,8 +204,8 @@ namespace Steamworks
 		public static SteamAPICall_t CreateLobby(ELobbyType eLobbyType, int cMaxMembers)
 		{
 			CSteamID id = new CSteamID(nextLobbyId++);
-			Lobby lobby = new Lobby { owner = SteamStandIn.LocalUser };
-			lobby.members.Add(SteamStandIn.LocalUser);
+			Lobby lobby = new Lobby { owner = SteamStandIn.CurrentUser };
+			lobby.members.Add(SteamStandIn.CurrentUser);
 			lobbies[id] = lobby;
 			Callback<LobbyCreated_t>.Post(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id.m_SteamID });
 			Callback<LobbyEnter_t>.Post(Entered(id, true));
@@ -194,9 +215,9 @@ namespace Steamworks
 		public static SteamAPICall_t JoinLobby(CSteamID steamIDLobby)
 		{
 			bool exists = lobbies.TryGetValue(steamIDLobby, out Lobby lobby);
-			if (exists && !lobby.members.Contains(SteamStandIn.LocalUser))
+			if (exists && !lobby.members.Contains(SteamStandIn.CurrentUser))
 			{
-				lobby.members.Add(SteamStandIn.LocalUser);
+				lobby.members.Add(SteamStandIn.CurrentUser);
 			}
 			Callback<LobbyEnter_t>.Post(Entered(steamIDLobby, exists));
 			return new SteamAPICall_t { m_SteamAPICall = nextCall++ };
@@ -208,12 +229,12 @@ namespace Steamworks
 			{
 				return;
 			}
-			lobby.members.Remove(SteamStandIn.LocalUser);
+			lobby.members.Remove(SteamStandIn.CurrentUser);
 			if (lobby.members.Count == 0)
 			{
 				lobbies.Remove(steamIDLobby);
 			}
-			else if (lobby.owner == SteamStandIn.LocalUser)
+			else if (lobby.owner == SteamStandIn.CurrentUser)
 			{
 				lobby.owner = lobby.members[0];
 			}
@@ -226,7 +247,7 @@ namespace Steamworks
 
 		public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
 		{
-			if (!lobbies.TryGetValue(steamIDLobby, out Lobby lobby) || lobby.owner != SteamStandIn.LocalUser)
+			if (!lobbies.TryGetValue(steamIDLobby, out Lobby lobby) || lobby.owner != SteamStandIn.CurrentUser)
 			{
 				return false;
 			}
@@ -260,6 +281,11 @@ namespace Steamworks
 		public static readonly CSteamID LocalUser = new CSteamID(76561198000000001UL);
 		public static readonly CSteamID SecondUser = new CSteamID(76561198000000002UL);
 		public const string LocalName = "Player";
+		public const string SecondName = "Player 2";
+
+		// The user whose machine the running code stands for: the local user, or the second user while the host runs
+		// that user's game in this process.
+		public static CSteamID CurrentUser = LocalUser;
 
 		// The second user enters the lobby; its LobbyEnter_t is raised in this process, where its game runs too.
 		public static void JoinAsSecondUser(CSteamID lobby)

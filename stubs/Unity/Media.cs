@@ -49,7 +49,23 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material mat;
-		public Material material { get => mat ??= new Material { objName = name }; set => mat = value; }
+		bool own;
+		// As in Unity, a renderer works on its own copy of an assigned material.
+		public Material material
+		{
+			get
+			{
+				if (mat == null) { mat = new Material { objName = name }; own = true; }
+				if (!own)
+				{
+					mat = new Material { objName = mat.name + " (Instance)", color = mat.color, textures = new Dictionary<string, Texture>(mat.textures),
+						offsets = new Dictionary<string, Vector2>(mat.offsets), scales = new Dictionary<string, Vector2>(mat.scales) };
+					own = true;
+				}
+				return mat;
+			}
+			set { mat = value; own = false; }
+		}
 	}
 
 	public class MeshRenderer : Renderer { }

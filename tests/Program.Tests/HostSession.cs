@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -22,10 +25,11 @@ public class HostSession
 	public string Run(params string[] lines)
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", PrefsFolder);
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataFolder);
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataFolder ?? RepoAssets());
 		Mirror.NetworkServer.Shutdown();
 		Mirror.NetworkClient.Shutdown();
 		Runtime.Reset();
+		ResetCardLibrary();
 		TextWriter oldOut = Console.Out;
 		StringWriter output = new StringWriter();
 		Console.SetOut(output);
@@ -37,9 +41,7 @@ public class HostSession
 	// A copy of src/Assets that a test may change.
 	public static string CopyOfData()
 	{
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
-		Runtime.Reset();
-		string source = Application.dataPath;
+		string source = RepoAssets();
 		string copy = Directory.CreateTempSubdirectory("assets").FullName;
 		foreach (string dir in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
 			Directory.CreateDirectory(dir.Replace(source, copy));
@@ -47,4 +49,16 @@ public class HostSession
 			File.Copy(file, file.Replace(source, copy));
 		return copy;
 	}
+
+	// CardLibrary reads the card sets once per program: its caches (static) are emptied as at a fresh start.
+	static void ResetCardLibrary()
+	{
+		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+		foreach (string list in new[] { "allSeries", "allSeriesFolders", "renamedCardIDs", "commonEffects", "altArtLoadedPrefixes" })
+			((IList)typeof(CardLibrary).GetField(list, statics).GetValue(null)).Clear();
+		typeof(CardLibrary).GetField("setupDone", statics).SetValue(null, false);
+	}
+
+	// The repo's src/Assets (the tests run from an output folder that may lie outside the repo).
+	static string RepoAssets([CallerFilePath] string here = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "src", "Assets"));
 }

@@ -236,7 +236,10 @@ public class NetworkPlayer : NetworkBehaviour
     public void Target_SetPhaseButton(bool visible, string text = "")
     {
         ui.PhaseButtonVisible(visible);
-        ui.SetPhaseButtonText(text);
+        if (visible)
+        {
+            ui.SetPhaseButtonText(text); //a hidden button has no active label to find
+        }
     }
     [TargetRpc]
     public void Target_SetPhaseButtonEnabled(bool state)

@@ -21,6 +21,15 @@ public class SteamLobby : MonoBehaviour
         lobbyCreated = Callback<LobbyCreated_t>.Create(OnLobbyCreated);
         joinRequest = Callback<GameLobbyJoinRequested_t>.Create(OnJoinRequest);
         lobbyEntered = Callback<LobbyEnter_t>.Create(OnLobbyEntered);
+
+        HostLobby();
+    }
+
+    private void OnDestroy()
+    {
+        lobbyCreated.Dispose();
+        joinRequest.Dispose();
+        lobbyEntered.Dispose();
     }
 
     public void HostLobby()
