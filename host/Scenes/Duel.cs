@@ -86,8 +86,7 @@ public static partial class Scenes
 	// A text file as the Inspector's TextAsset holds it.
 	public static TextAsset TextAssetFrom(string path)
 	{
-		TextAsset asset = new TextAsset();
-		typeof(TextAsset).GetProperty("text").SetValue(asset, File.ReadAllText(path));
+		TextAsset asset = new TextAsset(File.ReadAllText(path));
 		asset.name = Path.GetFileNameWithoutExtension(path);
 		return asset;
 	}

@@ -8,7 +8,6 @@
 // Screen1 (Player1, the host's user) and Screen2 (Player2, the second user, whose lobby waits there until that user joins).
 // Clicking a screen gives that seat the mouse for the table (cards, zones) and for the rematch window; chat is typed into
 // the one OnlineChat, which sends for the first screen's player (OnlineChat finds the first PlayerUI).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mirror;

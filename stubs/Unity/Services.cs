@@ -102,6 +102,8 @@ namespace UnityEngine
 	{
 		public string text { get; internal set; }
 		public byte[] bytes { get; internal set; }
+		public TextAsset() { }
+		public TextAsset(string text) { this.text = text; bytes = System.Text.Encoding.UTF8.GetBytes(text); }
 	}
 
 	public static class Resources

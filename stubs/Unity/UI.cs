@@ -91,7 +91,8 @@ namespace UnityEngine.UI
 		internal Color col = Color.white;
 		internal Material mat;
 		public virtual Color color { get => col; set => col = value; }
-		public virtual Material material { get => mat; set => mat = value; }
+		// As in Unity, a graphic without a material of its own draws with a default one.
+		public virtual Material material { get => mat ??= new Material { objName = "Default UI Material" }; set => mat = value; }
 	}
 
 	public abstract class MaskableGraphic : Graphic { }

@@ -37,8 +37,8 @@ public class OnlineTests
 	{
 		string output = Play(new[] { "wait 1.5", "show" }.Concat(ToFirstClockPhase).Concat(new[] {
 			"click Screen1/PlayerUI/ClockDone", "wait 3", "click Screen1", "click \"Hand/Azure Recruit\"", "click \"Play Character\"", "click Player1/MiddleCenter", "wait 2",
-			"click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3",
-			"show" }).ToArray());
+			"click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3",
+			"click \"MiddleCenter/Azure Recruit\"", "click \"Direct Attack\"", "wait 8", "show" }).ToArray());
 
 		Assert.Contains("Player 1 Joined", output);
 		Assert.Contains("Player 2 Joined", output);
@@ -46,6 +46,7 @@ public class OnlineTests
 		Assert.Equal(50, Seat(2).myCards.Count);
 		Assert.Matches("Screen1: button(\n.*)*?\n +bigText: \"Going First\"(\n.*)*?\n  Screen2: button(\n.*)*?\n +bigText: \"Going Second\"", output);
 		Assert.Contains("\nMiddleCenter/Azure Recruit", output);
+		Assert.Contains("textbox: \"Opponent's trigger check:\"", output);
 		string last = output.Substring(output.LastIndexOf("  Screen1: button"));
 		Assert.Matches("Screen2: button(\n.*)*?\n +phaseText: \"Your Clock Phase\"", last);
 		Assert.Empty(Runtime.Exceptions);

@@ -426,6 +426,7 @@ public class GameManager : MonoBehaviour
         }
 
         currentStackResolutionDepth = 0;
+        resolvingQueue = false;
 
         turnPlayer.UpdateStageStats();
 

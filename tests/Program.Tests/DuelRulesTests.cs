@@ -1,0 +1,210 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The rules a duel rests on, played on the Duel scene's own game objects: a game is started from the main menu
+// (you against the computer) and left waiting at your first-turn discard; then the game's own methods run on its
+// players and zones, frame by frame, as the game would run them.
+public class DuelRulesTests
+{
+	static string Assets([CallerFilePath] string me = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(me), "..", "..", "src", "Assets"));
+
+	GameManager game;
+	Player me, cpu;
+
+	// Main menu -> VS Computer -> the AI's deck -> Azure Starter -> Load; the game waits for your discard.
+	string Start(string aiDeck = "AI_Crimson", string data = null, int seed = 3)
+	{
+		Runtime.SetRandomSeed(seed);
+		string output = new HostSession(null, data ?? Assets()).Run("choose aiDeckChoice " + aiDeck, "click VSComputer",
+			"click Deck(Clone)#1", "click loadButton", "wait 5", "quit");
+		game = UnityEngine.Object.FindObjectOfType<GameManager>();
+		Player[] players = UnityEngine.Object.FindObjectsOfType<Player>();
+		me = players.Single(p => !p.isPlayer2);
+		cpu = players.Single(p => p.isPlayer2);
+		return output;
+	}
+
+	// Runs a coroutine of the game on its owner until it ends (frames of the host, as the game runs them).
+	static void Play(MonoBehaviour on, IEnumerator routine)
+	{
+		bool done = false;
+		on.StartCoroutine(Then(routine, () => done = true));
+		for (int i = 0; i < 3000 && !done; i++) Runtime.RunFrame();
+		Assert.True(done, "the coroutine did not end");
+	}
+
+	static IEnumerator Then(IEnumerator routine, Action after)
+	{
+		yield return routine;
+		after();
+	}
+
+	static void Move(DeckCard card, CardZone to) => Play(card, CardZone.MoveCard(card, to));
+
+	static DeckCard Find(CardZone zone, Func<DeckCard, bool> which) => zone.GetContents().First(which);
+
+	// The named cards on top of the deck, the last named on top.
+	static void Stack(Player p, params string[] names)
+	{
+		foreach (string name in names)
+		{
+			DeckCard card = p.deck.GetContents().Concat(p.waitingRoom.GetContents()).Concat(p.hand.GetContents()).First(c => c.name == name && c != p.deck.topCard);
+			Move(card, p.deck);
+		}
+	}
+
+	static DeckCard OnStage(Player p, string name, CardZone slot)
+	{
+		DeckCard card = p.deck.GetContents().First(c => c.name == name);
+		Play(p, p.PlaceCardOnStage(card, slot));
+		return card;
+	}
+
+	[Fact]
+	public void DamageIsCanceledByAClimaxElseGoesToTheClockAndLevelsUpAtSeven()
+	{
+		Start();
+		int waiting = cpu.waitingRoom.size;
+		Stack(cpu, "Crimson Flare", "Crimson Recruit", "Crimson Recruit");   // 3 damage: the third card is a climax
+		Play(cpu, cpu.TakeDamage(3));
+		Assert.Equal(0, cpu.clock.size);
+		Assert.Equal(0, cpu.damageZone.size);
+		Assert.Equal(waiting + 3, cpu.waitingRoom.size);
+
+		Stack(cpu, "Crimson Recruit", "Crimson Recruit");
+		Play(cpu, cpu.TakeDamage(2));
+		Assert.Equal(2, cpu.clock.size);
+
+		for (int i = 0; i < 4; i++) Move(cpu.deck.topCard, cpu.clock);   // 6 in the clock; the 7th levels up
+		Stack(cpu, "Crimson Scout");
+		Play(cpu, cpu.TakeDamage(1));
+		Assert.Equal(1, cpu.level);
+		Assert.Equal(0, cpu.clock.size);
+		Assert.Equal(waiting + 3 + 6, cpu.waitingRoom.size);
+	}
+
+	[Fact]
+	public void TheSeventhClockAtLevelThreeLosesTheGame()
+	{
+		Start();
+		for (int i = 0; i < 3; i++) Move(cpu.deck.topCard, cpu.levelZone);
+		for (int i = 0; i < 6; i++) Move(cpu.deck.topCard, cpu.clock);
+		Stack(cpu, "Crimson Recruit");
+		cpu.StartCoroutine(cpu.TakeDamage(1));   // DeclareWinner stops the players' coroutines
+		Runtime.RunFor(2);
+		Assert.True(game.gameEnded);
+		Assert.Equal("You Win", me.ui.bigText.text);
+	}
+
+	[Fact]
+	public void AnEmptyDeckIsRefreshedWithOneDamageAndWithNoWaitingRoomTheGameIsLost()
+	{
+		Start();
+		foreach (DeckCard card in me.waitingRoom.GetContents()) Move(card, me.memory);
+		int cards = me.deck.size;
+		foreach (DeckCard card in me.deck.GetContents()) Move(card, me.waitingRoom);   // the last one starts the refresh
+		Runtime.RunFor(3);
+		Assert.Equal(cards - 1, me.deck.size);
+		Assert.Equal(1, me.clock.size);
+		Assert.Equal(0, me.waitingRoom.size);
+		Assert.False(game.gameEnded);
+
+		foreach (DeckCard card in me.deck.GetContents()) Move(card, me.memory);
+		Runtime.RunFor(1);
+		Assert.True(game.gameEnded);
+		Assert.Equal("You Lose", me.ui.bigText.text);
+	}
+
+	[Fact]
+	public void TriggerIconsGiveTheAttackerSoulOrDrawACard()
+	{
+		Start();
+		DeckCard attacker = OnStage(cpu, "Crimson Recruit", cpu.middleCenterStage);
+		cpu.attackingCharacter = attacker;
+		Stack(cpu, "Crimson Knight");   // soul trigger
+		Play(cpu, cpu.TriggerCheck());
+		Assert.Equal(2, attacker.GetSoul());
+		Assert.Equal("Crimson Knight", cpu.stock.topCard.name);
+
+		int hand = cpu.hand.size;
+		Stack(cpu, "Crimson Dawn");     // book trigger: draw a card
+		Play(cpu, cpu.TriggerCheck());
+		Assert.Equal(2, attacker.GetSoul());
+		Assert.Equal(hand + 1, cpu.hand.size);
+		Assert.Equal("Crimson Dawn", cpu.stock.topCard.name);
+	}
+
+	[Fact]
+	public void PowerAndSoulComeFromContActAndAutoEffects()
+	{
+		Start();
+		DeckCard recruit = OnStage(me, "Azure Recruit", me.middleCenterStage);
+		DeckCard captain = OnStage(me, "Azure Captain", me.leftCenterStage);
+		Assert.Equal(9000, captain.GetPower());                          // Cont: this card gets +1000
+		DeckCard tide = Find(me.deck, c => c.name == "Azure Tide");
+		Play(me, me.PlayClimax(tide, true));                              // Cont of a climax: all get +1000 and +1 soul
+		Assert.Equal(4000, recruit.GetPower());
+		Assert.Equal(2, recruit.GetSoul());
+		Move(tide, me.waitingRoom);                                       // as the end phase takes it off
+		tide.LeaveStage();
+		Assert.Equal(3000, recruit.GetPower());
+		Assert.Equal(1, recruit.GetSoul());
+
+		DeckCard guard = OnStage(me, "Azure Guard", me.rightCenterStage);  // Act: [(1) rest] +2000
+		Move(me.deck.topCard, me.stock);
+		Play(me, me.UseAct(guard, guard.GetActEffects()[0]));
+		Assert.Equal(7000, guard.GetPower());
+		Assert.Equal(0, me.stock.size);
+
+		DeckCard duelist = OnStage(me, "Azure Duelist", me.leftBackstage);  // Auto: when this attacks, +1000
+		duelist.CheckForAutoEffects(AutoEffectLabel.OnAttack);
+		Play(game, game.CheckQueue());
+		Assert.Equal(3000, duelist.GetPower());
+	}
+
+	// AIList.txt: AI_Crimson is Version 6, AI_Azure Version 5, AI_Plain has no entry (the generic AI).
+	[Theory]
+	[InlineData("AI_Crimson", typeof(AIVersion6))]
+	[InlineData("AI_Azure", typeof(AIVersion5))]
+	[InlineData("AI_Plain", typeof(AI))]
+	public void TheAIListGivesEachDeckItsAIVersion(string aiDeck, Type version)
+	{
+		Start(aiDeck);
+		Assert.Equal(version, cpu.ai.GetType());
+		Assert.Same(cpu.GetComponent<AI>(), cpu.ai);
+	}
+
+	static object Call(object on, string method, params object[] args) =>
+		on.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(on, args);
+
+	[Fact]
+	public void AnAIVersion5FileGivesCardValuesByCardNameWithADefault()
+	{
+		Start("AI_Azure");
+		DeckCard queen = cpu.deck.GetContents().Concat(cpu.hand.GetContents()).First(c => c.name == "Azure Queen");
+		DeckCard recruit = cpu.deck.GetContents().Concat(cpu.hand.GetContents()).First(c => c.name == "Azure Recruit");
+		Assert.Equal(800, Call(cpu.ai, "GetValueFromCard", queen, CardValue.Hand, null));
+		Assert.Equal(400, Call(cpu.ai, "GetValueFromCard", recruit, CardValue.PlayPriority, null));
+		Assert.Equal(500, Call(cpu.ai, "GetValueFromCard", queen, CardValue.Backstage, null));   // no line: the default
+	}
+
+	[Fact]
+	public void AnAIVersion6FileHeaderIsReadAndMissingCardSectionsOrParenthesesAreReported()
+	{
+		string data = HostSession.CopyOfData();
+		string file = Path.Combine(data, "StreamingAssets", "AIData", "AI_Crimson.txt");
+		File.WriteAllText(file, File.ReadAllText(file).Replace("Experience 0", "Experience 4").Replace("Section [Crimson Queen]\n", "")
+			.Replace("KeepCopies(2) IsCharacter", "KeepCopies(2 IsCharacter"));
+		string output = Start("AI_Crimson", data);
+		Assert.Equal(4, typeof(AIVersion6).GetField("desiredExperience", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cpu.ai));
+		Assert.Contains("There is no entry for [Crimson Queen] in the AI file.", output);
+		Assert.DoesNotContain("There is no entry for [Crimson Knight]", output);
+		Assert.Contains("AI File Error: Mismatched () in line", output);
+	}
+}
