@@ -45,7 +45,7 @@ public partial class AIVersion5 : AI
 			{
 				if (strippedLine.EndsWith("{") && strippedLine.Length > 1)
 				{
-					strippedLines.Add(strippedLine.Substring(0, strippedLine.Length - 1));
+					strippedLines.Add(strippedLine.Substring(0, strippedLine.Length - 1).Trim());
 					strippedLines.Add("{");
 				}
 				else

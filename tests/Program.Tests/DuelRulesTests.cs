@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 // The rules a duel rests on, played on the Duel scene's own game objects: a game is started from the main menu
-// (you against the computer) and left waiting at your first-turn discard; then the game's own methods run on its
+// (you against the computer) and left waiting in your first main phase; then the game's own methods run on its
 // players and zones, frame by frame, as the game would run them.
 public class DuelRulesTests
 {
@@ -17,12 +17,15 @@ public class DuelRulesTests
 	GameManager game;
 	Player me, cpu;
 
-	// Main menu -> VS Computer -> the AI's deck -> Azure Starter -> Load; the game waits for your discard.
-	string Start(string aiDeck = "AI_Crimson", string data = null, int seed = 3)
+	// Main menu -> VS Computer -> the AI's deck -> your deck (#1 Azure Starter, #2 AI_Plain) -> Load (holding A: the AI plays
+	// your seat); with you at the table (going first with seed 3) you keep your hand, clock nothing, and the game waits
+	// in your main phase.
+	string Start(string aiDeck = "AI_Crimson", string data = null, int myDeck = 1, bool aiForMe = false)
 	{
-		Runtime.SetRandomSeed(seed);
+		Runtime.SetRandomSeed(3);
 		string output = new HostSession(null, data ?? Assets()).Run("choose aiDeckChoice " + aiDeck, "click VSComputer",
-			"click Deck(Clone)#1", "click loadButton", "wait 5", "quit");
+			"click Deck(Clone)#" + myDeck, aiForMe ? "hold A" : "wait 0", "click loadButton", "release A", "wait 5",
+			aiForMe ? "wait 0" : "click HandDone", "wait 10", aiForMe ? "wait 0" : "click ClockDone", "wait 3", "quit");
 		game = UnityEngine.Object.FindObjectOfType<GameManager>();
 		Player[] players = UnityEngine.Object.FindObjectsOfType<Player>();
 		me = players.Single(p => !p.isPlayer2);
@@ -168,20 +171,26 @@ public class DuelRulesTests
 		Assert.Equal(3000, duelist.GetPower());
 	}
 
-	// AIList.txt: AI_Crimson is Version 6, AI_Azure Version 5, AI_Plain has no entry (the generic AI).
-	[Theory]
-	[InlineData("AI_Crimson", typeof(AIVersion6))]
-	[InlineData("AI_Azure", typeof(AIVersion5))]
-	[InlineData("AI_Plain", typeof(AI))]
-	public void TheAIListGivesEachDeckItsAIVersion(string aiDeck, Type version)
+	// AIList.txt: AI_Crimson is Version 6, AI_Azure Version 5; AI_Plain has no entry (the generic AI, here on your seat).
+	[Fact]
+	public void TheAIListGivesEachDeckItsAIVersionAndTheGenericAIOtherwise()
 	{
-		Start(aiDeck);
-		Assert.Equal(version, cpu.ai.GetType());
+		Start("AI_Crimson");
+		Assert.IsType<AIVersion6>(cpu.ai);
 		Assert.Same(cpu.GetComponent<AI>(), cpu.ai);
+		Start("AI_Azure", null, 2, true);
+		Assert.IsType<AIVersion5>(cpu.ai);
+		Assert.IsType<AI>(me.ai);
+		Assert.True(me.isAI);
 	}
 
-	static object Call(object on, string method, params object[] args) =>
-		on.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(on, args);
+	// AIVersion5.GetValueFromCard(card, CardValue.<value>), as its phases ask it.
+	static int CardValue(AI ai, DeckCard card, string value)
+	{
+		const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+		object valueName = Enum.Parse(typeof(AIVersion5).GetNestedType("CardValue", BindingFlags.NonPublic), value);
+		return (int)typeof(AIVersion5).GetMethod("GetValueFromCard", any).Invoke(ai, new[] { card, valueName, null });
+	}
 
 	[Fact]
 	public void AnAIVersion5FileGivesCardValuesByCardNameWithADefault()
@@ -189,9 +198,9 @@ public class DuelRulesTests
 		Start("AI_Azure");
 		DeckCard queen = cpu.deck.GetContents().Concat(cpu.hand.GetContents()).First(c => c.name == "Azure Queen");
 		DeckCard recruit = cpu.deck.GetContents().Concat(cpu.hand.GetContents()).First(c => c.name == "Azure Recruit");
-		Assert.Equal(800, Call(cpu.ai, "GetValueFromCard", queen, CardValue.Hand, null));
-		Assert.Equal(400, Call(cpu.ai, "GetValueFromCard", recruit, CardValue.PlayPriority, null));
-		Assert.Equal(500, Call(cpu.ai, "GetValueFromCard", queen, CardValue.Backstage, null));   // no line: the default
+		Assert.Equal(800, CardValue(cpu.ai, queen, "Hand"));
+		Assert.Equal(400, CardValue(cpu.ai, recruit, "PlayPriority"));
+		Assert.Equal(500, CardValue(cpu.ai, queen, "Backstage"));   // no line: the default
 	}
 
 	[Fact]
@@ -206,5 +215,47 @@ public class DuelRulesTests
 		Assert.Contains("There is no entry for [Crimson Queen] in the AI file.", output);
 		Assert.DoesNotContain("There is no entry for [Crimson Knight]", output);
 		Assert.Contains("AI File Error: Mismatched () in line", output);
+	}
+
+	// Your trigger checks ask you: a book trigger's draw is asked only with "Ask before optional effects" on; a choice
+	// trigger opens the deck viewer on your waiting room's soul-trigger characters, then asks hand or stock.
+	// (In a copy of the data Azure Knight has a book trigger and Azure Dusk a choice trigger.)
+	[Fact]
+	public void YourTriggersAskBeforeTheOptionalDrawAndLetYouChooseACardAndWhereItGoes()
+	{
+		string data = HostSession.CopyOfData();
+		string cards = Path.Combine(data, "StreamingAssets", "Cards", "TestAzure", "CardData.txt");
+		File.WriteAllText(cards, File.ReadAllText(cards).Replace("Name Azure Dusk\nColor Blue\nTrigger Book", "Name Azure Dusk\nColor Blue\nTrigger Choice")
+			.Replace("Power 6500\nSoul 1\nTrait1 Azure\nTrigger Soul", "Power 6500\nSoul 1\nTrait1 Azure\nTrigger Book"));
+		Start("AI_Crimson", data);
+		me.attackingCharacter = OnStage(me, "Azure Recruit", me.middleCenterStage);
+
+		Stack(me, "Azure Knight");
+		int hand = me.hand.size;
+		me.StartCoroutine(me.TriggerCheck());
+		Runtime.RunFor(2);
+		Assert.Equal("Use the Book Trigger's draw effect?", me.ui.yesNoQuestionText.text);
+		Host.Do("click Yes");
+		Runtime.RunFor(2);
+		Assert.Equal(hand + 1, me.hand.size);
+		Host.Do("click AskBeforeOptional");
+		Stack(me, "Azure Knight");
+		Play(me, me.TriggerCheck());
+		Assert.Equal(hand + 2, me.hand.size);
+
+		Stack(me, "Azure Queen", "Azure Recruit");
+		Move(me.deck.topCard, me.waitingRoom);          // a Recruit (no trigger icon) and a Queen (soul) in the waiting room
+		Move(me.deck.topCard, me.waitingRoom);
+		Stack(me, "Azure Dusk");
+		me.StartCoroutine(me.TriggerCheck());
+		Runtime.RunFor(2);
+		Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<DeckviewButton>().Length);
+		Host.Do("click ViewCard(Clone)/Button#2");      // the Queen
+		Runtime.RunFor(2);
+		Assert.True(me.ui.multipleChoiceQuestionBox.activeSelf);
+		Host.Do("click Choice(Clone)#1");                // Hand
+		Runtime.RunFor(2);
+		Assert.Equal(hand + 3, me.hand.size);
+		Assert.Equal("Azure Queen", me.hand.topCard.name);
 	}
 }
