@@ -464,7 +464,7 @@ public enum AutoEffectLabel
     OnRestedFromStanding,
     OnOpponentDirectAttacks,
     OnOpponentSideAttacks,
-    RevivalCounter
+    RevivalCounter = Encore
 }
 
 public enum CardActionType

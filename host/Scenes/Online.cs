@@ -156,7 +156,7 @@ public class DiscoveredServers : MonoBehaviour
 	void Start()
 	{
 		discovery = NetworkManager.singleton.GetComponent<NetworkDiscovery>();
-		discovery.OnServerFound.AddListener(OnServerFound);
+		if (discovery) discovery.OnServerFound.AddListener(OnServerFound); // the Steam game's manager has none
 	}
 
 	void OnDestroy()

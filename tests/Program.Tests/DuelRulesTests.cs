@@ -258,4 +258,91 @@ public class DuelRulesTests
 		Assert.Equal(hand + 3, me.hand.size);
 		Assert.Equal("Azure Queen", me.hand.topCard.name);
 	}
+
+	// Your encore step asks what the toggles say: "Choose encore order" lets you click your reversed characters in the order
+	// they go (each encore asked as it goes); "Ask to encore when overplaying" asks about the encore of a character that a
+	// new one replaces. (In a copy of the data Azure Recruit has an Encore [(1)] of its own.)
+	[Fact]
+	public void TheEncoreTogglesDecideWhichEncoresYouAreAskedAbout()
+	{
+		string data = HostSession.CopyOfData();
+		string cards = Path.Combine(data, "StreamingAssets", "Cards", "TestAzure", "CardData.txt");
+		File.WriteAllText(cards, File.ReadAllText(cards).Replace("Trait1 Azure\nArmy\n", "Trait1 Azure\nArmy\nAuto: Encore 1\n"));
+		Start("AI_Crimson", data);
+		for (int i = 0; i < 4; i++) Move(me.deck.topCard, me.stock);
+		DeckCard guard = OnStage(me, "Azure Guard", me.middleCenterStage);
+		DeckCard recruit = OnStage(me, "Azure Recruit", me.leftCenterStage);
+		Play(guard, guard.ChangeBattlePosition(CardPosition.Reverse));
+		Play(recruit, recruit.ChangeBattlePosition(CardPosition.Reverse));
+
+		Host.Do("click SelectEncoreOrder");
+		game.phase = Phase.Encore;                         // as the game enters the encore step
+		me.StartCoroutine(me.EncorePhase());
+		Runtime.RunFor(1);
+		Assert.Equal("Click your reversed characters in the order you want to send them to the waiting room.", me.ui.messageText.text);
+		Host.Do("click \"LeftCenter/Azure Recruit\"");
+		Runtime.RunFor(1);
+		Assert.Equal("Use  on Azure Recruit?", me.ui.yesNoQuestionText.text);
+		Host.Do("click Yes");
+		Runtime.RunFor(2);
+		Assert.Same(recruit, me.leftCenterStage.topCard);
+		Assert.Equal(3, me.stock.size);
+		Assert.Same(guard, me.middleCenterStage.topCard);  // the Guard waits for its click
+		Host.Do("click \"MiddleCenter/Azure Guard\"");
+		Runtime.RunFor(2);
+		Assert.False(me.ui.yesNoQuestionBox.activeSelf);   // Encore3 off: no Encore [(3)] to ask about
+		Assert.Contains(guard, me.waitingRoom.GetContents());
+		Assert.False(me.doingEncorePhase);
+
+		Host.Do("click Encore3");                          // "Encore 3 for everyone": a Guard may come back for 3 stock
+		DeckCard guard2 = OnStage(me, "Azure Guard", me.middleCenterStage);
+		Play(guard2, guard2.ChangeBattlePosition(CardPosition.Reverse));
+		me.StartCoroutine(me.EncorePhase());
+		Runtime.RunFor(1);
+		Host.Do("click \"MiddleCenter/Azure Guard\"");
+		Runtime.RunFor(1);
+		Assert.Equal("Use Auto: Encore [(3)] on Azure Guard?", me.ui.yesNoQuestionText.text);
+		Host.Do("click Yes");
+		Runtime.RunFor(2);
+		Assert.Same(guard2, me.middleCenterStage.topCard);
+		Assert.Equal(0, me.stock.size);
+		Host.Do("click Encore3");
+
+		for (int i = 0; i < 2; i++) Move(me.deck.topCard, me.stock);  // overplaying the Recruit asks about its encore only with the toggle on
+		DeckCard other = Find(me.deck, c => c.name == "Azure Recruit");
+		Play(me, me.PlaceCardOnStage(other, me.leftCenterStage));
+		Play(game, game.CheckQueue());
+		Assert.Contains(recruit, me.waitingRoom.GetContents());
+		Assert.False(me.ui.yesNoQuestionBox.activeSelf);
+		Host.Do("click EncoreOverlay");
+		Play(me, me.PlaceCardOnStage(Find(me.deck, c => c.name == "Azure Recruit"), me.leftCenterStage));
+		game.StartCoroutine(game.CheckQueue());
+		Runtime.RunFor(1);
+		Assert.EndsWith(" on Azure Recruit?", me.ui.yesNoQuestionText.text);
+	}
+
+	// The computer attacks your character: you get a counter step (a countdown and Done) unless "Skip counter step" is on.
+	[Fact]
+	public void YourCounterStepIsOfferedUnlessTheToggleSkipsIt()
+	{
+		Start();
+		DeckCard attacker = OnStage(cpu, "Crimson Recruit", cpu.middleCenterStage);
+		DeckCard defender = OnStage(me, "Azure Recruit", me.middleCenterStage);
+		bool done = false;
+		me.StartCoroutine(Then(me.CounterStep(attacker, defender), () => done = true));
+		Runtime.RunFor(1);
+		Assert.False(done);
+		Assert.StartsWith("Counter Step", me.ui.messageText.text);
+		Assert.True(me.ui.handDoneButton.gameObject.activeSelf);
+		Host.Do("click HandDone");
+		Runtime.RunFor(1);
+		Assert.True(done);
+
+		Host.Do("click SkipCounterStep");
+		done = false;
+		me.StartCoroutine(Then(me.CounterStep(attacker, defender), () => done = true));
+		Runtime.RunFor(1);
+		Assert.True(done);
+		Assert.False(me.ui.handDoneButton.gameObject.activeSelf);
+	}
 }
