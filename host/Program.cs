@@ -101,21 +101,35 @@ public static class Host
 		return path;
 	}
 
-	// An object named by its name or the end of its path; "#k" picks the k-th of those (from 1). Active ones first.
+	// An object named by its name or the end of its path; "#k" picks the k-th of those (from 1) as `show` lists them. Active ones first.
 	public static GameObject Find(string name)
 	{
 		int pick = 1;
 		int hash = name.LastIndexOf('#');
 		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int k)) { pick = k; name = name.Substring(0, hash); }
-		List<GameObject> found = Runtime.AllObjects()
+		List<GameObject> found = TreeOrder()
 			.Where(g => PathOf(g) == name || PathOf(g).EndsWith("/" + name))
 			.OrderBy(g => g.activeInHierarchy ? 0 : 1).ToList();
 		if (found.Count == 0)
 			// An entry made at run time is named after its prefab: it may be named by the text it shows instead.
-			found = Runtime.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<TMP_Text>() is TMP_Text t && t.text == name)
+			found = TreeOrder().Where(g => g.activeInHierarchy && g.GetComponent<TMP_Text>() is TMP_Text t && t.text == name)
 				.Select(Clickable).ToList();
 		if (found.Count < pick) throw new Exception("no object " + name + (pick > 1 ? "#" + pick : ""));
 		return found[pick - 1];
+	}
+
+	// All objects in the order `show` prints them: each root, then its children in order.
+	static IEnumerable<GameObject> TreeOrder()
+	{
+		foreach (GameObject root in Runtime.AllObjects().Where(g => g.transform.parent == null))
+			foreach (GameObject go in Subtree(root)) yield return go;
+	}
+
+	static IEnumerable<GameObject> Subtree(GameObject go)
+	{
+		yield return go;
+		foreach (Transform child in go.transform)
+			foreach (GameObject inner in Subtree(child.gameObject)) yield return inner;
 	}
 
 	// The nearest object at or above go that takes input.

@@ -345,4 +345,35 @@ public class DuelRulesTests
 		Assert.True(done);
 		Assert.False(me.ui.handDoneButton.gameObject.activeSelf);
 	}
+
+	// A clicked card's action list: in your main phase the Guard's Act ([(1) rest] +2000) among Move and Cancel; in your
+	// counter step, when the computer's turn attacks the Guard frontally, the Scout's Backup from your hand (+1500).
+	[Fact]
+	public void AnActAndABackupAreChosenFromTheClickedCardsActionList()
+	{
+		Start();
+		DeckCard guard = OnStage(me, "Azure Guard", me.middleCenterStage);
+		Move(me.deck.topCard, me.stock);
+		Host.Do("click \"MiddleCenter/Azure Guard\"");
+		Host.Do("click \"ACT 1\"");
+		Runtime.RunFor(1);
+		Assert.Equal(7000, guard.GetPower());
+		Assert.Equal(CardPosition.Rest, guard.position);
+		Assert.Equal(0, me.stock.size);
+
+		DeckCard attacker = OnStage(cpu, "Crimson Recruit", cpu.middleCenterStage);
+		DeckCard scout = Find(me.deck, c => c.name == "Azure Scout");
+		Move(scout, me.hand);
+		game.turnPlayer = cpu;                             // as the computer's turn begins
+		game.defendingPlayer = me;
+		game.phase = Phase.Attack;
+		cpu.StartCoroutine(cpu.FrontalAttack(attacker, guard));
+		for (int i = 0; i < 600 && game.combatStep != CombatStep.Counter; i++) Runtime.RunFrame();
+		Runtime.RunFor(0.5f);
+		Host.Do("click \"Hand/Azure Scout\"");
+		Host.Do("click Backup");
+		Runtime.RunFor(0.5f);
+		Assert.Equal(8500, guard.GetPower());
+		Assert.DoesNotContain(scout, me.hand.GetContents());
+	}
 }
