@@ -231,7 +231,7 @@ public class PlayerUI : MonoBehaviour
     }
 	public void SetPhaseButtonText(string txt)
 	{
-		this.phaseChangeButton.GetComponentInChildren<TextMeshProUGUI>()
+		this.phaseChangeButton.GetComponentInChildren<TextMeshProUGUI>(true)
 			.SetText(txt);
 	}
 	public void CloseActionList()

@@ -236,10 +236,7 @@ public class NetworkPlayer : NetworkBehaviour
     public void Target_SetPhaseButton(bool visible, string text = "")
     {
         ui.PhaseButtonVisible(visible);
-        if (visible)
-        {
-            ui.SetPhaseButtonText(text); //a hidden button has no active label to find
-        }
+        ui.SetPhaseButtonText(text);
     }
     [TargetRpc]
     public void Target_SetPhaseButtonEnabled(bool state)

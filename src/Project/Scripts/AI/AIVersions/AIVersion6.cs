@@ -170,7 +170,7 @@ public partial class AIVersion6 : AI
                         .Where(card => card.IsClimax())
                         .Where(card => card.GetIdentity().trigger != TriggerIcon.Standby) //dressup
                         .Where(card => card.IsColor(CardColor.Red))
-                        .Where(card => player.HasColor(card.GetColor()) || card.GetIdentity().cost == 0)
+                        .Where(card => player.HasMatchingColor(card) || card.GetIdentity().cost == 0)
                         .Where(card => duplicatesInHand.Contains(card)) //discard a duplicate climax in hand
                         .OrderByDescending(card => relevantCombos.IndexOf(card.GetIdentity().name)) //gotta get those combos
                         .ThenByDescending(card => card.GetIdentity().cost) //choose the one with the highest cost.
