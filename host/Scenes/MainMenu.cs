@@ -1,6 +1,7 @@
 // The host's scene file for MainMenu, the program's first scene: MainMenuSingleton with its error pop-up prefab, a
 // Canvas holding the menu (MainMenuNew: its buttons and dropdowns) and the deck browser (DeckSelector, with its
-// DeckLoadingEntry and MiniCardButton prefabs). The Inspector's button wiring is the handler the scripts name.
+// DeckLoadingEntry and MiniCardButton prefabs), and the menu's music (BGMLoaderSingle). The Inspector's button wiring is
+// the handler the scripts name.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,6 +21,8 @@ public static partial class Scenes
 		MainMenuSingleton singleton = new GameObject("MainMenuSingleton").AddComponent<MainMenuSingleton>();
 		singleton.errorMessagePrefab = ErrorMessagePrefab();
 		singleton.unlitShaderMaterial = new Material { name = "Unlit" };
+		// The menu's music: BGMLoaderSingle plays the track its Inspector names when the music option is on.
+		new GameObject("BGMLoaderSingle").AddComponent<BGMLoaderSingle>().musicFile = "BGM/1/bgm1.mp3";
 
 		Canvas canvas = UIObject<Canvas>("Canvas", null);
 		MainMenuNew menu = UIObject<MainMenuNew>("MainMenu", canvas.transform);

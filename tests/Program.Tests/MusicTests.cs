@@ -3,7 +3,7 @@ using Xunit;
 
 public class MusicTests
 {
-	// Music on, a game of the computer against itself: track 1 at the start, 2 at your first level-up, 3 at your level 3,
+	// Music on: the menu's track, then a game of the computer against itself: track 1 at the start, 2 at your first level-up, 3 at your level 3,
 	// stopped at the end.
 	[Fact]
 	public void TheTrackChangesAtLevelUpsAndStopsAtTheEnd()
@@ -12,6 +12,7 @@ public class MusicTests
 		string output = new HostSession().Run("click Settings", "click Music/On", "click Options/MainMenu",
 			"choose aiDeckChoice AI_Crimson", "click VSComputer", "click Deck(Clone)#4", "hold A", "click loadButton", "release A",
 			"wait 600", "quit");
+		Assert.Contains("audio BGMLoaderSingle: play bgm1", output);   // the menu's music
 		int start = output.IndexOf("audio BGMLoader: play bgm1");
 		int level1 = output.IndexOf("audio BGMLoader: play bgm2");
 		int level3 = output.IndexOf("audio BGMLoader: play bgm3");
