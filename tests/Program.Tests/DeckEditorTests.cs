@@ -149,6 +149,7 @@ public class DeckEditorTests
 	[Fact]
 	public void ADeckSavedInTheEditorIsPlayedAgainstTheComputer()
 	{
+		Runtime.SetRandomSeed(3);
 		new HostSession().Run(Lines("click DeckEditor", PasteDeck("TA"), "click saveAsButton", "type SaveAsMenuNameEntry Blue Test", "click Save",
 			"click Back", "click VSComputer", "click \"Blue Test\"", "click loadButton", "wait 3", "quit"));
 		Assert.Equal("Duel", Runtime.CurrentScene);

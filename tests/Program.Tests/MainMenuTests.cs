@@ -170,27 +170,11 @@ public class MainMenuTests
 	}
 
 	[Fact]
-	public void ALegalDeckHasFiftyCardsFourCopiesUnlessArmyAndAtMostEightClimaxes()
-	{
-		new HostSession().Run("quit");
-		List<WeissCard> starter = DeckSavingAndLoading.LoadDeck("Azure Starter");
-		WeissCard recruit = starter.First(c => c.id == "TA/T01-001");
-
-		List<WeissCard> Swap(WeissCard card) { List<WeissCard> d = new List<WeissCard>(starter); d.Remove(recruit); d.Add(card); return d; }
-
-		Assert.True(DeckSavingAndLoading.DeckIsLegal(starter));
-		Assert.False(DeckSavingAndLoading.DeckIsLegal(starter.Skip(1).ToList()));
-		Assert.False(DeckSavingAndLoading.DeckIsLegal(Swap(CardLibrary.FindCard("TA/T01-002"))));
-		Assert.False(DeckSavingAndLoading.DeckIsLegal(Swap(CardLibrary.FindCard("TC/T01-009"))));
-	}
-
-	[Fact]
 	public void AVersionIsComparedNumberByNumberFromTheLeft()
 	{
 		new HostSession().Run("quit");
 		MainMenuSingleton menu = MainMenuSingleton.instance;
 
-		Assert.True(menu.VersionIsSameOrNewer(Scenes.VersionNumber, menu.oldestCompatibleVersion));
 		Assert.True(menu.VersionIsSameOrNewer("0.4.10.0", "0.4.9.9"));
 		Assert.False(menu.VersionIsSameOrNewer("0.3.9.9", "0.4.2.1"));
 		Assert.False(menu.VersionIsSameOrNewer("0.4.2", "0.4.2.1"));

@@ -24,6 +24,7 @@ public class MusicTests
 	[Fact]
 	public void WithMusicOffNoTrackIsLoaded()
 	{
+		Runtime.SetRandomSeed(3);
 		string output = new HostSession().Run("click VSComputer", "click Deck(Clone)#1", "click loadButton", "wait 5", "quit");
 		Assert.Contains("audio SoundEffectFactory: play sound0", output);
 		Assert.DoesNotContain("BGMLoader", output);

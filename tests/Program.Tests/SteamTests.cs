@@ -32,6 +32,7 @@ public class SteamTests
 	[Fact]
 	public void StartGameLoadsTheOnlineDuelWithBothDecks()
 	{
+		UnityEngine.Runtime.SetRandomSeed(3);
 		string screen = new HostSession().Run(Lines("click JoinSecondPlayer", "click StartGame", "wait 5", "show"));
 		Assert.Contains("Player 1 Joined", screen);
 		Assert.Contains("Player 2 Joined", screen);
