@@ -104,6 +104,7 @@ namespace UnityEngine
 		public byte[] bytes { get; internal set; }
 		public TextAsset() { }
 		public TextAsset(string text) { this.text = text; bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+		public override string ToString() => text;
 	}
 
 	public static class Resources

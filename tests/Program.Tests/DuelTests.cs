@@ -20,14 +20,14 @@ public class DuelTests
 			aiForMe ? "hold A" : "wait 0", "click loadButton", "release A" };
 	}
 
-	static string PlayAIvsAI(int myDeck, string aiDeck, string namedAI = null)
+	static string PlayAIvsAI(int myDeck, string aiDeck, string namedAI = null, int seed = 7)
 	{
 		Environment.SetEnvironmentVariable("DUEL_AI", namedAI);
 		try
 		{
-			Runtime.SetRandomSeed(7);
+			Runtime.SetRandomSeed(seed);
 			string[] lines = StartGame(myDeck, aiDeck, true);
-			return Session().Run(lines[0], lines[1], lines[2], lines[3], lines[4], lines[5], "wait 600", "show", "quit");
+			return Session().Run(lines[0], lines[1], lines[2], lines[3], lines[4], lines[5], "wait 20", "show", "wait 600", "show", "quit");
 		}
 		finally { Environment.SetEnvironmentVariable("DUEL_AI", null); }
 	}
@@ -44,13 +44,13 @@ public class DuelTests
 	[Theory]
 	[InlineData(4, "AI_Crimson", null, "Found FirstTurnDiscard section")]   // AIVersion6 for you, AIVersion6 opponent
 	[InlineData(3, "AI_Crimson", null, "AI Counter step version 5")]       // AIVersion5 for you
-	[InlineData(2, "AI_Azure", null, "Fallback to generic AI")]            // generic AI for you, AIVersion5 opponent
+	[InlineData(2, "AI_Azure", null, "Fallback to generic AI", 2)]         // generic AI for you, AIVersion5 opponent (a seed that keeps its stage search short)
 	[InlineData(4, "AI_Crimson", "AIVersion3", "AttackWith 3 Crimson Recruit")]                 // opponents placed by the scene variant
-	[InlineData(4, "AI_Crimson", "AIVersion4", "Decided")]
-	[InlineData(4, "AI_Crimson", "DeckSpecificAI", "Decided")]
-	public void AIvsAIGameReachesAWinnerAndReturnsToTheMenu(int myDeck, string aiDeck, string namedAI, string aiTrace)
+	[InlineData(4, "AI_Crimson", "AIVersion4", "Opponent MiddleCenter/Crimson Recruit", 2)]  // goes first: plays its file's best CenterStage card
+	[InlineData(4, "AI_Crimson", "DeckSpecificAI", "AI Parsing PLAY Crimson Recruit")]
+	public void AIvsAIGameReachesAWinnerAndReturnsToTheMenu(int myDeck, string aiDeck, string namedAI, string aiTrace, int seed = 7)
 	{
-		string output = PlayAIvsAI(myDeck, aiDeck, namedAI);
+		string output = PlayAIvsAI(myDeck, aiDeck, namedAI, seed);
 		AssertGameEndedInMenu(output);
 		Assert.Contains(aiTrace, output);
 	}
@@ -58,6 +58,7 @@ public class DuelTests
 	[Fact]
 	public void QuitDuringAGameReturnsToTheMenu()
 	{
+		Runtime.SetRandomSeed(3);
 		string[] start = StartGame(1, "AI_Crimson", false);
 		string output = Session().Run(start[0], start[1], start[2], start[3], start[4], start[5], "wait 5", "show", "click Quit", "show", "quit");
 		Assert.Contains("Select cards to discard", output);

@@ -253,6 +253,10 @@ public class AIVersion4 : AI
             List<DeckCard> possiblePlays = player.hand.GetContents();
 
             IOrderedEnumerable<CardValuePair> potentialCardsToPlayFromHand = GetCardValues(possiblePlays, "centerstage", player.GetCardsInLocation(GameLocation.Stage, null)).Where((pair) => pair.card.IsCharacter() && pair.card.CanPlayFromHand()).OrderByDescending((pair) => pair.value);
+            if(potentialCardsToPlayFromHand.Count() > 0)
+            {
+                yield return player.StartCoroutine(player.PlaceCardOnStage(potentialCardsToPlayFromHand.First().card, player.middleCenterStage, false, null));
+            }
         }
         yield break;
     }
