@@ -8,8 +8,6 @@ using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using Mirror;
 #if UNITY_EDITOR
-using UnityEditor;
-using UnityEditor.SceneManagement;
 using TMPro;
 #endif
 

@@ -344,6 +344,3 @@ namespace UnityEngine
 		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
 	}
 }
-
-namespace UnityEditor { internal static class EditorNamespace { } }
-namespace UnityEditor.SceneManagement { internal static class EditorSceneNamespace { } }
