@@ -58,11 +58,6 @@ namespace Mirror
 		{
 		}
 
-		public virtual bool SerializeSyncVars(NetworkWriter writer, bool initialState)
-		{
-			return false;
-		}
-
 		public virtual void DeserializeSyncVars(NetworkReader reader, bool initialState)
 		{
 		}

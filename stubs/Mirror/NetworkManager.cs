@@ -76,7 +76,6 @@ namespace Mirror
 			NetworkClient.active = true;
 			NetworkServer.localConnection = new NetworkConnectionToClient(0);
 			NetworkServer.AddConnection(NetworkServer.localConnection);
-			OnStartHost();
 			OnStartClient();
 			if (!ChangeToOnlineScene())
 			{
@@ -145,7 +144,6 @@ namespace Mirror
 				return;
 			}
 			stoppingHost = true;
-			OnStopHost();
 			StopHostClient();
 			OnStopServer();
 			NetworkServer.Shutdown();
@@ -258,19 +256,11 @@ namespace Mirror
 		{
 		}
 
-		public virtual void OnStartHost()
-		{
-		}
-
 		public virtual void OnStartClient()
 		{
 		}
 
 		public virtual void OnStopServer()
-		{
-		}
-
-		public virtual void OnStopHost()
 		{
 		}
 

@@ -60,15 +60,12 @@ namespace Steamworks
 	public struct LobbyEnter_t
 	{
 		public ulong m_ulSteamIDLobby;
-		public uint m_rgfChatPermissions;
-		public bool m_bLocked;
 		public uint m_EChatRoomEnterResponse;
 	}
 
 	public struct GameLobbyJoinRequested_t
 	{
 		public CSteamID m_steamIDLobby;
-		public CSteamID m_steamIDFriend;
 	}
 
 	public sealed class Callback<T> : IDisposable where T : struct
@@ -122,11 +119,6 @@ namespace Steamworks
 	{
 		internal static readonly Queue<Action> pending = new Queue<Action>();
 		internal static Action onShutdown;
-
-		public static bool Init()
-		{
-			return true;
-		}
 
 		// The end of the Steam session (the SteamManager goes with the process): callbacks, queued results and the
 		// lobbies this process knew are gone.
@@ -253,11 +245,6 @@ namespace Steamworks
 			}
 			lobby.data[pchKey] = pchValue;
 			return true;
-		}
-
-		public static int GetNumLobbyMembers(CSteamID steamIDLobby)
-		{
-			return lobbies.TryGetValue(steamIDLobby, out Lobby lobby) ? lobby.members.Count : 0;
 		}
 
 		public static CSteamID GetLobbyMemberByIndex(CSteamID steamIDLobby, int iMember)

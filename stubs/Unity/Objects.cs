@@ -132,7 +132,6 @@ namespace UnityEngine
 			get => enabledField;
 			set { if (enabledField == value) return; enabledField = value; if (this is MonoBehaviour b) Runtime.RefreshBehaviour(b); }
 		}
-		public bool isActiveAndEnabled => enabledField && go is not null && go.activeInHierarchy;
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -215,8 +214,6 @@ namespace UnityEngine
 			Runtime.Refresh(go);
 		}
 
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
 		public Transform Find(string n)

@@ -506,7 +506,7 @@ namespace UnityEngine
 		// ---- input ----
 		public static void PressKeys(params KeyCode[] keys) { foreach (KeyCode k in keys) { Input.down.Add(k); Input.held.Add(k); Input.releaseAfterFrame.Add(k); } }
 		public static void HoldKey(KeyCode k) { if (Input.held.Add(k)) Input.down.Add(k); }
-		public static void ReleaseKey(KeyCode k) { if (Input.held.Remove(k)) Input.up.Add(k); }
+		public static void ReleaseKey(KeyCode k) => Input.held.Remove(k);
 		public static void ClickMouse(int button) { PressMouse(button); Input.mouseReleaseAfterFrame.Add(button); }
 		public static void PressMouse(int button) { if (Input.mouseHeld.Add(button)) Input.mouseDown.Add(button); }
 		public static void ReleaseMouse(int button) { if (Input.mouseHeld.Remove(button)) Input.mouseUp.Add(button); }

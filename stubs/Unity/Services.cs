@@ -142,22 +142,21 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		internal static HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), releaseAfterFrame = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), releaseAfterFrame = new HashSet<KeyCode>();
 		internal static HashSet<int> mouseDown = new HashSet<int>(), mouseHeld = new HashSet<int>(), mouseUp = new HashSet<int>(), mouseReleaseAfterFrame = new HashSet<int>();
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static Vector2 mouseScrollDelta { get; internal set; }
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 		public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
 		public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
 		public static bool GetMouseButtonUp(int button) => mouseUp.Contains(button);
 
 		internal static void EndFrame()
 		{
-			down.Clear(); up.Clear(); mouseDown.Clear(); mouseUp.Clear();
-			foreach (KeyCode k in releaseAfterFrame) if (held.Remove(k)) up.Add(k);
+			down.Clear(); mouseDown.Clear(); mouseUp.Clear();
+			foreach (KeyCode k in releaseAfterFrame) held.Remove(k);
 			foreach (int b in mouseReleaseAfterFrame) if (mouseHeld.Remove(b)) mouseUp.Add(b);
 			releaseAfterFrame.Clear(); mouseReleaseAfterFrame.Clear();
 			mouseScrollDelta = Vector2.zero;
@@ -165,7 +164,7 @@ namespace UnityEngine
 		internal static void Clear()
 		{
 			EndFrame();
-			down.Clear(); held.Clear(); up.Clear(); mouseHeld.Clear(); mouseUp.Clear();
+			down.Clear(); held.Clear(); mouseHeld.Clear(); mouseUp.Clear();
 			mousePosition = Vector3.zero;
 		}
 	}

@@ -165,7 +165,6 @@ namespace TMPro
 		public class SubmitEvent : UnityEvent<string> { }
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		public SubmitEvent onEndEdit = new SubmitEvent();
-		public SubmitEvent onSubmit = new SubmitEvent();
 		public float pointSize = 14;
 		internal string txt = "";
 		public string text
