@@ -35,10 +35,13 @@ public class OnlineTests
 	[Fact]
 	public void HostAndJoinStartAGameWhoseTurnsPassAsEachPlayerActs()
 	{
-		string output = Play(new[] { "wait 1.5", "show" }.Concat(ToFirstClockPhase).Concat(new[] {
-			"click Screen1/PlayerUI/ClockDone", "wait 3", "click Screen1", "click \"Hand/Azure Recruit\"", "click \"Play Character\"", "click Player1/MiddleCenter", "wait 2",
+		string output = Play("wait 1.5", "show", "wait 5", "click Screen1", "click \"Hand/Azure Duelist\"", "click \"Hand/Azure Insight\"", "click Screen1/PlayerUI/HandDone",
+			"click Screen2", "click \"Opponent Hand/card#1\"", "click \"Opponent Hand/card#2\"", "click Screen2/PlayerUI/HandDone", "wait 3", "show",
+			"click Screen1", "click \"Hand/Azure Vanguard\"", "click Screen1/PlayerUI/ClockDone", "wait 3", "click \"Hand/Azure Recruit\"", "click \"Play Character\"", "click Player1/MiddleCenter", "wait 2",
 			"click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3",
-			"click \"MiddleCenter/Azure Recruit\"", "click \"Direct Attack\"", "wait 8", "show" }).ToArray());
+			"click \"MiddleCenter/Azure Recruit\"", "click \"Direct Attack\"", "wait 8", "show",
+			"click Screen2", "click \"Opponent Hand/card#1\"", "click Screen2/PlayerUI/ClockDone", "wait 3");
+		string[] shows = output.Split("\nCanvas\n");
 
 		Assert.Contains("Player 1 Joined", output);
 		Assert.Contains("Player 2 Joined", output);
@@ -47,8 +50,12 @@ public class OnlineTests
 		Assert.Matches("Screen1: button(\n.*)*?\n +bigText: \"Going First\"(\n.*)*?\n  Screen2: button(\n.*)*?\n +bigText: \"Going Second\"", output);
 		Assert.Contains("\nMiddleCenter/Azure Recruit", output);
 		Assert.Contains("textbox: \"Opponent's trigger check:\"", output);
-		string last = output.Substring(output.LastIndexOf("  Screen1: button"));
-		Assert.Matches("Screen2: button(\n.*)*?\n +phaseText: \"Your Clock Phase\"", last);
+		// Each seat discarded two in the first-turn discard and drew two (Player1 has drawn for its turn too); then each clocked one.
+		Assert.Equal((2, 2, 6, 5), (Count(shows[2], "\nWaitingRoom/"), Count(shows[2], "\nOpponent WaitingRoom/"), Count(shows[2], "\nHand/"), Count(shows[2], "\nOpponent Hand/")));
+		Assert.Contains("\nWaitingRoom/Azure Insight", shows[2]);
+		Assert.Contains("\nClock/Azure Vanguard", shows[3]);
+		Assert.Matches("Screen2: button(\n.*)*?\n +phaseText: \"Your Clock Phase\"", shows[3]);
+		Assert.Equal(Count(shows[3], "\nOpponent Clock/") + 1, Seat(2).clock.size);
 		Assert.Empty(Runtime.Exceptions);
 	}
 
@@ -64,7 +71,9 @@ public class OnlineTests
 	[Fact]
 	public void SurrenderGivesTheOpponentTheWinAndBothAcceptingStartsARematch()
 	{
-		string output = Play(ToFirstClockPhase.Concat(new[] { "click Screen1/PlayerUI/Quit", "wait 1", "show", "wait 4",
+		// Player1 ends its turn first, so that it is the defending player when the rematch begins.
+		string output = Play(ToFirstClockPhase.Concat(new[] { "click Screen1/PlayerUI/ClockDone", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3",
+			"click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/PhaseButton", "wait 3", "click Screen1/PlayerUI/Quit", "wait 1", "show", "wait 4",
 			"click Screen1", "click RematchWindow/Yes", "click Screen2", "click RematchWindow/Yes", "show", "wait 2.5", "show" }).ToArray());
 
 		Assert.Contains("Player surrenders", output);
@@ -72,6 +81,7 @@ public class OnlineTests
 		Assert.Contains("attempting rematch", output);
 		Assert.Matches("messageText: \"REMATCH\"", output);
 		Assert.Contains("Going First", output.Substring(output.LastIndexOf("attempting rematch")));
+		Assert.Equal((false, true), (Seat(1).isPlayer2, Seat(2).isPlayer2));
 		Assert.Equal(50, Seat(1).myCards.Count);
 		Assert.Equal(50, Seat(2).myCards.Count);
 	}

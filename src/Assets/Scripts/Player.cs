@@ -358,7 +358,7 @@ public partial class Player : NetworkBehaviour
     {
         if (game.gameMode == GameManager.GameMode.Online)
         {
-            yield return StartCoroutine(ChooseCards_Online(options, min, max, withDifferentNames));
+            yield return StartCoroutine(ChooseCardsFromOptionsCoroutineSub(withDifferentNames, options, min, max));
             yield break;
         }
         NetworkchosenCardsNeedDifferentNames = withDifferentNames;

@@ -71,6 +71,8 @@ public class GameManagerNetworking : NetworkBehaviour
 
         PlayerJoins(one);
         PlayerJoins(two);
+        game.turnPlayer = player1;
+        game.defendingPlayer = player2;
 
         game.StartCoroutine(game.StartMultiplayerGame());
     }
