@@ -46,19 +46,14 @@ public static partial class Scenes
 		MakeSoundEffectFactory();
 
 		DeckCard cardPrefab = CardPrefab();
-		Player human = MakePlayer("Player1", cardPrefab, 1);
-		Player computer = MakePlayer("Player2", cardPrefab, -1);
+		string namedAI = Environment.GetEnvironmentVariable("DUEL_AI");
+		Player human = MakePlayer("Player1", cardPrefab, 1, true);
+		Player computer = MakePlayer("Player2", cardPrefab, -1, string.IsNullOrEmpty(namedAI));
 		computer.isAI = true;
 		computer.isPlayer2 = true;
 		game.turnPlayer = human;
 		game.defendingPlayer = computer;
-		human.gameObject.AddComponent<AIManager>();
-		string namedAI = Environment.GetEnvironmentVariable("DUEL_AI");
-		if (string.IsNullOrEmpty(namedAI))
-		{
-			computer.gameObject.AddComponent<AIManager>();
-		}
-		else
+		if (!string.IsNullOrEmpty(namedAI))
 		{
 			PlaceNamedAI(computer, namedAI, Environment.GetEnvironmentVariable("DUEL_AI_FILE"));
 		}
@@ -91,10 +86,13 @@ public static partial class Scenes
 		return asset;
 	}
 
-	// A Player with its zones (side 1: near the viewer, -1: across the table).
-	static Player MakePlayer(string name, DeckCard cardPrefab, int side)
+	// A Player with its zones (side 1: near the viewer, -1: across the table), and its AIManager if asked. The Script
+	// Execution Order runs AIManager.Start before Player.Start (which sets up the AI only when isAI is set): Starts run
+	// in creation order here, so AIManager is added first.
+	static Player MakePlayer(string name, DeckCard cardPrefab, int side, bool aiManager = false)
 	{
 		GameObject go = new GameObject(name);
+		if (aiManager) go.AddComponent<AIManager>();
 		Player player = go.AddComponent<Player>();
 		player.cardPrefab = cardPrefab;
 		CardZone[] zones = new CardZone[ZoneLayout.Length];

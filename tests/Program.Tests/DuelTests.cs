@@ -42,7 +42,7 @@ public class DuelTests
 	}
 
 	[Theory]
-	[InlineData(4, "AI_Crimson", null, "Found FirstTurnDiscard section")]   // AIVersion6 for you, AIVersion6 opponent
+	[InlineData(4, "AI_Crimson", null, "(?s)Experience 0.*Experience 0")]  // AIVersion6 for you, AIVersion6 opponent: both read AI_Crimson.txt
 	[InlineData(3, "AI_Crimson", null, "AI Counter step version 5")]       // AIVersion5 for you
 	[InlineData(2, "AI_Azure", null, "Fallback to generic AI", 2)]         // generic AI for you, AIVersion5 opponent (a seed that keeps its stage search short)
 	[InlineData(4, "AI_Crimson", "AIVersion3", "AttackWith 3 Crimson Recruit")]                 // opponents placed by the scene variant
@@ -52,7 +52,7 @@ public class DuelTests
 	{
 		string output = PlayAIvsAI(myDeck, aiDeck, namedAI, seed);
 		AssertGameEndedInMenu(output);
-		Assert.Contains(aiTrace, output);
+		Assert.Matches(aiTrace, output);
 	}
 
 	[Fact]
