@@ -1,7 +1,7 @@
 // The host's scene file for SteamEntry, the Steam lobby: the NetworkManager object (CustomNetworkManagerSteam with
 // SteamLobby; playerPrefab = the SteamPlayerObjectController prefab, offlineScene = MainMenu) and a Canvas with the
 // lobby (SteamLobbyController: the lobby name, the player list with its PlayerListItem prefab, and the buttons the
-// Inspector wires: StartGame = StartGame(OnlineDuel), MainMenu = MainMenuButtonClicked).
+// Inspector wires: Host = SteamLobby.HostLobby, StartGame = StartGame(OnlineDuel), MainMenu = MainMenuButtonClicked).
 // JoinSecondPlayer is the host's, not the scene's: it stands for another machine whose user joins the lobby through
 // Steam (SteamStandIn.JoinAsSecondUser) and whose game then connects to the lobby's host (StartClient). That machine's
 // client runs in this process (the Mirror stand-in), so SteamLobby.OnLobbyEntered, seeing the server running here,
@@ -33,6 +33,7 @@ public static partial class Scenes
 		lobby.lobbyNameText = Text("lobbyNameText", t, "");
 		lobby.playerListViewContent = UIObject("playerListViewContent", t);
 		lobby.playerListItemPrefab = PlayerListItemPrefab().gameObject;
+		MakeButton("Host", t, "Host", steamLobby.HostLobby);
 		lobby.startGameButton = MakeButton("StartGame", t, "Start Game", () => lobby.StartGame(OnlineDuelScene));
 		lobby.mainMenuButton = MakeButton("MainMenu", t, "Main Menu", lobby.MainMenuButtonClicked);
 
