@@ -535,7 +535,7 @@ namespace UnityEngine
 			Input.Clear();
 			PlayerPrefs.Unload();
 			Application.ResetPaths();
-			GUIUtility.systemCopyBuffer = "";
+			GUIUtility.copied = "";
 		}
 	}
 }

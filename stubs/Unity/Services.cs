@@ -137,7 +137,9 @@ namespace UnityEngine
 
 	public static class GUIUtility
 	{
-		public static string systemCopyBuffer { get; set; } = "";
+		// The system's clipboard: the log tells what is put on it.
+		public static string systemCopyBuffer { get => copied; set => Debug.Log("clipboard:\n" + (copied = value).TrimEnd('\n')); }
+		internal static string copied = "";
 	}
 
 	public static class Input
