@@ -256,7 +256,7 @@ public class EffectCost
         EffectCost currentCost = this;
         while (currentCost!=null)
         {
-            if (currentCost.costType != CostType.Rest && currentCost.costType != CostType.RestSelf && currentCost.costType != CostType.SendMarker && currentCost.costType != CostType.Resonate && currentCost.costType!=CostType.SendMarkers) return false; 
+            if (currentCost.costType != CostType.Rest && currentCost.costType != CostType.RestSelf && currentCost.costType != CostType.SendMarker && currentCost.costType != CostType.Resonate && currentCost.costType!=CostType.SendMarkers && !(currentCost.costType == CostType.Stock && currentCost.value1 == 0)) return false; 
             currentCost = currentCost.and;
         }
         return true;
