@@ -49,7 +49,7 @@ public class AIManager : MonoBehaviour
             }
         }
 
-        if (foundFile)
+        if (foundFile && (versionNumber == 5 || versionNumber == 6))
         {
             Debug.Log("The deck was found.");
 
