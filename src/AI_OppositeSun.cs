@@ -396,7 +396,7 @@ public partial class AIVersion6 : AI
 				case AIChoiceContext.Standby:
 					break;
 			}
-			if(chosenCard == null)
+			if(chosenCard == null && !flag)
 			{
 				chosenCard = options.OrderByDescending(x => x.GetLevel())
 					.ThenBy(x => GetPriority(SectionName.SearchValue, x))
