@@ -680,7 +680,7 @@ public partial class AIVersion5 : AI
 	IEnumerator PlayGenericRestTarget()
 	{
 		var onStage = player.GetCardsInLocation(GameLocation.Stage);
-		var options = player.hand.GetContents().Where(card => card.IsCharacter() && card.CanPlayFromHand() && PlayingCharacterIsResourceSafe(card)).OrderByDescending(card => GetValueFromCard(card, CardValue.Backstage, onStage));
+		var options = player.hand.GetContents().Where(card => card.IsCharacter() && card.CanPlayFromHand() && PlayingCharacterIsResourceSafe(card)).OrderByDescending(card => GetValueFromCard(card, CardValue.Backstage, onStage)).ToList();
 		if(options.Count() > 0)
 		{
 
