@@ -391,6 +391,8 @@ public class DeckSpecificAI: AI
         if (settings == null)
         {
             Debug.LogError("AIChoice settings not set for this choice!  In " + effectOwner.name);
+            base.ChooseEffectTargets(options, settings, optional, amount, effectOwner);
+            return;
         }
 
         if (settings.context == AIChoiceContext.GainPower)
@@ -425,7 +427,11 @@ public class DeckSpecificAI: AI
 
                 foreach (DeckCard card in prioritizedList)
                 {
-                    if (player.selectedCards.Count < amount) player.selectedCards.Add(card);
+                    if (amount > 0 && !player.selectedCards.Contains(card))
+                    {
+                        player.selectedCards.Add(card);
+                        amount--;
+                    }
                 }
             }
             return; //we have completed choice for power gain
@@ -1169,6 +1175,7 @@ public class DeckSpecificAI: AI
                                 yield return new WaitForSeconds(timeBetweenActions);
 
                                 placedACard = true;
+                                break;
                             }
                         }
                     }
@@ -1773,6 +1780,8 @@ public class DeckSpecificAI: AI
 
         reservedStock = 0;
         plannedAttackers = new DeckCard[3];
+        plannedClimax = null;
+        plannedClimaxTargets.Clear();
         obsoleteNames.Clear();
         assignedBackstage.Clear();
 
