@@ -35,7 +35,7 @@ public class BGMLoader : MonoBehaviour
     public void ChangeBGM(int musicNumber)
     {
         if (musicToggle == 1){
-            StopCoroutine(MusicPlayer());
+            StopAllCoroutines();
             musicFile = "BGM\\" + musicFolder.ToString() + "\\bgm" + musicNumber.ToString() + ".mp3";
             StartCoroutine(MusicPlayer());
         }
@@ -44,7 +44,7 @@ public class BGMLoader : MonoBehaviour
     public void StopBGM()
     {
         if (musicToggle == 1){
-            StopCoroutine(MusicPlayer());
+            StopAllCoroutines();
             audioSource.Stop();
         }
     }
