@@ -9,13 +9,14 @@ public class BGMLoaderSingle : MonoBehaviour
 {
     public string musicFile;
     public AudioSource audioSource;
+    private Coroutine musicRoutine;
     public int musicToggle;
 
     void Start() 
     {
         musicToggle = PlayerPrefs.GetInt("useMusic");
         if (musicToggle == 1){
-            StartCoroutine(MusicPlayer());
+            musicRoutine = StartCoroutine(MusicPlayer());
         }
     }
 
@@ -32,7 +33,11 @@ public class BGMLoaderSingle : MonoBehaviour
     public void StopBGM()
     {
         if (musicToggle == 1){
-            StopCoroutine(MusicPlayer());
+            if (musicRoutine != null)
+            {
+                StopCoroutine(musicRoutine);
+                musicRoutine = null;
+            }
             audioSource.Stop();
         }
     }
@@ -41,7 +46,7 @@ public class BGMLoaderSingle : MonoBehaviour
     {
         musicToggle = PlayerPrefs.GetInt("useMusic");
         if (musicToggle == 1){
-            StartCoroutine(MusicPlayer());
+            musicRoutine = StartCoroutine(MusicPlayer());
         }
     }
 
