@@ -260,7 +260,7 @@ public partial class AIVersion5 : AI
                         {
                             if (playedCardAssumed)
                             {
-                                skippingFailedIf = true;
+                                skippingFailedIf = false;
                                 failedIfLevels = sectionLevel;
                                 nextSkipState = false;
                             }
@@ -308,7 +308,7 @@ public partial class AIVersion5 : AI
                         {
                             if (playedCardAssumed)
                             {
-                                skippingFailedIf = true;
+                                skippingFailedIf = false;
                                 failedIfLevels = sectionLevel;
                                 nextSkipState = false;
                             }
@@ -639,7 +639,7 @@ public partial class AIVersion5 : AI
             {
                 List<DeckCard> characters = player.GetCardsInLocation(GameLocation.Hand);
 
-                IOrderedEnumerable<DeckCard> onStageOptions = characters.Where(a => a.IsCharacter())
+                IOrderedEnumerable<DeckCard> onStageOptions = characters.Where(a => a.IsCharacter() && a.CanPlayFromHand())
                     .OrderByDescending(b => GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage))
                     .ThenBy(c => UnityEngine.Random.value);
 
@@ -650,11 +650,13 @@ public partial class AIVersion5 : AI
                         stageZones.OrderByDescending(d => GetValueFromCard(targetCard, CardValue.StagePriorityHand, onStage))
                         .ThenBy(e => UnityEngine.Random.value);
 
+                    CardZone chosenZone = zoneOptions.First();
+
                     yield return StartCoroutine(player.PayStock(targetCard.GetCost()));
-                    yield return StartCoroutine(player.PlaceCardOnStage(targetCard, zoneOptions.First()));
+                    yield return StartCoroutine(player.PlaceCardOnStage(targetCard, chosenZone));
 
                     Debug.Log("Playing character as attacker on first turn. " + targetCard.name);
-                    plannedAttackers[stageZones.IndexOf(zoneOptions.First())] = targetCard;
+                    plannedAttackers[stageZones.IndexOf(chosenZone)] = targetCard;
                 }
                 else
                 {
@@ -670,9 +672,10 @@ public partial class AIVersion5 : AI
                             (d => GetValueFromCard(targetCard, CardValue.StagePriorityBackstage, onStage))
                             .ThenBy(e => UnityEngine.Random.value);
 
-                        yield return StartCoroutine(CardZone.SwapContents(targetCard.location, zoneOptions.First()));
+                        CardZone chosenZone = zoneOptions.First();
+                        yield return StartCoroutine(CardZone.SwapContents(targetCard.location, chosenZone));
 
-                        plannedAttackers[stageZones.IndexOf(zoneOptions.First())] = targetCard;
+                        plannedAttackers[stageZones.IndexOf(chosenZone)] = targetCard;
                     }
                 }
             }
@@ -848,8 +851,8 @@ public partial class AIVersion5 : AI
 
                                 if (predictedPowerInSlot[possibleAttackers.IndexOf(cardToAttackWith)] <= data.power + netOppBackup)
                                 {
-                                    foreach (BuffSource buff in CreateBuffSourcePlan(cardToAttackWith, data.attackerZone, data.power - (predictedPowerInSlot[possibleAttackers.IndexOf(
-                                        cardToAttackWith)] + netOppBackup), out int buffPowerMissing))
+                                    foreach (BuffSource buff in CreateBuffSourcePlan(cardToAttackWith, data.attackerZone, data.power + netOppBackup - predictedPowerInSlot[possibleAttackers.IndexOf(
+                                        cardToAttackWith)], out int buffPowerMissing))
                                     {
                                         playInPlaceList.Add(buff);
                                     }
