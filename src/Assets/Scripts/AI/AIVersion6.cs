@@ -58,7 +58,7 @@ public partial class AIVersion6 : AI
 
 		bool noCenterChoice = !choices.Contains(player.leftCenterStage) &&
 		                      !choices.Contains(player.middleCenterStage) &&
-		                      !choices.Contains(player.rightBackstage);
+		                      !choices.Contains(player.rightCenterStage);
 
 		if (rested || noCenterChoice || !attackRelevantPhase)
 		{
@@ -148,7 +148,7 @@ public partial class AIVersion6 : AI
 				}
 				else
 				{
-					var overplay = backstages.Cast<CardZone>().Where(zone => !CheckForCardLabel(zone.topCard, CardLabel.BackstageCategory) && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, card))
+					var overplay = backstages.Cast<CardZone>().Where(zone => choices.Contains(zone) && !CheckForCardLabel(zone.topCard, CardLabel.BackstageCategory) && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, card))
 					                         .OrderBy(zone => GetPriority(SectionName.BackstageValue, zone.topCard))
 					                         .ThenBy(zone => zone.transform.position.x);
 					if (overplay.Count() > 0)
@@ -233,7 +233,7 @@ public partial class AIVersion6 : AI
 
 			if (!backstageAvailable)
 			{
-				var overplay = backstages.Where(zone => zone.size == 1 && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, zone.topCard))
+				var overplay = backstages.Where(zone => choices.Contains(zone) && zone.size == 1 && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, zone.topCard))
 				                         .OrderBy(zone => (float)GetPriority(SectionName.BackstageValue, zone.topCard))
 				                         .ThenBy(zone => zone.transform.position.x);
 				if (overplay.Count() > 0)
