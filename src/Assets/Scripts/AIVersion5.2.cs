@@ -13,6 +13,7 @@ public partial class AIVersion5 : AI
     {
         // find all cards that can attack: existing on stage and have any attack options available
         List<DeckCard> cardsThatCanAttack = AttackPhase_GetCardsThatCanAttack();
+        List<DeckCard> skippedAttackers = new List<DeckCard>();
 
         // loop through until there are no more cards left that can attack
         while (cardsThatCanAttack.Count > 0)
@@ -167,7 +168,11 @@ public partial class AIVersion5 : AI
                 // only one attack on the first turn
                 break;
             }
-            cardsThatCanAttack = AttackPhase_GetCardsThatCanAttack();
+            if (!attacked)
+            {
+                skippedAttackers.Add(attacker);
+            }
+            cardsThatCanAttack = AttackPhase_GetCardsThatCanAttack().Except(skippedAttackers).ToList();
         }
     }
 
@@ -418,8 +423,10 @@ public partial class AIVersion5 : AI
 
                                     // ability moves the card, note that it will be attacking this slot
                                     yield return StartCoroutine(player.game.CheckQueue());
-                                    plannedAttackers[slot] = source.effectOwner;
                                 }
+                                plannedAttackers[slot] = source.effectOwner;
+                                done = true;
+                                break;
                             }
                             else if (source.effectOwner.CanPlayFromHand())
                             {
