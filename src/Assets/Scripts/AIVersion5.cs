@@ -30,7 +30,7 @@ public partial class AIVersion5 : AI
                 Debug.Log("The AI has planned targets for an effect.  Effect number is " + pEffect.effectNumber + ".  Card name is " + pEffect.effectOwner.name + ".");
                 if (remainingOptions.Contains(pEffect.target))
                 {
-                    if (player.selectedCards.Count < amount)
+                    if (chosenCards.Count < amount)
                     {
                         chosenCards.Add(pEffect.target);
                         plannedEffectTargets.Remove(pEffect);
@@ -158,8 +158,9 @@ public partial class AIVersion5 : AI
                 IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Level, player.levelZone.GetContents())).ThenByDescending(card => card.originalLevel).ThenBy(card => UnityEngine.Random.value);
                 if (values.Count() > 0)
                 {
-                    chosenCards.Add(values.First());
-                    remainingOptions.Remove(values.First());
+                    DeckCard chosenCard = values.First();
+                    chosenCards.Add(chosenCard);
+                    remainingOptions.Remove(chosenCard);
                 }
                 else
                 {
@@ -216,8 +217,9 @@ public partial class AIVersion5 : AI
                 IOrderedEnumerable<DeckCard> values = remainingOptions.OrderByDescending(card => GetValueFromCard(card, CardValue.Attacker, player.GetCardsInLocation(GameLocation.Stage))).ThenByDescending(card => card.originalPower).ThenBy(card => UnityEngine.Random.value);
                 if (values.Count() > 0)
                 {
-                    chosenCards.Add(values.First());
-                    remainingOptions.Remove(values.First());
+                    DeckCard chosenCard = values.First();
+                    chosenCards.Add(chosenCard);
+                    remainingOptions.Remove(chosenCard);
                 }
                 else
                 {
@@ -229,6 +231,10 @@ public partial class AIVersion5 : AI
         {
             Debug.Log("Using base class to choose target.");
             base.ChooseEffectTargets(remainingOptions, settings, optional, amount - chosenCards.Count, effectOwner);
+            foreach (DeckCard card in chosenCards)
+            {
+                player.selectedCards.Add(card);
+            }
         }
         else
         {
