@@ -729,7 +729,7 @@ public partial class AIVersion6 : AI
                 }
             }
         }
-        return (float)(knownClimaxes - 8) / unknownCards;
+        return (float)(8 - knownClimaxes) / unknownCards;
     }
 
     private void AILog(string message)
