@@ -695,6 +695,10 @@ public static class CardLibrary
         for (int i = 0; i < lines.Length; i++)
         {
             string[] splitString = lines[i].Trim().Split(' ');
+            if (splitString[0] == "")
+            {
+                continue;
+            }
             cards.Add(FindCard(splitString[0]));
         }
         return cards;
@@ -838,7 +842,10 @@ public static class CardLibrary
         }
         else
         {
-            inputString = File.ReadAllText(Application.streamingAssetsPath + "/" + path + ".txt");
+            if (File.Exists(Application.streamingAssetsPath + "/" + path + ".txt"))
+            {
+                inputString = File.ReadAllText(Application.streamingAssetsPath + "/" + path + ".txt");
+            }
         }
 
         if(inputString == null)
