@@ -85,6 +85,7 @@ public class DeckSelector : MonoBehaviour
         chosenDeck = null;
         ClearSelected();
         searchField.SetTextWithoutNotify("");
+        currentSearchText = "";
 
         selectedSeries = null;
         seriesDropdown.ClearOptions();
