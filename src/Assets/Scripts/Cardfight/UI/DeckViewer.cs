@@ -169,6 +169,7 @@ public class DeckViewer : MonoBehaviour
 		if(mode == DeckViewMode.LookAtUpTo || mode == DeckViewMode.RevealUpTo)
 		{
 			doneButtonText.SetText("Stop Revealing");
+			doneButton.gameObject.SetActive(true);
             doneButton.onClick.AddListener(delegate {
                 player.DoneButtonClicked();
             });
@@ -190,6 +191,7 @@ public class DeckViewer : MonoBehaviour
 		if(mode == DeckViewMode.MillUpTo)
 		{
 			doneButtonText.SetText("Stop Milling");
+			doneButton.gameObject.SetActive(true);
             doneButton.onClick.AddListener(delegate {
                 player.DoneButtonClicked();
             });
