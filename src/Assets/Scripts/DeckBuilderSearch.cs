@@ -142,7 +142,8 @@ public class DeckBuilderSearch : MonoBehaviour
                     Debug.Log("Group " + traitName);
                     foreach (WeissCard card in traitGroup.Cast<WeissCard>().OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
                     {
-                        sortedResults.Add(card);
+                        if (!sortedResults.Contains(card))
+                            sortedResults.Add(card);
                     }
                 }
                 else
