@@ -434,7 +434,7 @@ public partial class DeckCard : NetworkBehaviour
     public List<AppliedEffect> GetExtraAppliedEffects(List<CardEffect> ignoredEffects, GetAppliedType searchType = GetAppliedType.AllEffects) {
         if (!currentlyUpdatingAppliedEffects)
     {
-            if (onStage || location == Networkowner.hand) {
+            if (onStage || (Networkowner != null && location == Networkowner.hand)) {
                 return new List<AppliedEffect>(savedExtraAppliedEffects); // We copy the list to avoid later changes reloading the variable
             }
         }
