@@ -117,7 +117,7 @@ public class DeckEditorCard : MonoBehaviour
             }
             float framesPerSecond = identity.animatedArtworkData.framesPerSecond;
             int sheetColumns = identity.animatedArtworkData.columns;
-            int sheetRows = Mathf.CeilToInt((float)totalFrames / (float)sheetColumns);
+            int sheetRows = Mathf.CeilToInt((float)identity.animatedArtworkData.frames / (float)sheetColumns);
             float totalDuration = (float)totalFrames / framesPerSecond;
             int currentFrame = (int)Mathf.Floor((Time.time - (Mathf.Floor(Time.time / totalDuration) * totalDuration)) / totalDuration * totalFrames);
             if (identity.animatedArtworkData.boomerang && currentFrame >= identity.animatedArtworkData.frames)
