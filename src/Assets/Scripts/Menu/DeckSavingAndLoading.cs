@@ -80,7 +80,7 @@ public static class DeckSavingAndLoading
         PlayerPrefs.SetString(key, idList);
 
         string storedNames = PlayerPrefs.GetString("DeckNames");
-        if (storedNames.IndexOf("|" + name + "|") < 0)
+        if (("|" + storedNames).IndexOf("|" + name + "|") < 0)
         {
             storedNames += name + "|";
             PlayerPrefs.SetString("DeckNames", storedNames);
@@ -275,7 +275,7 @@ public static class DeckSavingAndLoading
         string storedNames = PlayerPrefs.GetString("DeckNames").Replace("|" + name + "|", "|");
         if (storedNames.StartsWith(name + "|"))
         {
-            storedNames = storedNames.Replace(name + "|", "|");
+            storedNames = storedNames.Substring(name.Length);
         }
         PlayerPrefs.SetString("DeckNames", storedNames);
         Debug.Log("Delete Done");
@@ -350,7 +350,7 @@ public static class DeckSavingAndLoading
                             PlayerPrefs.SetString(key, idList);
 
                             string storedNames = PlayerPrefs.GetString("DeckNames");
-                            if (storedNames.IndexOf("|" + deckName + "|") < 0)
+                            if (("|" + storedNames).IndexOf("|" + deckName + "|") < 0)
                             {
                                 storedNames += deckName + "|";
                                 PlayerPrefs.SetString("DeckNames", storedNames);
