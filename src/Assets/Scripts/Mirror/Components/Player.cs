@@ -174,7 +174,7 @@ public partial class Player : NetworkBehaviour
                         int paidAmount = 0;
                         while (doneSendingMarkers == false)
                         {
-                            bool shouldSendMarker = stock.size - extraStockCost >= cost.value1;
+                            bool shouldSendMarker = stock.size >= cost.value1 - extraStockCost;
                             bool payWithMarker = false;
                             if (shouldSendMarker)
                             {
@@ -483,11 +483,17 @@ public partial class Player : NetworkBehaviour
                     cost.requirement.NarrowCardList(valid, effectOwner);
                 }
                 DeckCard clocking = null;
+                List<DeckCard> clockingCards = new List<DeckCard>();
                 if (valid.Count > 0)
                 {
                     if (isAI)
                     {
-                        clocking = ai.ChooseCardToClock(valid, false);
+                        for (int i = 0; i < cost.value1 && valid.Count > 0; i++)
+                        {
+                            clocking = ai.ChooseCardToClock(valid, false);
+                            valid.Remove(clocking);
+                            clockingCards.Add(clocking);
+                        }
                     }
                     else
                     {
@@ -507,11 +513,14 @@ public partial class Player : NetworkBehaviour
                         }
                         thisCoroutine = StartCoroutine(ChooseCards(valid, cost.value1, cost.value1));
                         yield return thisCoroutine;
-                        clocking = selectedCards[0];
+                        clockingCards.AddRange(selectedCards);
                     }
-                    cardsSentToPayTheCost.Add(clocking);
-                    thisCoroutine = StartCoroutine(CardZone.MoveCard(clocking, clock, true));
-                    yield return thisCoroutine;
+                    foreach (DeckCard clockCard in clockingCards)
+                    {
+                        cardsSentToPayTheCost.Add(clockCard);
+                        thisCoroutine = StartCoroutine(CardZone.MoveCard(clockCard, clock, true));
+                        yield return thisCoroutine;
+                    }
                 }
             }
             if (cost.costType == CostType.HandStock)
@@ -1057,32 +1066,38 @@ public partial class Player : NetworkBehaviour
                     {
                         if ((valids.Count <= cost.value1 && destination != clock && destination != stock) || (isAI || valids.Count == 1))
                         {
-                            cardsSentToPayTheCost.Add(valids[0]);
-                            if (location == GameLocation.BottomOfClock || location == GameLocation.BottomOfDeck || location == GameLocation.BottomOfStock)
+                            for (int i = 0; i < cost.value1; i++)
                             {
-                                thisCoroutine = StartCoroutine(CardZone.MoveCardToBottom(valids[0], destination));
-                                yield return thisCoroutine;
-                            }
-                            else
-                            {
-                                thisCoroutine = StartCoroutine(CardZone.MoveCard(valids[0], destination));
-                                yield return thisCoroutine;
+                                cardsSentToPayTheCost.Add(valids[i]);
+                                if (location == GameLocation.BottomOfClock || location == GameLocation.BottomOfDeck || location == GameLocation.BottomOfStock)
+                                {
+                                    thisCoroutine = StartCoroutine(CardZone.MoveCardToBottom(valids[i], destination));
+                                    yield return thisCoroutine;
+                                }
+                                else
+                                {
+                                    thisCoroutine = StartCoroutine(CardZone.MoveCard(valids[i], destination));
+                                    yield return thisCoroutine;
+                                }
                             }
                         }
                         else
                         {
                             thisCoroutine = StartCoroutine(ChooseCardsWithViewer(valids, cost.value1, cost.value1, "Choose markers to send."));
                             yield return thisCoroutine;
-                            cardsSentToPayTheCost.Add(selectedCards[0]);
-                            if (location == GameLocation.BottomOfClock || location == GameLocation.BottomOfDeck || location == GameLocation.BottomOfStock)
+                            foreach (DeckCard chosenMarker in selectedCards)
                             {
-                                thisCoroutine = StartCoroutine(CardZone.MoveCardToBottom(selectedCards[0], destination));
-                                yield return thisCoroutine;
-                            }
-                            else
-                            {
-                                thisCoroutine = StartCoroutine(CardZone.MoveCard(selectedCards[0], destination));
-                                yield return thisCoroutine;
+                                cardsSentToPayTheCost.Add(chosenMarker);
+                                if (location == GameLocation.BottomOfClock || location == GameLocation.BottomOfDeck || location == GameLocation.BottomOfStock)
+                                {
+                                    thisCoroutine = StartCoroutine(CardZone.MoveCardToBottom(chosenMarker, destination));
+                                    yield return thisCoroutine;
+                                }
+                                else
+                                {
+                                    thisCoroutine = StartCoroutine(CardZone.MoveCard(chosenMarker, destination));
+                                    yield return thisCoroutine;
+                                }
                             }
                             selectedCards.Clear();
                         }
