@@ -423,7 +423,7 @@ public partial class DeckCard : NetworkBehaviour
                     ItAntecedent.Clear();
                     foreach (DeckCard card in hand)
                     {
-                        if (card.TestIfStatement(conditionRemainder, effectOwner, targetList, ignoredEffects, savedTargets))
+                        if (card.TestIfStatement(CombineRemainder(words, 1), effectOwner, targetList, ignoredEffects, savedTargets))
                         {
                             cardCount++;
                             ItAntecedent.Add(card);
@@ -465,7 +465,7 @@ public partial class DeckCard : NetworkBehaviour
                 ItAntecedent.Clear();
                 foreach (DeckCard card in stage)
                 {
-                    if (card.position == CardPosition.Standing && card.TestIfStatement(conditionRemainder, effectOwner, targetList, ignoredEffects, savedTargets))
+                    if (card.position == CardPosition.Standing && card.TestIfStatement(CombineRemainder(words, 1), effectOwner, targetList, ignoredEffects, savedTargets))
                     {
                         cardCount++;
                         ItAntecedent.Add(card);
