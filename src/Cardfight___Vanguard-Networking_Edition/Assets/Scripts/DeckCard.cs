@@ -429,7 +429,7 @@ public partial class DeckCard : NetworkBehaviour
                     }
                     if (command == ContEffectLine.ReduceAllAbilityCost)
                     {
-                        gainedEffects.Add(new AppliedEffect(AppliedEffectType.ReduceAllAbilityCost, int.Parse(words[1]), false, false));
+                        int.Parse(words[1]);
                     }
                 }
                 catch (FormatException)
