@@ -125,6 +125,7 @@ public class DeckviewButton : MonoBehaviour, IPointerEnterHandler
 						transform.SetSiblingIndex(index2);
 						viewer.selectedForSwap.transform.SetSiblingIndex(index1);
 					}
+					viewer.selectedForSwap = null;
 				}
 			});
 		}
