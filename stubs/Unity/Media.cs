@@ -41,6 +41,12 @@ namespace UnityEngine
 		internal Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		internal Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>(), scales = new Dictionary<string, Vector2>();
 		public Color color = Color.white;
+		public Material() { }
+		public Material(Material source)
+		{
+			objName = source.name; color = source.color; textures = new Dictionary<string, Texture>(source.textures);
+			offsets = new Dictionary<string, Vector2>(source.offsets); scales = new Dictionary<string, Vector2>(source.scales);
+		}
 		public void SetTexture(string name, Texture value) => textures[name] = value;
 		public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
 		public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
@@ -58,8 +64,7 @@ namespace UnityEngine
 				if (mat == null) { mat = new Material { objName = name }; own = true; }
 				if (!own)
 				{
-					mat = new Material { objName = mat.name + " (Instance)", color = mat.color, textures = new Dictionary<string, Texture>(mat.textures),
-						offsets = new Dictionary<string, Vector2>(mat.offsets), scales = new Dictionary<string, Vector2>(mat.scales) };
+					mat = new Material(mat) { objName = mat.name + " (Instance)" };
 					own = true;
 				}
 				return mat;

@@ -18,7 +18,8 @@ public class TriggerSymbolAnimation : MonoBehaviour
         image = GetComponent<Image>();
         rect = GetComponent<RectTransform>();
         startTime = Time.time;
-        mat = image.material;
+        mat = new Material(image.material);
+        image.material = mat;
         mat.color = new Color(1, 1, 1, 0);
         rect.localScale = new Vector3(1.7f, 1.7f, 1.7f);
     }
@@ -42,6 +43,14 @@ public class TriggerSymbolAnimation : MonoBehaviour
         if(time > (entranceTime + stayTime))
         {
             Destroy(gameObject);
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (mat != null)
+        {
+            Destroy(mat);
         }
     }
 }
