@@ -29,7 +29,8 @@ public partial class DeckCard : NetworkBehaviour
 
 	public List<CardEffect> ListAllEffects (List<CardEffect> ignoredEffects = null)
 	{
-		if (!dirtyEffectList)
+		bool unfiltered = ignoredEffects == null || ignoredEffects.Count == 0;
+		if (!dirtyEffectList && unfiltered)
 		{
             if (this.name == "Romantic Advice, Miyuki")
             {
@@ -64,8 +65,11 @@ public partial class DeckCard : NetworkBehaviour
 				allEffects.Add(effect);
 			}
 		}
-		dirtyEffectList = false;
-		savedEffects = allEffects.ToArray();
+		if (unfiltered)
+		{
+			dirtyEffectList = false;
+			savedEffects = allEffects.ToArray();
+		}
 		return (allEffects);
 	}
 
