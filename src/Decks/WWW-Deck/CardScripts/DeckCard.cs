@@ -2629,12 +2629,15 @@ public partial class DeckCard : NetworkBehaviour
                                                 if (effectLineCommand == AutoActEffectLine.ScheduleEffectUntilEndOfTurnForTargets || effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffectForTargets)
                                                 {
                                                     scheduled.cancelTiming = lastingIsSet ? AutoEffectLabel.EndOfOpponentsTurn : AutoEffectLabel.EndOfTurn;
-                                                    lastingIsSet = false;
                                                 }
                                                 if (effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffectForTargets)
                                                 {
                                                     scheduled.dontCancelOnActivation = true;
                                                 }
+                                            }
+                                            if (effectLineCommand == AutoActEffectLine.ScheduleEffectUntilEndOfTurnForTargets || effectLineCommand == AutoActEffectLine.ScheduleRepeatingEffectForTargets)
+                                            {
+                                                lastingIsSet = false;
                                             }
                                         }
                                         else
@@ -3656,8 +3659,8 @@ public partial class DeckCard : NetworkBehaviour
                                 foreach (DeckCard card in targets)
                                 {
                                     card.ApplyEffect(new AppliedEffect(AppliedEffectType.TempLabel, words[1], lastingIsSet, card.Networkowner != Networkowner));
-                                    lastingIsSet = false;
                                 }
+                                lastingIsSet = false;
                             }
                             if (effectLineCommand == AutoActEffectLine.FlipFaceDown)
                             {
