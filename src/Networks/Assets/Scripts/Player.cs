@@ -343,7 +343,7 @@ public partial class Player : NetworkBehaviour
             {
                 foreach (DeckCard marker in GetCardsInLocation(GameLocation.Marker, card))
                 {
-                    result.Add(card);
+                    result.Add(marker);
                 }
             }
         }
@@ -458,7 +458,7 @@ public partial class Player : NetworkBehaviour
         }
         if (isAI)
         {
-            if (aiSetting != null)
+            if (aiSettings != null)
                 yesNoAnswer = ai.AnswerYesNoQuestion(card, aiSettings, targets, effect);
             else
             {
