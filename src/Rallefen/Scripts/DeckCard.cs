@@ -1016,11 +1016,13 @@ public partial class DeckCard : NetworkBehaviour {
 			triggerIcons.Add(identity.conditionalTrigger.icon);
 		}
 
-		owner.GetAllAppliedEffectsOfType(AppliedEffectType.AddToOtherCardsTriggerIcon, null, out List<DeckCard> cardsWithEffect, out List<AppliedEffect> appliedEffectList);
+		if (owner) {
+			owner.GetAllAppliedEffectsOfType(AppliedEffectType.AddToOtherCardsTriggerIcon, null, out List<DeckCard> cardsWithEffect, out List<AppliedEffect> appliedEffectList);
 
-		for (int i=0; i<appliedEffectList.Count; i++) {
-			if (TestIfStatement(appliedEffectList[i].stringParam, cardsWithEffect[i], ignoredEffects:ignoredEffects)) {
-				triggerIcons.Add((TriggerIcon)appliedEffectList[i].amount);
+			for (int i=0; i<appliedEffectList.Count; i++) {
+				if (TestIfStatement(appliedEffectList[i].stringParam, cardsWithEffect[i], ignoredEffects:ignoredEffects)) {
+					triggerIcons.Add((TriggerIcon)appliedEffectList[i].amount);
+				}
 			}
 		}
 
