@@ -213,6 +213,15 @@ public partial class AIVersion6 : AI {
         if (statement.Length == 0)
             return 0;
 
+        int additiveIndex = LastIndexOfAdditiveOperator(statement);
+        if (additiveIndex > 0) {
+            string left = statement.Substring(0, additiveIndex).Trim();
+            string right = statement.Substring(additiveIndex + 1).Trim();
+            if (statement[additiveIndex] == '-')
+                return TestValue(left, card) - TestValue(right, card);
+            return TestValue(left, card) + TestValue(right, card);
+        }
+
         int multIndex = IndexOfOutsideParenthesis(statement, "*", 0);
         if (multIndex > 0) {
             string left = statement.Substring(0, multIndex).Trim();
@@ -221,20 +230,9 @@ public partial class AIVersion6 : AI {
         }
 
         int minusIndex = IndexOfOutsideParenthesis(statement, "-", 0);
-        if (minusIndex > 0) {
-            string left = statement.Substring(0, minusIndex).Trim();
-            string right = statement.Substring(minusIndex + 1).Trim();
-            return TestValue(left, card) - TestValue(right, card);
-        } else if (minusIndex == 0) {
+        if (minusIndex == 0) {
             string right = statement.Substring(minusIndex + 1).Trim();
             return -1 * TestValue(right, card);
-        }
-
-        int plusIndex = IndexOfOutsideParenthesis(statement, "+", 0);
-        if (plusIndex > 0) {
-            string left = statement.Substring(0, plusIndex).Trim();
-            string right = statement.Substring(plusIndex + 1).Trim();
-            return TestValue(left, card) + TestValue(right, card);
         }
 
         if (float.TryParse(statement, out float fnum))
@@ -277,6 +275,20 @@ public partial class AIVersion6 : AI {
         MainMenuSingleton.instance.ErrorMessage("AI File Error: " + tag + " is not a ConditionFunction or ComparableValue in testing " + statement);
         AILog(tag + " is not a ConditionFunction or ComparableValue in testing " + statement );
         return 0;
+    }
+
+    private int LastIndexOfAdditiveOperator(string statement) {
+        int lastIndex = -1;
+        foreach (string op in new string[] { "+", "-" }) {
+            int index = IndexOfOutsideParenthesis(statement, op, 0);
+            while (index >= 0) {
+                string before = statement.Substring(0, index).TrimEnd();
+                if (before.Length > 0 && !before.EndsWith("*") && !before.EndsWith("+") && !before.EndsWith("-") && index > lastIndex)
+                    lastIndex = index;
+                index = IndexOfOutsideParenthesis(statement, op, index + 1);
+            }
+        }
+        return lastIndex;
     }
 
     float TestConditionFunction(ConditionFunction condition, string[] parameters = null, DeckCard card = null, string originalStatement = "") {
