@@ -330,17 +330,17 @@ public partial class DeckCard : NetworkBehaviour {
             while (Time.time - startTime <= flipTime) {
                 float lerpT = (Time.time - startTime) / flipTime;
                 if (setFaceUp) {
-                    modelTransform.localRotation = Quaternion.Euler(modelTransform.localRotation.x, 180 * (1 - lerpT), modelTransform.localRotation.z);
+                    modelTransform.localRotation = Quaternion.Euler(modelTransform.localEulerAngles.x, 180 * (1 - lerpT), modelTransform.localEulerAngles.z);
                 } else {
-                    modelTransform.localRotation = Quaternion.Euler(modelTransform.localRotation.x, 180 * lerpT, modelTransform.localRotation.z);
+                    modelTransform.localRotation = Quaternion.Euler(modelTransform.localEulerAngles.x, 180 * lerpT, modelTransform.localEulerAngles.z);
                 }
                 modelTransform.localPosition = new Vector3(0, 0, -0.5f * Mathf.Sqrt(1 - Mathf.Pow(2 * lerpT - 1, 2)));
                 yield return new WaitForEndOfFrame();
             }
             if (setFaceUp) {
-                modelTransform.localRotation = Quaternion.Euler(modelTransform.localRotation.x, 0, modelTransform.localRotation.z);
+                modelTransform.localRotation = Quaternion.Euler(modelTransform.localEulerAngles.x, 0, modelTransform.localEulerAngles.z);
             } else {
-                modelTransform.localRotation = Quaternion.Euler(modelTransform.localRotation.x, 180, modelTransform.localRotation.z);
+                modelTransform.localRotation = Quaternion.Euler(modelTransform.localEulerAngles.x, 180, modelTransform.localEulerAngles.z);
             }
             modelTransform.localPosition = new Vector3(0, 0, 0);
         }

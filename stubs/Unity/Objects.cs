@@ -180,6 +180,11 @@ namespace UnityEngine
 
 		public Vector3 localPosition { get => lp; set => lp = value; }
 		public Quaternion localRotation { get => lr; set => lr = value; }
+		// Unity's order (z, then x, then y), in degrees from 0 to 360.
+		public Vector3 localEulerAngles => new Vector3(Degrees(MathF.Asin(Math.Clamp(2 * (lr.w * lr.x - lr.y * lr.z), -1f, 1f))),
+			Degrees(MathF.Atan2(2 * (lr.x * lr.z + lr.w * lr.y), 1 - 2 * (lr.x * lr.x + lr.y * lr.y))),
+			Degrees(MathF.Atan2(2 * (lr.x * lr.y + lr.w * lr.z), 1 - 2 * (lr.x * lr.x + lr.z * lr.z))));
+		static float Degrees(float radians) => (radians * 180 / MathF.PI + 360) % 360;
 		public Vector3 localScale { get => ls; set => ls = value; }
 		public Vector3 position
 		{
