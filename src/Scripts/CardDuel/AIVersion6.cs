@@ -586,7 +586,7 @@ public partial class AIVersion6 : AI
             ThenByDescending(c => (desiredColors.Contains(c.GetColor(null)) && damageColors.Contains(c.GetColor(null))) ? 1 : 0).
             ThenByDescending(c => desiredColors.Contains(c.GetColor(null)) ? 1 : 0).
             ThenBy(c => GetValueFromCardLabel(c, CardLabel.CostValue)).
-            ThenByDescending(c => desiredColors.IndexOf(c.GetColor(null))).
+            ThenBy(c => desiredColors.IndexOf(c.GetColor(null))).
             ThenBy(c => c.GetLevel(null)).
             ThenBy(c => GetPriority(SectionName.WRValue, c));
         return sorted.FirstOrDefault();
