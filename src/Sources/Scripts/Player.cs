@@ -300,7 +300,7 @@ public partial class Player : NetworkBehaviour
             yield break;
         }
 
-        if (opponent.battleOpponentReplacement != null || target.location != targetZone)
+        if (opponent.battleOpponentReplacement != null || (battleOpponent && battleOpponent.location != targetZone))
         {
             battleOpponent = opponent.battleOpponentReplacement;
         }
