@@ -54,7 +54,7 @@ public class SteamLobbyController : MonoBehaviour
         //only if you are the host you can be able to start game
         if(localPlayerController != null)
         {
-            if (localPlayerController.hasAuthority)
+            if (localPlayerController.isServer)
             {
                 startGameButton.interactable = manager.gamePlayers.Count >= 2;
 
