@@ -164,7 +164,7 @@ public partial class Player : NetworkBehaviour
     {
         if (destination == waitingRoom)
         {
-            yield return StartCoroutine(SendCharacterFromStageToWaitingRoom(card, false));
+            yield return StartCoroutine(SendCharacterFromStageToWaitingRoom(card, overplay));
 
         }
         else
