@@ -1016,6 +1016,7 @@ public class AI : MonoBehaviour
                 foreach (CardAction action in actions) {
                     if (action.actionType == CardActionType.FrontalAttack) {
                         yield return player.StartCoroutine(player.FrontalAttack(card, action.attackTarget));
+                        attacked = true;
                         break;
                     }
                 }
@@ -1562,7 +1563,7 @@ public class AI : MonoBehaviour
         
         //[AI_NeedSoul] [(optional) amount]
         if (condition == IfCondition.AI_NeedSoul) {
-            if (words.Length>0) {
+            if (words.Length>0 && words[0] != "") {
                 return CardNeedsSoul(target, int.Parse(words[0]));
             }
             return CardNeedsSoul(target, 1);
