@@ -49,7 +49,7 @@ public partial class AIVersion6 : AI
                 }
                 yield return StartCoroutine(PositionCardAsAttacker(firstAttacker, zone, null, null));
             }
-            var backstageCards = player.hand.GetContents().Where(x => x.IsCharacter() && x.CanPlayFromHand() && CheckForCardLabel(x, CardLabel.LevelAssist)).OrderByDescending(x => GetPriority(SectionName.PlayFromHand, x));
+            var backstageCards = player.hand.GetContents().Where(x => x.IsCharacter() && x.CanPlayFromHand() && CheckForCardLabel(x, CardLabel.LevelAssist)).OrderByDescending(x => GetPriority(SectionName.PlayFromHand, x)).ToList();
             if (backstageCards.Count() > 0)
             {
                 AILog("Playing [" + backstageCards.ElementAt(0).name + "]");
@@ -60,7 +60,7 @@ public partial class AIVersion6 : AI
                 AILog("Playing [" + backstageCards.ElementAt(1).name + "]");
                 yield return StartCoroutine(PlayCharacterFromHand(backstageCards.ElementAt(1), player.rightBackstage, false));
             }
-            var centerCards = player.hand.GetContents().Where(x => x.IsCharacter() && x.CanPlayFromHand()).OrderByDescending(x => GetPriority(SectionName.AttackerValue, x));
+            var centerCards = player.hand.GetContents().Where(x => x.IsCharacter() && x.CanPlayFromHand()).OrderByDescending(x => GetPriority(SectionName.AttackerValue, x)).ToList();
             var openPositions = player.GetOpenCenterStagePositions();
             if (centerCards.Count() > 0 && openPositions.Count > 0)
             {
@@ -498,7 +498,7 @@ public partial class AIVersion6 : AI
             var sorted = player.GetCardsInLocation(GameLocation.BackStage, null).Where(x => x.CanMove(null)).OrderByDescending(x => GetPriority(SectionName.AttackerValue, x));
             if (sorted.Count() > 0)
             {
-                var attackZones = player.centerStage.Where(zone => zone.topCard == null).OrderByDescending(zone => PredictPowerOnStage(sorted.First(), zone)).ThenByDescending(zone => GetOpponentFacing(zone) != null ? 1 : 0).ThenBy(zone => UnityEngine.Random.value);
+                var attackZones = player.centerStage.Where(zone => zone.topCard == null).OrderByDescending(zone => PredictPowerOnStage(sorted.First(), zone)).ThenByDescending(zone => GetOpponentFacing(zone) != null ? 1 : 0).ThenBy(zone => UnityEngine.Random.value).ToList();
                 if (attackZones.Count() > 0)
                 {
                     committedBackstage.Remove(sorted.First());
