@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using System;
+using System.Linq;
 
 [System.Serializable]
 public class WeissCard
@@ -93,7 +94,7 @@ public class WeissCard
     public bool SameCard(WeissCard card)
     {
         if (card.id == id) return true;
-        if (card.name == name && card.level == level && card.cardEffectList == cardEffectList && card.power == power) return true;
+        if (card.name == name && card.level == level && (card.cardEffectList == cardEffectList || (card.cardEffectList != null && cardEffectList != null && card.cardEffectList.SequenceEqual(cardEffectList))) && card.power == power) return true;
         return false;
     }
 
