@@ -525,7 +525,7 @@ public partial class AIVersion5 : AI
 				{
 					if (deckCard != data.character && CharacterCanSwapWithAnother(deckCard))
 					{
-						swapCards.Add(data.character);//If it can swap with them it's important the swapping character knows this
+						swapCards.Add(deckCard);//If it can swap with them it's important the swapping character knows this
 					}
 				}
 			}
