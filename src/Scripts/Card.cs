@@ -252,7 +252,7 @@ public partial class DeckCard : NetworkBehaviour {
             }
             float fps = identity.animatedArtworkData.framesPerSecond;
             int columns = identity.animatedArtworkData.columns;
-            int rows = (int)Mathf.Ceil((float)frames / columns);
+            int rows = (int)Mathf.Ceil((float)identity.animatedArtworkData.frames / columns);
             float duration = frames / fps;
 
             float frameTime = Time.time - Mathf.Floor(Time.time / duration) * duration;
