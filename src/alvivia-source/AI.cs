@@ -1891,6 +1891,7 @@ public class AI : MonoBehaviour
         if (settings == null)
         {
             Debug.LogError("AIChoice settings not set for this choice!");
+            settings = new AIChoiceSettings(AIChoiceContext.Random, 0, 0, CardEffectCategory.None, "");
         }
         if (optional == false)
         {
