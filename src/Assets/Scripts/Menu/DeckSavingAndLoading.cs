@@ -117,7 +117,7 @@ public static class DeckSavingAndLoading
         List<WeissCard> cardList = new List<WeissCard>();
         if (File.Exists(path + name))
         {
-            string[] ids = File.ReadAllLines(path + name);
+            string[] ids = File.ReadAllLines(path + name).Where(line => line.Trim() != "").ToArray();
             if (ids.Length >= 50)
             {
                 for (int i = 0; i < 50; i++)
