@@ -19,7 +19,8 @@ public partial class DeckCard : NetworkBehaviour
     {
         if (specialFaceDown)
             return new List<CardEffect>();
-        if (dirtyContEffects == false)
+        bool unfiltered = ignoredEffects == null || ignoredEffects.Count == 0;
+        if (dirtyContEffects == false && unfiltered)
         {
             return new List<CardEffect>(savedContEffects);
         }
@@ -105,8 +106,11 @@ public partial class DeckCard : NetworkBehaviour
             }
         }
 
-        savedContEffects = effectsToParse.ToArray();
-        dirtyContEffects = false;
+        if (unfiltered)
+        {
+            savedContEffects = effectsToParse.ToArray();
+            dirtyContEffects = false;
+        }
         return effectsToParse;
     }
     public List<CardEffect> ContinuousEffectsFromTextAndAutoAct(List<CardEffect> ignoredEffects, bool givesEffectsOnly = false)

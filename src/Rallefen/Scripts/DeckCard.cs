@@ -928,7 +928,8 @@ public partial class DeckCard : NetworkBehaviour {
 	}
 
 	public List<string> GetAllNames(List<CardEffect> ignoredEffects = null) { // Returns a list of this card's name and any other names added by effects
-		if (!dirtyNames) {
+		bool unfiltered = ignoredEffects == null || ignoredEffects.Count == 0;
+		if (!dirtyNames && unfiltered) {
 			return savedNames;
 		}
 
@@ -958,8 +959,10 @@ public partial class DeckCard : NetworkBehaviour {
 			}
 		}
 
-		dirtyNames = false;
-		savedNames = tempNames;
+		if (unfiltered) {
+			dirtyNames = false;
+			savedNames = tempNames;
+		}
 		return tempNames;
 	}
 
@@ -1006,7 +1009,8 @@ public partial class DeckCard : NetworkBehaviour {
 			return triggerIcons;
 		}
 
-		if (!dirtyTriggerIcon) {
+		bool unfiltered = ignoredEffects == null || ignoredEffects.Count == 0;
+		if (!dirtyTriggerIcon && unfiltered) {
 			return new List<TriggerIcon>(savedTriggerIcons);
 		}
 		
@@ -1026,8 +1030,10 @@ public partial class DeckCard : NetworkBehaviour {
 			}
 		}
 
-		savedTriggerIcons = triggerIcons.ToArray();
-		dirtyTriggerIcon = false;
+		if (unfiltered) {
+			savedTriggerIcons = triggerIcons.ToArray();
+			dirtyTriggerIcon = false;
+		}
 
 		return triggerIcons;
 	}
