@@ -83,6 +83,11 @@ public class DeckEditorTests
 		Assert.DoesNotContain("No Climax", PlayerPrefs.GetString("DeckNames"));
 
 		Assert.Contains("playerDeckChoice: dropdown [*Red Test", session.Run("show", "quit"));
+
+		// Azure Starter is the first name stored: saved over, it is still listed once.
+		session.Run("click DeckEditor", "click Load", "click \"Azure Starter\"", "click loadButton", "click saveAsButton", "click Save",
+			"click saveConfirmationMenu/Yes", "quit");
+		Assert.Equal(1, DeckSavingAndLoading.GetDeckList().Count(n => n == "Azure Starter"));
 	}
 
 	[Fact]
@@ -114,11 +119,14 @@ public class DeckEditorTests
 	{
 		string data = HostSession.CopyOfData();
 		File.WriteAllLines(Path.Combine(data, "StreamingAssets/Decks/Too Many.txt"), Enumerable.Repeat("TC/T01-002", 50));
+		File.WriteAllLines(Path.Combine(data, "StreamingAssets/Decks/Blank Line.txt"), RedDeck.Take(25).Append("").Concat(RedDeck.Skip(25)));
 		HostSession session = new HostSession(dataFolder: data);
 
 		session.Run("click DeckEditor", "click Load", "click Import", "click \"Crimson Sample.txt\"", "quit");
 		Assert.Equal("Crimson Sample", Host.Find("SaveAsMenuNameEntry").GetComponent<TMP_InputField>().text);
 		Assert.Equal(50, Editor.GetCardsInDeck().Count);
+		session.Run("click DeckEditor", "click Load", "click Import", "click \"Blank Line.txt\"", "quit");
+		Assert.Equal(RedDeck, Editor.GetCardsInDeck().Select(c => c.id));
 
 		string log = session.Run("click DeckEditor", "click Load", "click Import", "click \"Too Many.txt\"", "show", "quit");
 		Assert.Contains("Illegal deck.", log);

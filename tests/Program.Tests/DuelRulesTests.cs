@@ -182,6 +182,23 @@ public class DuelRulesTests
 		Assert.IsType<AIVersion5>(cpu.ai);
 		Assert.IsType<AI>(me.ai);
 		Assert.True(me.isAI);
+
+		// An entry without its Version line: the generic AI.
+		string data = HostSession.CopyOfData();
+		string list = Path.Combine(data, "StreamingAssets", "AIData", "AIList.txt");
+		File.WriteAllText(list, File.ReadAllText(list).Replace("Version 5", ""));
+		Start("AI_Azure", data);
+		Assert.IsType<AI>(cpu.ai);
+	}
+
+	// A question that brings no AI settings (as the level-up's reshuffle question) is answered yes by the computer.
+	[Fact]
+	public void TheComputerAnswersYesToAQuestionWithoutAISettings()
+	{
+		Start("AI_Crimson");
+		cpu.yesNoAnswer = false;
+		Play(cpu, cpu.AskYesNoQuestion("Two Interrupt Actions occured with the same timing. Would you like to reshuffle before leveling up?"));
+		Assert.True(cpu.yesNoAnswer);
 	}
 
 	// AIVersion5.GetValueFromCard(card, CardValue.<value>), as its phases ask it.

@@ -54,11 +54,13 @@ public class MainMenuTests
 	public void TheDeckBrowserFiltersByNameAndSeries()
 	{
 		string[] screens = Screens(new HostSession().Run("click VSComputer", "type searchField ai_", "show",
-			"choose seriesDropdown \"Test Crimson\"", "show", "type searchField \"\"", "show", "quit"));
+			"choose seriesDropdown \"Test Crimson\"", "show", "type searchField \"\"", "show",
+			"type searchField ai_", "click Cancel", "click VSComputer", "show", "quit"));
 
 		Assert.Equal(new[] { "AI_Azure", "AI_Crimson", "AI_Plain" }, Decks(screens[0]).Order());
 		Assert.Equal(new[] { "AI_Crimson", "AI_Plain" }, Decks(screens[1]).Order());
 		Assert.Equal(new[] { "AI_Crimson", "AI_Plain" }, Decks(screens[2]).Order());
+		Assert.Equal(new[] { "AI_Azure", "AI_Crimson", "AI_Plain", "Azure Starter" }, Decks(screens[3]).Order());   // reopened: no old search
 	}
 
 	[Fact]
