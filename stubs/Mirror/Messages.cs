@@ -1,5 +1,5 @@
 // Stand-in for Mirror's network message structs, with the fields that the project's GeneratedNetworkCode
-// (src/Mirror/NetworkWriter.cs) reads and writes.
+// (src/Assets/Scripts/GeneratedNetworkCode.cs) reads and writes.
 using System;
 using UnityEngine;
 

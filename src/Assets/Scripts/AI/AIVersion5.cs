@@ -2,1337 +2,744 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Networking;
+using UnityEngine.UI;
 
 public partial class AIVersion5 : AI
 {
-    private IEnumerator MainPhaseActionLines()
-    {
-        heldBackstage.Clear();
-        savedResources.Clear();
-        overplayableCharacters.Clear();
-        plannedBuffSources.Clear();
-        tempReservedStock = 0;
-        plannedAttackers[0] = null;
-        plannedAttackers[1] = null;
-        plannedAttackers[2] = null;
-        plannedBackstage[0] = null;
-        plannedBackstage[1] = null;
-        plannedClimax = null;
-        plannedEffectTargets.Clear();
-        plannedSearchTargets.Clear();
-        currentStrategy = AIVersion5.Strategy.Normal;
-        strategyString = "";
-        ParseUserVariables();
-
-        actUsePerTurnTrackers.Clear();
-
-        List<CardZone> stageZones = new List<CardZone>
-        {
-            player.leftCenterStage,
-            player.middleCenterStage,
-            player.rightCenterStage,
-        };
-
-        // skip commands in incorrect file section.  Also skip contents of if statements.
-        int sectionLevel = 0;
-
-        // when an if statement fails, we need to skip all commands inside the if statement.
-        // this records the level of the if statement we failed.
-        int failedIfLevels = 0;
-
-        // true if we are currently in a failed if statement and are skipping lines
-        bool skippingFailedIf = false;
-
-        // the skip state pushed when the next block opens
-        bool nextSkipState = false;
-
-        // saves the skip state for each level.
-        Stack<bool> skipStates = new Stack<bool>();
-
-        // special if statement that must be checked sometimes
-        string specialIfStatement = "";
-
-        // the level the special if statement is on
-        int specialIfLevel = -1;
-
-        DeckCard PlayTarget = null;
-
-        for (int i = 0; i < AIFileLines.Length; i++)
-        {
-            string line = AIFileLines[i];
-            if (sectionLevel == 0)
-            {
-                FileSection tempSection;
-
-                if (Enum.TryParse(line, true, out tempSection)) // if this is a header
-                {
-                    if ((tempSection != FileSection.MainPhase) || (player.game.firstTurn)) // check if we are in the correct section
-                    {
-                        if (!(player.game.firstTurn && (tempSection == FileSection.GoingFirst)))
-                        {
-                            skippingFailedIf = true;
-                            failedIfLevels = 0;
-
-                            continue;
-                        }
-                    }
-                }
-            }
-
-            if (line == "{")
-            {
-                sectionLevel += 1;
-                skipStates.Push(nextSkipState);
-
-                continue;
-            }
-
-            if (line == "}")
-            {
-                sectionLevel -= 1;
-
-                if (sectionLevel < 0)
-                {
-                    Debug.LogError("Unexpected } in AI file.  Line " + i);
-                }
-
-                nextSkipState = skipStates.Pop();
-
-                if (failedIfLevels == sectionLevel)
-                {
-                    skippingFailedIf = false;
-                }
-
-                if (sectionLevel < specialIfLevel)
-                {
-                    specialIfStatement = "";
-                    specialIfLevel = -1;
-                }
-
-                continue;
-            }
-
-            if (skippingFailedIf || (sectionLevel <= 0))
-            {
-                continue;
-            }
-
-            if (line.StartsWith("If ", true, null))
-            {
-                Debug.LogError("If statement needs parenthesis in " + line);
-            }
-
-            if ((specialIfLevel == sectionLevel) && !TestIfStatement(specialIfStatement, PlayTarget))
-            {
-                skippingFailedIf = true;
-                failedIfLevels = sectionLevel-1;
-
-                continue;
-            }
-
-            int parenthesesIndex = line.IndexOf("(");
-
-            if (parenthesesIndex > 0)
-            {
-                MainPhaseFunction commandFunction;
-                if (Enum.TryParse(line.Substring(0, parenthesesIndex), true, out commandFunction))
-                {
-                    string commandParameters = GetInsideOfParentheses(line, parenthesesIndex);
-                    commandParameters = commandParameters.Trim();
-
-                    if (commandFunction == MainPhaseFunction.If)
-                    {
-                        if (TestIfStatement(commandParameters, PlayTarget))
-                        {
-                            nextSkipState = false; // let "} else {" know that the if went well
-                        }
-                        else
-                        {
-                            skippingFailedIf = true;
-                            failedIfLevels = sectionLevel;
-                            nextSkipState = true; // if it fails, store "true" so "} else {" cancels skipping.
-                        }
-
-                        continue;
-                    }
-
-                if (commandFunction == MainPhaseFunction.IfSpecial)
-                    {
-                        specialIfStatement = commandParameters;
-                        specialIfLevel = sectionLevel + 1;
-                    }
-
-                    if ((commandFunction == MainPhaseFunction.Play)
-                        || (commandFunction == MainPhaseFunction.PlayBackstage)
-                        || (commandFunction == MainPhaseFunction.PlaySingle))
-                    {
-                        string cardName = RemoveEscapeCharactersFromCardName(commandParameters).Trim();
-
-                        DeckCard playedCard = null;
-                        bool playedCardAssumed = false;
-                        foreach (DeckCard handCard in player.hand.GetContents())
-                        {
-                            if ((handCard.name.ToLower() == cardName.ToLower()) && handCard.IsCharacter())
-                            {
-                                playedCard = handCard;
-                            }
-                        }
-
-                        List<DeckCard> stageCards = player.GetCardsInLocation(GameLocation.Stage);
-                        if (commandFunction == MainPhaseFunction.PlaySingle)
-                        {
-                            bool skipThisCard = false;
-                            foreach (DeckCard stageCard in stageCards)
-                            {
-                                if (stageCard.name.ToLower() == commandParameters.ToLower())
-                                {
-                                    skipThisCard = true;
-                                }
-                            }
-
-                            if (skipThisCard)
-                            {
-                                playedCard = null;
-                            }
-                        }
-
-                        if (playedCard && playedCard.CanPlayFromHand())
-                        {
-                            CardZone finalZone = null;
-
-                            if (stageCards.Count < 5)
-                            {
-                                int playScore = GetValueFromCard(playedCard, CardValue.CenterStage, stageCards);
-                                int backScore = GetValueFromCard(playedCard, CardValue.Backstage, stageCards);
-                                List<CardZone> preferredSlots;
-                                List<CardZone> alternateSlots;
-
-                                if ((playScore >= backScore) && (commandFunction != MainPhaseFunction.PlayBackstage))
-                                {
-                                    preferredSlots = player.GetStageSlots(true, true, false, true);
-                                    alternateSlots = player.GetStageSlots(true, false, true, true);
-                                }
-                                else
-                                {
-                                    alternateSlots = player.GetStageSlots(true, true, false, true);
-                                    preferredSlots = player.GetStageSlots(true, false, true, true);
-                                }
-
-                                if (preferredSlots.Count > 0)
-                                {
-                                    finalZone = preferredSlots[UnityEngine.Random.Range(0, preferredSlots.Count)];
-                                }
-                                else
-                                {
-                                    finalZone = alternateSlots[UnityEngine.Random.Range(0, alternateSlots.Count)];
-                                }
-                            }
-                            else
-                            {
-                                DeckCard overplayTarget = ChooseOverplayTarget(null, playedCard);
-
-                                if (overplayTarget)
-                                {
-                                    finalZone = overplayTarget.location;
-                                }
-                            }
-
-                            if (finalZone != null)
-                            {
-                                Debug.Log("Playing " + cardName + " with a play command.");
-                                yield return StartCoroutine(player.PayStock(playedCard.GetCost()));
-                                yield return StartCoroutine(player.PlaceCardOnStage(playedCard, finalZone));
-
-                                PlayTarget = playedCard;
-                                playedCardAssumed = true;
-                            }
-                        }
-
-
-                        if (!playedCardAssumed)
-                        {
-                            PlayTarget = null;
-                        }
-
-                        if (AIFileLines[i + 1] == "{")
-                        {
-                            if (playedCardAssumed)
-                            {
-                                skippingFailedIf = false;
-                                failedIfLevels = sectionLevel;
-                                nextSkipState = false;
-                            }
-                            else
-                            {
-                                skippingFailedIf = true;
-                                failedIfLevels = sectionLevel;
-                                nextSkipState = true;
-                            }
-                        }
-                        else
-                        {
-                            yield return StartCoroutine(player.game.CheckQueue());
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.PlayEvent)
-                    {
-                        string cardName = RemoveEscapeCharactersFromCardName(commandParameters).Trim();
-
-                        DeckCard playedCard = null;
-                        bool playedCardAssumed = false;
-                        foreach (DeckCard handCard in player.hand.GetContents())
-                        {
-                            if ((handCard.name.ToLower() == cardName.ToLower()) && handCard.IsEvent())
-                            {
-                                playedCard = handCard;
-                            }
-                        }
-
-                        if (playedCard && playedCard.CanPlayFromHand())
-                        {
-                            yield return StartCoroutine(player.PlayEvent(playedCard));
-
-                            playedCardAssumed = true;
-                            PlayTarget = playedCard;
-                        }
-
-                        if (!playedCardAssumed)
-                        {
-                            PlayTarget = null;
-                        }
-
-                        if (AIFileLines[i + 1] == "{")
-                        {
-                            if (playedCardAssumed)
-                            {
-                                skippingFailedIf = false;
-                                failedIfLevels = sectionLevel;
-                                nextSkipState = false;
-                            }
-                            else
-                            {
-                                skippingFailedIf = true;
-                                failedIfLevels = sectionLevel;
-                                nextSkipState = true;
-                            }
-                        }
-                        else
-                        {
-                            yield return StartCoroutine(player.game.CheckQueue());
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.TempReserveStock)
-                    {
-                        int tempReserveCount;
-                        if (int.TryParse(commandParameters, out tempReserveCount))
-                        {
-                            tempReservedStock += tempReserveCount;
-                        }
-                        else
-                        {
-                            Debug.LogWarning("TempReserveStock must have 1 integer parameter.");
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.ResetTempReserve)
-                    {
-                        tempReservedStock = 0;
-                    }
-
-                    if (commandFunction == MainPhaseFunction.KeepBackstage)
-                    {
-                        string cardName = RemoveEscapeCharactersFromCardName(commandParameters).Trim();
-
-                        foreach (DeckCard card in heldBackstage.ToArray())
-                        {
-                            if (!card.onStage)
-                            {
-                                heldBackstage.Remove(card);
-                            }
-                        }
-
-                        DeckCard backstageCard = null;
-
-                        foreach (DeckCard stageCard in player.GetCardsInLocation(GameLocation.Stage))
-                        {
-                            if (stageCard.name.ToLower() == cardName.ToLower())
-                            {
-                                if (!heldBackstage.Contains(stageCard))
-                                {
-                                    backstageCard = stageCard;
-                                }
-                            }
-                        }
-
-                        if (backstageCard != null)
-                        {
-                            heldBackstage.Add(backstageCard);
-
-                            if (heldBackstage.Count > 2)
-                            {
-                                DeckCard leastBackstagePlayedCard = null;
-                                int leastBackstageScore = int.MaxValue;
-
-                                foreach (DeckCard card in heldBackstage)
-                                {
-                                    List<DeckCard> cardsOnStage = player.GetCardsInLocation(GameLocation.Stage);
-                                    cardsOnStage.Remove(card);
-
-                                    int score = GetValueFromCard(card, CardValue.Backstage, cardsOnStage);
-                                    if (score < leastBackstageScore)
-                                    {
-                                        leastBackstageScore = score;
-                                        leastBackstagePlayedCard = card;
-                                    }
-                                }
-
-                                heldBackstage.Remove(leastBackstagePlayedCard);
-                            }
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.Act)
-                    {
-                        var commandParams = SplitAtCommas(commandParameters);
-                        if (commandParams.Count >= 2)
-                        {
-                            int actNumber;
-
-                            if (int.TryParse(commandParams[0], out actNumber))
-                            {
-                                string cardName = RemoveEscapeCharactersFromCardName(commandParams[1]);
-
-                                foreach (DeckCard stageCard in player.GetCardsInLocation(GameLocation.Stage))
-                                {
-                                    if (stageCard.name.ToLower() == cardName.ToLower())
-                                    {
-                                        List<CardAction> actList = stageCard.GetActionList(false, player);
-                                        CardAction desiredAct = null;
-
-                                        foreach (CardAction act in actList)
-                                        {
-                                            if (act.actionType == CardActionType.UseAct)
-                                            {
-                                                if (act.actNumber - 1 == actNumber)
-                                                {
-                                                    desiredAct = act;
-                                                }
-                                            }
-                                        }
-
-                                        if (desiredAct != null)
-                                        {
-                                            Debug.Log("Using act " + actNumber + " of card " + stageCard.name);
-                                            if (MayUseAct(stageCard, actNumber))
-                                            {
-                                                RecordActUsage(stageCard.name, actNumber);
-                                                yield return StartCoroutine(player.UseAct(stageCard, desiredAct.actEffect));
-                                                PlayTarget = stageCard;
-                                                break;
-                                            }
-                                            else
-                                            {
-                                                Debug.Log("Act blocked by MayUseAct");
-                                                break; // only use the first copy of the card
-                                                    // This matters because of per turn usage checks.
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                            else
-                            {
-                                Debug.LogError("First parameter of Act must be an integer in " + line);
-                            }
-                        }
-                        else
-                        {
-                            Debug.LogError("Act requires 2 parameters, (act number, card name) in " + line);
-                        }
-
-                    }
-
-                    if (commandFunction == MainPhaseFunction.PlanClimax)
-                    {
-                        foreach (DeckCard handCard in player.hand.GetContents())
-                        {
-                            if (handCard.IsClimax())
-                            {
-                                if (handCard.name.ToLower() == commandParameters.ToLower())
-                                {
-                                    Debug.Log("Main phase function made " + handCard.name + " the planned climax.");
-                                    PlanClimax(handCard);
-                                    break;
-                                }
-                            }
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.SearchTarget)
-                    {
-                        string cardName = RemoveEscapeCharactersFromCardName(commandParameters).Trim();
-                        plannedSearchTargets.Add(cardName.ToLower());
-                    }
-
-                    if (commandFunction == MainPhaseFunction.DoSearchActs)
-                    {
-                        yield return StartCoroutine(DoSearchActs());
-                    }
-
-                    if (commandFunction == MainPhaseFunction.PlayRestTarget)
-                    {
-                        int cardsOnStage = 0;
-                        List<DeckCard> stageCard = player.GetCardsInLocation(GameLocation.Stage);
-
-                        foreach (DeckCard card in stageCard)
-                        {
-                            if (!plannedAttackers.Contains(card) && card.position == CardPosition.Stand)
-                            {
-                                if (GetValueFromCard(card, CardValue.AttackPriority, stageCard) <= 500)
-                                {
-                                    cardsOnStage += 1;
-                                }
-                            }
-                        }
-
-                        if (cardsOnStage < 2)
-                        {
-                            yield return StartCoroutine(PlayGenericRestTarget());
-                        }
-                    }
-
-                    if (commandFunction == MainPhaseFunction.Strategy)
-                    {
-                        var commandParams = SplitAtCommas(commandParameters);
-
-                        Enum.TryParse(commandParams[0], out currentStrategy);
-                        if (commandParams.Count > 1)
-                        {
-                            strategyString = RemoveEscapeCharactersFromCardName(commandParams[1]);
-                        }
-
-                        Debug.Log("Strategy set to " + currentStrategy);
-                    }
-                }
-
-                else
-                {
-                    Debug.LogWarning("No MainPhaseFunction named " + line.Substring(0, parenthesesIndex) + " was found. in " + line);
-                }
-            }
-
-            else
-            {
-                int equalsIndex = line.IndexOf('=');
-
-                if (equalsIndex > 0)
-                {
-                    string variableNameString = line.Substring(0, equalsIndex).Trim();
-
-                    foreach (AIFileVariable variable in userVariables)
-                    {
-                        if (variableNameString.ToLower() == variable.name.ToLower())
-                        {
-                            variable.value = EvaluateNumber(line.Substring(equalsIndex + 1).Trim());
-                        }
-                    }
-                }
-            }
-        }
-
-        // Backstage section
-
-        Debug.Log("Done parsing the main phase section.");
-
-        yield return new WaitForSeconds(2.0f);
-
-        CardZone[] playFromHandZones = new CardZone[2]
-        {
-            player.leftBackstage,
-            player.rightBackstage
-        };
-
-        List<DeckCard> onStage = player.GetCardsInLocation(GameLocation.Stage);
-        List<DeckCard> backstage = player.GetCardsInLocation(GameLocation.BackStage);
-
-        if (backstage.Count < 2)
-        {
-            List<DeckCard> candidates = player.GetCardsInLocation(GameLocation.Stage);
-
-            foreach (DeckCard card in player.hand.GetContents())
-            {
-                if (card.IsCharacter() && card.CanPlayFromHand())
-                {
-                    candidates.Add(card);
-                }
-            }
-
-            if (player.opponent.rightCenterStage.topCard)
-            {
-                if (player.opponent.leftCenterStage.topCard)
-                {
-                    if (player.opponent.rightCenterStage.topCard.GetPower() > player.opponent.leftCenterStage.topCard.GetPower())
-                    {
-                        playFromHandZones = new CardZone[2] { player.leftBackstage, player.rightBackstage };
-                    }
-                    else
-                    {
-                        playFromHandZones = new CardZone[2] { player.rightBackstage, player.leftBackstage };
-                    }
-                }
-                else
-                {
-                    playFromHandZones = new CardZone[2] { player.leftBackstage, player.rightBackstage };
-                }
-            }
-            else
-            {
-                playFromHandZones = new CardZone[2] { player.rightBackstage, player.leftBackstage };
-            }
-
-
-            DeckCard[] sortedOptions = candidates.Where(a => a.CanPlayFromHand()).OrderByDescending(b => GetValueFromCard(b, CardValue.Hand, onStage)).ThenByDescending(c => GetValueFromCard(c, CardValue.CounterBlastPriority, onStage)).ThenBy(d => UnityEngine.Random.value).ToArray();
-
-            for (int i = 0; i < 2; i++)
-            {
-                if (sortedOptions.Length > i)
-                {
-                    if (sortedOptions[i].onStage)
-                    {
-                        if (sortedOptions[i].location != playFromHandZones[i])
-                        {
-                            yield return StartCoroutine(CardZone.SwapContents(sortedOptions[i].location, playFromHandZones[i]));
-                            yield return StartCoroutine(player.game.CheckQueue());
-                        }
-                    }
-                    else
-                    {
-                        Debug.Log("Playing character in the backstage section. " + sortedOptions[i].name);
-
-                        yield return StartCoroutine(player.PayStock(sortedOptions[i].GetCost()));
-                        yield return StartCoroutine(player.PlaceCardOnStage(sortedOptions[i], playFromHandZones[i]));
-
-                        yield return StartCoroutine(player.game.CheckQueue());
-                    }
-                }
-            }
-        }
-
-        Debug.Log("Done with backstage section");
-
-        if (player.game.firstTurn)
-        {
-            bool playedCharacter = false;
-            foreach (DeckCard card in player.GetCardsInLocation(GameLocation.CenterStage))
-            {
-                if (card.position == CardPosition.Stand)
-                {
-                    playedCharacter = true;
-                }
-            }
-
-            if (!playedCharacter)
-            {
-                List<DeckCard> characters = player.GetCardsInLocation(GameLocation.Hand);
-
-                IOrderedEnumerable<DeckCard> onStageOptions = characters.Where(a => a.IsCharacter() && a.CanPlayFromHand())
-                    .OrderByDescending(b => GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage))
-                    .ThenBy(c => UnityEngine.Random.value);
-
-                if (onStageOptions.Count() > 0)
-                {
-                    DeckCard targetCard = onStageOptions.First();
-                    IOrderedEnumerable<CardZone> zoneOptions =
-                        stageZones.OrderByDescending(d => GetValueFromCard(targetCard, CardValue.StagePriorityHand, onStage))
-                        .ThenBy(e => UnityEngine.Random.value);
-
-                    CardZone chosenZone = zoneOptions.First();
-
-                    yield return StartCoroutine(player.PayStock(targetCard.GetCost()));
-                    yield return StartCoroutine(player.PlaceCardOnStage(targetCard, chosenZone));
-
-                    Debug.Log("Playing character as attacker on first turn. " + targetCard.name);
-                    plannedAttackers[stageZones.IndexOf(chosenZone)] = targetCard;
-                }
-                else
-                {
-                    List<DeckCard> backstageCharacters = player.GetCardsInLocation(GameLocation.BackStage);
-
-                    IOrderedEnumerable<DeckCard> versatileOptions = backstageCharacters.Where(a => a.IsCharacter())
-                        .OrderBy(b => GetValueFromCard(b, CardValue.PlayOnFirstTurn, onStage));
-
-                    if (versatileOptions.Count() > 0)
-                    {
-                        DeckCard targetCard = versatileOptions.First();
-                        IOrderedEnumerable<CardZone> zoneOptions = stageZones.OrderByDescending
-                            (d => GetValueFromCard(targetCard, CardValue.StagePriorityBackstage, onStage))
-                            .ThenBy(e => UnityEngine.Random.value);
-
-                        CardZone chosenZone = zoneOptions.First();
-                        yield return StartCoroutine(CardZone.SwapContents(targetCard.location, chosenZone));
-
-                        plannedAttackers[stageZones.IndexOf(chosenZone)] = targetCard;
-                    }
-                }
-            }
-        }
-        else
-        {
-            DefendingCardZoneData[] defenders = new DefendingCardZoneData[3]
-            {
-                AnalizeOpponentZoneForAttack(player.opponent.rightCenterStage, 0),
-                AnalizeOpponentZoneForAttack(player.opponent.middleCenterStage, 1),
-                AnalizeOpponentZoneForAttack(player.opponent.leftCenterStage, 2),
-            };
-
-            int netOppBackup = 0;
-            foreach (DeckCard card in player.opponent.hand.GetContents())
-            {
-                if (card.locationIsKnowable)
-                {
-                    if (card.backupValue > 0)
-                    {
-                        int backupValue = card.backupValue;
-
-                        foreach (CardEffect effect in card.GetAutoEffects())
-                        {
-                            if (effect.HasLabel(AutoEffectLabel.UseThisCardsBackup))
-                            {
-                                foreach (string line in effect.lines)
-                                {
-                                    string cleanLine = line.Trim();
-                                    if (cleanLine.StartsWith("GainPower", true, null))
-                                    {
-                                        if (int.TryParse(cleanLine.Substring(10).Trim(), out int powerBonus))
-                                        {
-                                            backupValue += powerBonus;
-                                        }
-                                    }
-                                }
-                            }
-                        }
-
-
-                        if (backupValue > netOppBackup)
-                        {
-                            netOppBackup = backupValue;
-                        }
-                    }
-                }
-            }
-
-
-            List<DefendingCardZoneData> zones = defenders.OrderByDescending(d => GetZoneReversePriority(d)).ThenBy(e => UnityEngine.Random.value).ToList();
-
-            foreach (DefendingCardZoneData data in zones.ToArray())
-            {
-                if (plannedAttackers[data.zoneNumber] == null)
-                {
-                    DeckCard cardToAttackWith = null;
-
-                    List<DeckCard> possibleAttackers = new List<DeckCard>();
-
-                    foreach (DeckCard tempStage in player.GetCardsInLocation(GameLocation.Stage))
-                    {
-                        if (!plannedAttackers.Contains(tempStage))
-                        {
-                            if (tempStage.position == CardPosition.Stand)
-                            {
-                                if (!plannedBackstage.Contains(tempStage))
-                                {
-                                    if (!tempStage.HasAppliedEffect(AppliedEffectType.CannotMove))
-                                    {
-                                        if (!tempStage.HasAppliedEffect(AppliedEffectType.CannotAttack))
-                                        {
-                                            possibleAttackers.Add(tempStage);
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-
-                    foreach (DeckCard tempStage in player.GetCardsInLocation(GameLocation.Hand))
-                    {
-                        if (tempStage.IsCharacter() && tempStage.CanPlayFromHand())
-                        {
-                            possibleAttackers.Add(tempStage);
-                        }
-                    }
-
-                    if (data.character)
-                    {
-                        List<BuffSource> playInPlaceList = new List<BuffSource>();
-
-                        bool notReversableByCost0 = false;
-                        bool cost0Bomb = false;
-                        int levelBomb = -1;
-                        bool earlyPlayBomb = false;
-
-                        foreach (ZoneTagAndInt tagCombo in data.zoneTags)
-                        {
-                            if (tagCombo.tag == ZoneTag.CannotBeReversedByCost0)
-                                notReversableByCost0 = true;
-
-                            if (tagCombo.tag == ZoneTag.Cost0Bomb)
-                                cost0Bomb = true;
-
-                            if (tagCombo.tag == ZoneTag.LevelBomb)
-                                levelBomb = tagCombo.value;
-
-                            if (tagCombo.tag == ZoneTag.EarlyPlayBomb)
-                                earlyPlayBomb = true;
-                        }
-
-                        List<int> predictedPowerInSlot = new List<int>();
-                        List<int> maxPowerIncreaseInSlot = new List<int>();
-                        List<int> predictedLevelInSlot = new List<int>();
-                        foreach (DeckCard tempStage in possibleAttackers)
-                        {
-                            predictedPowerInSlot.Add(PredictPowerInSlot(tempStage, data.attackerZone));
-                            maxPowerIncreaseInSlot.Add(GetMaxPowerIncrease(tempStage, data.attackerZone));
-
-                            predictedLevelInSlot.Add(tempStage.onStage ? tempStage.GetLevel() : tempStage.GetIdentity().level);
-                        }
-
-                        IOrderedEnumerable<DeckCard> challenge = possibleAttackers.Where(
-                            a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] > (data.power + netOppBackup)
-                            && predictedLevelInSlot[possibleAttackers.IndexOf(a)] == ((cost0Bomb == false) ? data.level + 1 : 0))
-                            .OrderByDescending(b => GetValueFromCard(b, CardValue.LevelUpPriority, onStage))
-                            .ThenByDescending(c => predictedPowerInSlot[possibleAttackers.IndexOf(c)]);
-
-                        if (challenge.Count() > 0)
-                        {
-                            cardToAttackWith = challenge.First();
-                            Debug.Log("Chose with 1st priority.");
-                        }
-
-                        if (cardToAttackWith == null)
-                        {
-                            IOrderedEnumerable<DeckCard> untap = possibleAttackers.Where(
-                                a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] > (data.power + netOppBackup)
-                                && ((maxPowerIncreaseInSlot[possibleAttackers.IndexOf(a)] == 0)
-                                || predictedLevelInSlot[possibleAttackers.IndexOf(a)] != ((cost0Bomb == false) ? data.level + 1 : 0))
-                                && ((a.IsCharacter() == false) || a.GetIdentity().level == a.GetLevel()))
-                                .OrderByDescending(b => GetValueFromCard(b, CardValue.DeckSearchPriority, onStage))
-                                .ThenByDescending(c => predictedPowerInSlot[possibleAttackers.IndexOf(c)]);
-
-                            if (untap.Count() > 0)
-                            {
-                                cardToAttackWith = untap.First();
-
-                                foreach (BuffSource buff in CreateBuffSourcePlan(cardToAttackWith, data.attackerZone, data.power - (predictedPowerInSlot[possibleAttackers.IndexOf(
-                                    cardToAttackWith)] + netOppBackup), out int supportPowerMissing))
-                                {
-                                    playInPlaceList.Add(buff);
-                                }
-
-                                Debug.Log("Chose with 2nd priority.");
-                            }
-                        }
-
-                        if (cardToAttackWith == null) // win with the help of buffs
-                        {
-                            IOrderedEnumerable<DeckCard> buffable = possibleAttackers.Where(
-                                a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] + maxPowerIncreaseInSlot[possibleAttackers.IndexOf(a)] > (data.power + netOppBackup))
-                                .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage))
-                                .ThenByDescending(c => (predictedLevelInSlot[possibleAttackers.IndexOf(c)] == ((cost0Bomb == false) ? data.level + 1 : 0)) ? 1 : 0)
-                                .ThenByDescending(d => maxPowerIncreaseInSlot[possibleAttackers.IndexOf(d)])
-                                .ThenByDescending(e => predictedPowerInSlot[possibleAttackers.IndexOf(e)])
-                                .ThenByDescending(f => GetValueFromCard(f, CardValue.Hand, onStage));
-
-                            if (buffable.Count() > 0)
-                            {
-                                cardToAttackWith = buffable.First();
-
-                                if (predictedPowerInSlot[possibleAttackers.IndexOf(cardToAttackWith)] <= data.power + netOppBackup)
-                                {
-                                    foreach (BuffSource buff in CreateBuffSourcePlan(cardToAttackWith, data.attackerZone, data.power + netOppBackup - predictedPowerInSlot[possibleAttackers.IndexOf(
-                                        cardToAttackWith)], out int buffPowerMissing))
-                                    {
-                                        playInPlaceList.Add(buff);
-                                    }
-                                }
-
-                                Debug.Log("Chose with 3rd priority.");
-                            }
-                        }
-
-                        if (cardToAttackWith == null) // attack with a higher level character
-                        {
-                            IOrderedEnumerable<DeckCard> higherLevel = possibleAttackers.Where(
-                                a => (a.onStage ? a.GetLevel() : a.GetIdentity().level) > data.level)
-                                .OrderByDescending(b => b.backupValue);
-
-                            if (higherLevel.Count() > 0)
-                            {
-                                cardToAttackWith = higherLevel.First();
-                                Debug.Log("Chose with 4th priority.");
-                            }
-                        }
-
-                        if ((cardToAttackWith == null) && (netOppBackup > 0)) // win unless the opponent uses backup
-                        {
-                            IOrderedEnumerable<DeckCard> beatsWithoutBackup = possibleAttackers.Where(
-                                a => predictedPowerInSlot[possibleAttackers.IndexOf(a)] > data.power)
-                                .OrderByDescending(b => predictedPowerInSlot[possibleAttackers.IndexOf(b)])
-                                .ThenByDescending(c => GetValueFromCard(c, CardValue.AttackPriority, onStage));
-
-                            if (beatsWithoutBackup.Count() > 0)
-                            {
-                                cardToAttackWith = beatsWithoutBackup.First();
-                                Debug.Log("Chose with 5th priority.");
-                            }
-                        }
-
-                        if (cardToAttackWith == null)
-                        {
-                            IOrderedEnumerable<DeckCard> twiceLevel = possibleAttackers.Where(a => GetValueFromCard(a, CardValue.ComboPriority, onStage) > 0)
-                                .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage));
-
-                            if (twiceLevel.Count() > 0)
-                            {
-                                cardToAttackWith = twiceLevel.First();
-                                Debug.Log("Chose with 6th priority.");
-                            }
-                        }
-                    }
-                    else // no target on this attack, just play the highest priority attacker.
-                    {
-                        IOrderedEnumerable<DeckCard> directAttackers = possibleAttackers.Where(
-                            a => a.IsCharacter())
-                            .OrderByDescending(b => GetValueFromCard(b, CardValue.AttackPriority, onStage))
-                            .ThenByDescending(c => GetValueFromCard(c, CardValue.Hand, onStage));
-
-                        if (directAttackers.Count() > 0)
-                        {
-                            Debug.Log("Chose card for direct attacking.");
-                            cardToAttackWith = directAttackers.First();
-                        }
-                    }
-
-                    if (cardToAttackWith != null)
-                    {
-                        // SET UP PLANNED ATTACK
-
-                        if (cardToAttackWith.location == cardToAttackWith.Networkowner.hand)
-                        {
-                            if (player.GetOpenStagePositions().Count == 0)
-                            {
-                                DeckCard playTarget = ChooseOverplayTarget(null, cardToAttackWith);
-
-                                if (playTarget != null)
-                                {
-                                    Debug.Log("Playing character in step 1-6. (overplay) " + cardToAttackWith.name);
-                                    yield return StartCoroutine(player.PayStock(cardToAttackWith.GetCost()));
-                                    yield return StartCoroutine(player.PlaceCardOnStage(cardToAttackWith, playTarget.location));
-                                    yield return StartCoroutine(player.game.CheckQueue());
-
-                                    if (cardToAttackWith.location != data.attackerZone)
-                                    {
-                                        yield return StartCoroutine(CardZone.SwapContents(cardToAttackWith.location, data.attackerZone));
-                                    }
-                                }
-                                else
-                                {
-                                    Debug.LogWarning("The AI cannot choose a character to overplay in order to play " + cardToAttackWith.name);
-                                }
-                            }
-                            else
-                            {
-                                if (data.attackerZone.size > 0)
-                                {
-                                    yield return StartCoroutine(CardZone.SwapContents(data.attackerZone, player.GetOpenStagePositions()[0]));
-                                }
-
-                                Debug.Log("Playing character in step 1-6. " + cardToAttackWith.name);
-                                yield return StartCoroutine(player.PayStock(cardToAttackWith.GetCost()));
-                                yield return StartCoroutine(player.PlaceCardOnStage(cardToAttackWith, data.attackerZone));
-                            }
-                        }
-                        else
-                        {
-                            if (data.attackerZone != cardToAttackWith.location)
-                            {
-                                yield return StartCoroutine(CardZone.SwapContents(data.attackerZone, cardToAttackWith.location));
-
-                                Debug.Log("Chose character on stage as attacker in step 1-6. " + cardToAttackWith.name);
-                            }
-                        }
-
-                        plannedAttackers[data.zoneNumber] = cardToAttackWith;
-                        yield return StartCoroutine(player.game.CheckQueue());
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (buff.effectOwner.onStage)
-                            {
-                                yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                plannedBuffSources.Remove(buff);
-                            }
-                        }
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (!buff.effectOwner.onStage)
-                            {
-                                if (buff.timing != BuffTiming.Assist && buff.timing != BuffTiming.OnAttack && buff.timing != BuffTiming.GlobalCont && buff.timing != BuffTiming.OnClimaxPlay && buff.timing != BuffTiming.StartClimaxPhase)
-                                {
-                                    yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                    plannedBuffSources.Remove(buff);
-                                }
-                            }
-                        }
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (!buff.effectOwner.onStage)
-                            {
-                                if (buff.timing == BuffTiming.Assist || buff.timing == BuffTiming.OnAttack || buff.timing == BuffTiming.GlobalCont || buff.timing == BuffTiming.OnClimaxPlay || buff.timing == BuffTiming.StartClimaxPhase)
-                                {
-                                    yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                    plannedBuffSources.Remove(buff);
-                                }
-                            }
-                        }
-
-                        zones.Remove(data);
-                    }
-                }
-            }
-
-            yield return StartCoroutine(DoSearchActs());
-
-            for (int i = 0; i < 3; i++)
-            {
-                if ((plannedAttackers[i] != null) && (plannedAttackers[i].position == CardPosition.Rest))
-                {
-                    plannedAttackers[i] = null;
-                }
-            }
-
-            foreach (DefendingCardZoneData data in zones.ToArray())
-            {
-                if (plannedAttackers[data.zoneNumber] == null && data.character)
-                {
-                    DeckCard cardToAttackWith = null;
-
-                    List<BuffSource> playInPlaceList = new List<BuffSource>();
-
-                    List<DeckCard> possibleAttackers = new List<DeckCard>();
-
-                    foreach (DeckCard tempStage in player.GetCardsInLocation(GameLocation.Stage))
-                    {
-                        if (!plannedAttackers.Contains(tempStage))
-                        {
-                            if (tempStage.position == CardPosition.Stand)
-                            {
-                                if (!plannedBackstage.Contains(tempStage))
-                                {
-                                    if (!tempStage.HasAppliedEffect(AppliedEffectType.CannotMove))
-                                    {
-                                        if (!tempStage.HasAppliedEffect(AppliedEffectType.CannotAttack))
-                                        {
-                                            possibleAttackers.Add(tempStage);
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-
-                    foreach (DeckCard tempStage in player.GetCardsInLocation(GameLocation.Hand))
-                    {
-                        if (tempStage.IsCharacter() && tempStage.CanPlayFromHand())
-                        {
-                            possibleAttackers.Add(tempStage);
-                        }
-                    }
-
-                    List<int> predictedPowerInSlot = new List<int>();
-                    List<int> maxPowerIncreaseInSlot = new List<int>();
-                    List<int> predictedLevelInSlot = new List<int>();
-                    foreach (DeckCard tempStage in possibleAttackers)
-                    {
-                        predictedPowerInSlot.Add(PredictPowerInSlot(tempStage, data.attackerZone));
-                        maxPowerIncreaseInSlot.Add(GetMaxPowerIncrease(tempStage, data.attackerZone));
-
-                        predictedLevelInSlot.Add(tempStage.onStage ? tempStage.GetLevel() : tempStage.GetIdentity().level);
-                    }
-
-                    List<DeckCard> options7 = possibleAttackers.Where(x =>
-                        predictedPowerInSlot[possibleAttackers.IndexOf(x)] + maxPowerIncreaseInSlot[possibleAttackers.IndexOf(x)] > data.power).ToList();
-
-                    IOrderedEnumerable<DeckCard> sortedOptions7 = options7
-                        .OrderByDescending(y => GetValueFromCard(y, CardValue.AutoAttack, onStage));
-
-                    if (sortedOptions7.Count() > 0)
-                    {
-                        cardToAttackWith = sortedOptions7.First();
-                        Debug.Log("Playing " + cardToAttackWith.name + " in step 7.");
-
-                        if (maxPowerIncreaseInSlot[possibleAttackers.IndexOf(cardToAttackWith)] > 0)
-                        {
-                            int ignore;
-                            foreach (BuffSource source in CreateBuffSourcePlan(cardToAttackWith, data.attackerZone, data.power - predictedPowerInSlot[possibleAttackers.IndexOf(
-                                cardToAttackWith)], out ignore))
-                            {
-                                playInPlaceList.Add(source);
-                            }
-                        }
-                    }
-
-                    if (cardToAttackWith == null)
-                    {
-                        List<DeckCard> options8 = possibleAttackers.Where
-                        (a => (a.onStage ? a.GetLevel() : a.GetIdentity().level) >= data.level).ToList();
-
-                        IOrderedEnumerable<DeckCard> sortedOptions8 = options8
-                            .OrderByDescending(y => y.onStage ? 1 : 0)
-                            .ThenByDescending(z => GetValueFromCard(z, CardValue.Backstage, onStage));
-
-                        if (sortedOptions8.Count() > 0)
-                        {
-                            cardToAttackWith = sortedOptions8.First();
-                            Debug.Log("Playing " + cardToAttackWith.name + " in step 8.");
-                        }
-                    }
-
-                    if (cardToAttackWith == null)
-                    {
-                        List<DeckCard> options9 = possibleAttackers;
-
-                        IOrderedEnumerable<DeckCard> sortedOptions9 = options9
-                            .OrderByDescending(y => GetValueFromCard(y, CardValue.Stock, onStage))
-                            .ThenByDescending(z => z.onStage ? 1 : 0);
-
-                        if (sortedOptions9.Count() > 0)
-                        {
-                            cardToAttackWith = sortedOptions9.First();
-                            Debug.Log("Playing " + cardToAttackWith.name + " in step 9.");
-                        }
-                    }
-
-                    if (cardToAttackWith != null)
-                    {
-                        // SET UP PLANNED ATTACK
-
-                        if (cardToAttackWith.location == cardToAttackWith.Networkowner.hand)
-                        {
-                            if (player.GetOpenStagePositions().Count == 0)
-                            {
-                                DeckCard playTarget = ChooseOverplayTarget(null, cardToAttackWith);
-
-                                if (playTarget != null)
-                                {
-                                    yield return StartCoroutine(player.PayStock(cardToAttackWith.GetCost()));
-                                    yield return StartCoroutine(player.PlaceCardOnStage(cardToAttackWith, playTarget.location));
-
-                                    Debug.Log("Playing character in step 7-9. (Overplay) " + cardToAttackWith.name);
-                                    yield return StartCoroutine(player.game.CheckQueue());
-
-                                    if (cardToAttackWith.location != data.attackerZone)
-                                    {
-                                        yield return StartCoroutine(CardZone.SwapContents(cardToAttackWith.location, data.attackerZone));
-                                    }
-                                }
-                                else
-                                {
-                                    Debug.LogWarning("The AI cannot choose a character to overplay in order to play " + cardToAttackWith.name);
-                                }
-                            }
-                            else
-                            {
-                                if (data.attackerZone.size > 0)
-                                {
-                                    yield return StartCoroutine(CardZone.SwapContents(data.attackerZone, player.GetOpenStagePositions()[0]));
-                                }
-
-                                Debug.Log("Playing character in steps 7-9. " + cardToAttackWith.name);
-                                yield return StartCoroutine(player.PayStock(cardToAttackWith.GetCost()));
-                                yield return StartCoroutine(player.PlaceCardOnStage(cardToAttackWith, data.attackerZone));
-                            }
-                        }
-                        else
-                        {
-                            if (data.attackerZone != cardToAttackWith.location)
-                            {
-                                yield return StartCoroutine(CardZone.SwapContents(data.attackerZone, cardToAttackWith.location));
-                            }
-
-                            Debug.Log("Chose on stage character as attacker in steps 7-9. " + cardToAttackWith.name);
-                        }
-
-                        plannedAttackers[data.zoneNumber] = cardToAttackWith;
-                        yield return StartCoroutine(player.game.CheckQueue());
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (buff.effectOwner.onStage)
-                            {
-                                yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                plannedBuffSources.Remove(buff);
-                            }
-                        }
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (!buff.effectOwner.onStage)
-                            {
-                                if (buff.timing != BuffTiming.Assist && buff.timing != BuffTiming.OnAttack && buff.timing != BuffTiming.GlobalCont && buff.timing != BuffTiming.OnClimaxPlay && buff.timing != BuffTiming.StartClimaxPhase)
-                                {
-                                    yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                    plannedBuffSources.Remove(buff);
-                                }
-                            }
-                        }
-
-                        foreach (BuffSource buff in plannedBuffSources.ToArray())
-                        {
-                            if (!buff.effectOwner.onStage)
-                            {
-                                if (buff.timing == BuffTiming.Assist || buff.timing == BuffTiming.OnAttack || buff.timing == BuffTiming.GlobalCont || buff.timing == BuffTiming.OnClimaxPlay || buff.timing == BuffTiming.StartClimaxPhase)
-                                {
-                                    yield return StartCoroutine(ActivateBuffSource(buff, cardToAttackWith));
-                                    plannedBuffSources.Remove(buff);
-                                }
-                            }
-                        }
-
-                        zones.Remove(data);
-                    }
-                }
-            }
-        }
-
-        if ((plannedClimax != null) && plannedClimax.location != player.hand)
-        {
-            plannedClimax = null;
-        }
-
-        if (!plannedClimax && !player.climaxBlocked)
-        {
-            Debug.Log("Climax not already planned, check playCX");
-            List<DeckCard> stageCards = player.GetCardsInLocation(GameLocation.Stage);
-
-            foreach (DeckCard handCard in player.hand.GetContents())
-            {
-                if (handCard.IsClimax() && player.HasMatchingColor(handCard))
-                {
-                    if (GetValueFromCard(handCard, CardValue.PlayCx, stageCards) == 1)
-                    {
-                        Debug.Log("Plan climax due to PlayCx value. " + handCard.name);
-
-                        PlanClimax(handCard);
-                        break;
-                    }
-                    else
-                    {
-                        Debug.Log("Not playing climax " + handCard.name + " because PlayCx is 0.");
-                        stageCards.Add(handCard);
-                    }
-                }
-            }
-        }
-
-        if (!player.game.firstTurn && (plannedClimax == null) && !player.climaxBlocked)
-        {
-            var handItems = new
-            {
-                inHand = player.hand.GetContents(),
-                climaxes = new List<DeckCard>()
-            };
-
-            foreach (DeckCard card in player.hand.GetContents())
-            {
-                if (card.IsClimax())
-                    handItems.climaxes.Add(card);
-            }
-
-            if (handItems.climaxes.Count >= 3)
-            {
-                Debug.Log("3 or more climax in hand.");
-
-                List<DeckCard> stageCards = player.GetCardsInLocation(GameLocation.Stage);
-
-                var values = new
-                {
-                    handPriority = new List<int>(),
-                    inHand = handItems.inHand
-                };
-
-                foreach (DeckCard card in handItems.inHand)
-                {
-                    values.handPriority.Add(GetValueFromCard(card, CardValue.Hand, stageCards));
-                    stageCards.Add(card);
-                }
-
-                IOrderedEnumerable<DeckCard> best = values.inHand.Where(x => x.IsClimax()).OrderBy(a => values.handPriority[values.inHand.IndexOf(a)]);
-
-                if (best.Count() > 0)
-                {
-                    Debug.Log("Playing climax because it has 3 climax in hand.");
-
-                    PlanClimax(best.First());
-                }
-            }
-
-            // If there are 3 planned attackers and the opponent's deck is not compressed, play a climax for soul.
-            if (plannedClimax == null)
-            {
-                int numPlannedAttackers = 0;
-                foreach (DeckCard pA in plannedAttackers)
-                {
-                    if (pA != null)
-                        numPlannedAttackers += 1;
-                }
-
-                if (numPlannedAttackers == 3 && player.opponent.deck.size > 4)
-                {
-                    float expectedCompression = PredictOpponentCompression();
-                    float compressionThreshold = 0.14f + ((handItems.climaxes.Count >= 2) ? 0.02f : 0.00f);
-
-                    if (expectedCompression < compressionThreshold)
-                    {
-                        var values = new
-                        {
-                            handPriority = new List<int>(),
-                            inHand = handItems.inHand
-                        };
-
-                        List<DeckCard> stageCards = player.GetCardsInLocation(GameLocation.Stage);
-
-                        foreach (DeckCard card in handItems.inHand)
-                        {
-                            values.handPriority.Add(GetValueFromCard(card, CardValue.Hand, stageCards));
-                            stageCards.Add(card);
-                        }
-
-                        IOrderedEnumerable<DeckCard> best = values.inHand.Where(x => x.IsClimax()).OrderBy(a => values.handPriority[values.inHand.IndexOf(a)]);
-
-                        if (best.Count() > 0)
-                        {
-                            Debug.Log("Playing climax for soul.");
-                            PlanClimax(best.First());
-                        }
-                    }
-                }
-            }
-        }
-
-        if (plannedClimax != null)
-        {
-            Debug.Log("Planned Climax is " + plannedClimax.name);
-        }
-        else
-        {
-            Debug.Log("No planned climax.");
-        }
-
-        yield return new WaitForSeconds(1.0f);
-    }
+	public TextAsset AIFile;
+	public string[] AIFileLines;
+	
+	private int powerSourceStartLine;
+	private int cardValuesStartLine;
+	private int tempReservedStock;
+	private DeckCard plannedClimax;
+	private int plannedClimaxPowerBoost;
+	private Strategy currentStrategy;
+
+	protected override void OnStartup()
+	{
+		base.OnStartup();
+		string[] textLines = this.AIFile == null ? AIFileLines : AIFile.text.Split('\n');
+		List<string> strippedLines = new List<string>();
+		for (int i = 0; i < textLines.Length; i++)
+		{
+			string strippedLine = textLines[i].Trim();
+			if (strippedLine.Contains("//"))
+			{
+				strippedLine = strippedLine.Substring(0, strippedLine.IndexOf("//")).Trim();
+			}
+			if (strippedLine.StartsWith("PowerSources", true, null))
+			{
+				this.powerSourceStartLine = strippedLines.Count + 1;
+			}
+			if (strippedLine.StartsWith("CardValues", true, null))
+			{
+				cardValuesStartLine = strippedLines.Count + 1;
+			}
+			if (strippedLine.Length > 0)
+			{
+				if (strippedLine.EndsWith("{") && strippedLine.Length > 1)
+				{
+					strippedLines.Add(strippedLine.Substring(0, strippedLine.Length - 1).Trim());
+					strippedLines.Add("{");
+				}
+				else
+				{
+					strippedLines.Add(strippedLine);
+				}
+			}
+		}
+		AIFileLines = strippedLines.ToArray();
+		strippedLines.Clear();
+	}
+
+	private void Update()
+	{
+		if(Input.GetKeyDown(KeyCode.Alpha0))
+		{
+			List<DeckCard> onStageCards = player.GetCardsInLocation(GameLocation.Stage, null);
+			var hand = player.GetCardsInLocation(GameLocation.Hand, null);
+			foreach (DeckCard card in hand)
+			{
+				UnityEngine.Debug.Log("For "+card.name);
+				UnityEngine.Debug.Log("Hand = "+GetValueFromCard(card, CardValue.Hand, onStageCards));
+				UnityEngine.Debug.Log("Backstage = " + GetValueFromCard(card, CardValue.Backstage, onStageCards));
+				onStageCards.Add(card);
+			}
+		}
+
+		if(Input.GetKeyDown(KeyCode.Alpha9))
+		{
+			UnityEngine.Debug.Log("Predict AI's compression: "+PredictMyCompression());
+			UnityEngine.Debug.Log("Predict opponent's compression: " + PredictOpponentCompression());
+		}
+
+		if(Input.GetKeyDown(KeyCode.Alpha8))
+		{
+			UnityEngine.Debug.Log("For cards on stage.");
+			var onStage = player.GetCardsInLocation(GameLocation.Stage);
+			foreach (DeckCard card in onStage)
+			{
+				UnityEngine.Debug.Log("For " + card.name + ":");
+				UnityEngine.Debug.Log("Left "+PredictPowerInSlot(card, player.leftCenterStage));
+				UnityEngine.Debug.Log("Middle "+PredictPowerInSlot(card, player.middleCenterStage));
+				UnityEngine.Debug.Log("Right "+PredictPowerInSlot(card, player.rightCenterStage));
+			}
+			UnityEngine.Debug.Log("For cards in hand.");
+			var hand = player.GetCardsInLocation(GameLocation.Hand);
+			foreach (DeckCard card in hand)
+			{
+				if(card.IsCharacter())
+				{
+					UnityEngine.Debug.Log("For " + card.name + " in hand:");
+					UnityEngine.Debug.Log("Left "+PredictPowerInSlot(card, player.leftCenterStage));
+					UnityEngine.Debug.Log("Middle "+PredictPowerInSlot(card, player.middleCenterStage)); 
+					UnityEngine.Debug.Log("Right "+PredictPowerInSlot(card, player.rightCenterStage));
+				}
+			}
+		}
+	}
+
+	public override List<DeckCard> ChooseCardsToDiscardAtStart(List<DeckCard> options)
+	{
+		List<DeckCard> discarded = new List<DeckCard>();
+		List<DeckCard> previousOptions = new List<DeckCard>();
+		int level0Count = 0;
+		foreach(DeckCard card in options)
+		{
+			if(card.IsCharacter() && card.GetIdentity().level == 0)
+		  	{
+				level0Count++;
+			}
+		}
+
+		int discardedCount = 0;
+		foreach (DeckCard card in options)
+		{
+			bool discard = false;
+
+			if(card.IsCharacter() && card.GetIdentity().level == 0 && GetValueFromCard(card, CardValue.Hand, new List<DeckCard>()) > 100 )
+			{
+				discard = true;
+			}
+			else if(GetValueFromCard(card, CardValue.Hand, previousOptions) > 500 && level0Count >= 3 && discardedCount < 2)
+			{
+				discard = true;
+				discardedCount++;
+			}
+
+			if (!discard)
+			{
+				discarded.Add(card);
+			}
+			previousOptions.Add(card);
+		}
+		return discarded;
+	}
+
+	public override IEnumerator AIMainPhase()
+	{
+		foreach(DeckCard card in player.hand.GetContents())
+		{
+			if(card.IsCharacter() && card.GetIdentity().level == 0)
+			{
+				yield return StartCoroutine(player.PayStock(1));
+				yield return StartCoroutine(player.PlaceCardOnStage(card, player.middleCenterStage, false, null, null, false));
+			}
+		}
+		bool mayUseSearchActs = true;
+		bool doNormalStuffForAiForUsingSearchActs = true;
+		plannedClimax = null;
+		plannedClimaxPowerBoost = 0;
+		
+		while (true)
+		{
+			if(currentStrategy != Strategy.OneCombo && currentStrategy != Strategy.OneComboSaveTwo)
+			{
+				yield return StartCoroutine(PriorityModeFillStage());
+			}
+
+			ChooseStrategy();
+			if(mayUseSearchActs)
+			{
+				yield return StartCoroutine(DoSearchActs());
+			}
+
+			if (doNormalStuffForAiForUsingSearchActs)
+			{
+				if (currentStrategy == Strategy.OneCombo || currentStrategy == Strategy.OneComboSaveTwo)
+				{
+					yield return StartCoroutine(DoOneCombo());
+				}
+				else
+				{
+					yield return StartCoroutine(MainPhaseActionLines());
+				}
+			}
+
+			yield break;
+		}
+	}
+
+	/// <summary> keeps a one-combo strategy, set by a Strategy(OneCombo, card name) command, only while its combo card is on stage or in hand and a climax is in hand </summary>
+	private void ChooseStrategy()
+	{
+		if (currentStrategy != Strategy.OneCombo && currentStrategy != Strategy.OneComboSaveTwo)
+		{
+			return;
+		}
+		bool haveComboCard = player.GetCardsInLocation(GameLocation.Stage).Concat(player.hand.GetContents()).Any(card => card.name.ToLower() == strategyString.ToLower());
+		if (!haveComboCard || !player.hand.GetContents().Any(card => card.IsClimax()))
+		{
+			currentStrategy = Strategy.Normal;
+		}
+	}
+
+	/// <summary> coroutine: plays the strategy's combo character to the center stage and plans a climax to go with it, once. OneComboSaveTwo keeps 2 stock aside </summary>
+	private IEnumerator DoOneCombo()
+	{
+		tempReservedStock = currentStrategy == Strategy.OneComboSaveTwo ? 2 : 0;
+		List<DeckCard> onStage = player.GetCardsInLocation(GameLocation.Stage);
+		DeckCard comboCard = player.hand.GetContents().FirstOrDefault(card => card.name.ToLower() == strategyString.ToLower() && card.IsCharacter() && card.CanPlayFromHand());
+		if (comboCard != null && !onStage.Any(card => card.name.ToLower() == strategyString.ToLower()) && PlayingCharacterIsResourceSafe(comboCard))
+		{
+			CardZone zone = ChooseSlotToPlaceCard(comboCard, player.GetStageSlots(false, true, false, true, null), false);
+			if (zone != null)
+			{
+				yield return StartCoroutine(player.PayStock(comboCard.GetCost(null)));
+				yield return StartCoroutine(player.PlaceCardOnStage(comboCard, zone, false, null, null, false));
+				yield return StartCoroutine(player.game.CheckQueue());
+			}
+		}
+		DeckCard climax = player.hand.GetContents().Where(card => card.IsClimax() && player.HasMatchingColor(card)).OrderByDescending(card => GetValueFromCard(card, CardValue.PlayCx, onStage)).FirstOrDefault();
+		if (climax != null && !player.climaxBlocked)
+		{
+			PlanClimax(climax);
+		}
+		currentStrategy = Strategy.Normal;
+	}
+
+
+	IEnumerator PriorityModeFillStage()
+	{
+		bool done = false;
+		while (!done)
+		{
+			yield return new WaitForEndOfFrame();
+			bool backstageIsOpen = player.GetCardsInLocation(GameLocation.BackStage).Count < 2;
+
+			if(player.GetCardsInLocation(GameLocation.Stage).Count == 5)
+			{
+				done = true;
+				break;
+			}
+			List<PriorityResult> results = new List<PriorityResult>();
+			List<DeckCard> onStageCards = new List<DeckCard>();
+			foreach(DeckCard card in player.GetCardsInLocation(GameLocation.Stage))
+			{
+				int maxActPriority = 0;
+				int actNumber = -1;
+				List<CardAction> actNumbers = card.GetActionList(false, player);
+
+				foreach(CardAction action in actNumbers)
+				{
+					if(action.actionType == CardActionType.UseAct && MayUseAct(card, action.actNumber))
+					{
+						int priority = GetValueFromCardEffect(card, EffectValue.ActPriority, card, CardSection.Act, action.actNumber);
+						if(priority > maxActPriority)
+						{
+							actNumber = action.actNumber;
+							maxActPriority = priority;
+						}
+					}
+				}
+
+				if(actNumber >= 0)
+				{
+					PriorityResult actResult = new PriorityResult(card);
+					actResult.actNumber = actNumber;
+					actResult.actPriority = maxActPriority;
+					results.Add(actResult);
+				}
+				onStageCards.Add(card);
+			}
+
+
+			foreach(DeckCard card in player.hand.GetContents())
+			{
+				if(card.IsCharacter() && card.CanPlayFromHand())
+				{
+					bool preferBackstage = GetValueFromCard(card, CardValue.Backstage, onStageCards) > GetValueFromCard(card, CardValue.CenterStage, onStageCards);
+
+					int playPriority = GetValueFromCard(card, CardValue.PlayPriority, onStageCards);
+					if(preferBackstage && !backstageIsOpen)
+					{
+						playPriority = playPriority / 2;
+					}
+				
+					if(playPriority >= 0)
+					{
+						PriorityResult result = new PriorityResult(card);
+						result.playPriority = playPriority;
+						result.preferBackstage = preferBackstage;
+						results.Add(result);
+					}
+				}
+				if(card.IsEvent() && card.CanPlayFromHand())
+				{
+					int playPriority = GetValueFromCard(card, CardValue.PlayPriority, onStageCards);
+					if(playPriority > 0)
+					{
+						PriorityResult result = new PriorityResult(card);
+						result.playPriority = playPriority;
+						results.Add(result);
+					}
+				}
+				onStageCards.Add(card);
+			}
+
+			var sortedResults = results.OrderBy(result => Mathf.Max(result.playPriority, result.actPriority));
+			if(sortedResults.Count() > 0)
+			{
+				PriorityResult chosenResult = sortedResults.First();
+				if (chosenResult.card.onStage)
+				{
+					List<CardAction> actions = chosenResult.card.GetActionList(false, player);
+					foreach (CardAction action in actions)
+					{
+						if (action.actionType == CardActionType.UseAct && action.actNumber == chosenResult.actNumber)
+						{
+							RecordActUsage(chosenResult.card.name, chosenResult.actNumber);
+							yield return StartCoroutine(player.UseAct(chosenResult.card, action.actEffect));
+						}
+
+					}
+				}
+				else
+				{
+					if (chosenResult.card.IsCharacter())
+					{
+						DeckCard chara = chosenResult.card;
+						if(chara.CanPlayFromHand())
+						{
+							var emptyBackstageZones = player.GetStageSlots(true, false, true, true, null);
+							var emptyCenterstageZones = player.GetStageSlots(true, true, false, true, null);
+							CardZone chosenZone;
+
+							if (chosenResult.preferBackstage)
+							{
+								if(emptyBackstageZones.Count > 0)
+								{
+									chosenZone = emptyBackstageZones[UnityEngine.Random.Range(0,emptyBackstageZones.Count-1)];
+								}
+								else
+								{
+									chosenZone = emptyCenterstageZones[UnityEngine.Random.Range(0,emptyCenterstageZones.Count-1)];
+								}
+							}
+							else
+							{
+								if(emptyCenterstageZones.Count > 0)
+								{
+									chosenZone = emptyCenterstageZones[UnityEngine.Random.Range(0,emptyCenterstageZones.Count-1)]; 
+								}
+								else
+								{
+									chosenZone = emptyBackstageZones[UnityEngine.Random.Range(0,emptyBackstageZones.Count-1)]; 
+								}
+							}
+							
+							if(chosenZone != null)
+							{
+								yield return StartCoroutine(player.PayStock(chara.GetCost(null)));
+								yield return StartCoroutine(player.PlaceCardOnStage(chara, chosenZone, false, null, null, false));
+							}
+						}						
+					}
+					if(chosenResult.card.IsEvent())
+					{
+						yield return StartCoroutine(player.PlayEvent(chosenResult.card));
+					}
+				}
+			}
+			else
+			{
+				done = true;
+			}
+		}
+
+		yield break;
+	}
+	
+	IEnumerator DoSearchActs()
+	{
+		UnityEngine.Debug.Log("Do search acts.");
+		bool addReserve = false;
+		float compression = PredictMyCompression();
+		if(compression >= 0.25f)
+		{
+			addReserve = true;
+		}
+		List<SearchActType> actTypeOrder = new List<SearchActType>();
+		if(addReserve)
+		{
+			if(HasLowValueCardInHand(150*(player.level+1)+1))
+			{
+				actTypeOrder.Add(SearchActType.BrainstormPay1);
+				actTypeOrder.Add(SearchActType.BrainstormRestSelf);
+				actTypeOrder.Add(SearchActType.BrainstormRest2);
+			}
+			else
+			{
+				actTypeOrder.Add(SearchActType.BrainstormRestSelf);
+				actTypeOrder.Add(SearchActType.BrainstormRest2);
+			}
+		}
+		actTypeOrder.Add(SearchActType.RestSelf);
+		actTypeOrder.Add(SearchActType.Rest2);
+		
+		if(!addReserve)
+		{
+			if(HasLowValueCardInHand(150*(player.level+1)+1))
+			{
+				actTypeOrder.Add(SearchActType.BrainstormPay1);
+				actTypeOrder.Add(SearchActType.BrainstormRestSelf);
+				actTypeOrder.Add(SearchActType.BrainstormRest2);
+			}
+			else
+			{
+				actTypeOrder.Add(SearchActType.BrainstormRestSelf);
+				actTypeOrder.Add(SearchActType.BrainstormRest2);
+			}
+		}
+		if(!actTypeOrder.Contains(SearchActType.BrainstormPay1))
+		{
+			actTypeOrder.Add(SearchActType.BrainstormPay1);
+		}
+
+		List<string> section = FindFileSection(FileSection.SearchActs);
+		
+		foreach (SearchActType searchActType in actTypeOrder)
+		{
+			foreach (string line in section)
+			{
+				int indexOfParens = line.IndexOf("(");
+				if (indexOfParens > 0)
+				{
+					string parensInsides = GetInsideOfParentheses(line, indexOfParens);
+					SearchActType currentType;
+					if (Enum.TryParse(line.Substring(0, indexOfParens), out currentType) && currentType == searchActType)
+					{
+						var linesLinesEntries = SplitAtCommas(parensInsides);
+						int actNumber = int.Parse(linesLinesEntries[0]);
+						string cardName = RemoveEscapeCharactersFromCardName(linesLinesEntries[1]);
+
+						foreach (DeckCard card in player.GetCardsInLocation(GameLocation.Stage))
+						{
+
+							if (card.name.ToLower() == cardName.ToLower())
+							{
+								UnityEngine.Debug.Log("Found a " + cardName);
+
+								var actions = card.GetActionList(false, player);
+								UnityEngine.Debug.Log("Looking for act number " + actNumber);
+								foreach (CardAction action in actions)
+								{
+									UnityEngine.Debug.Log("ActionType: " + action.actionType);
+									UnityEngine.Debug.Log(" Act Number: " + action.actNumber);
+									if (action.actionType == CardActionType.UseAct && action.actNumber - 1 == actNumber)
+									{
+										UnityEngine.Debug.Log("Found a character with this act effect on the stage and it can be used. SearchActType = " + searchActType);
+										bool searchActTypeCondition = false;
+
+										if(searchActType == SearchActType.BrainstormPay1)
+										{
+											if (player.stock.size >= TotalSavedStock())
+											{
+												searchActTypeCondition = true;
+											}
+										}
+
+										if (searchActType == SearchActType.BrainstormRestSelf || searchActType == SearchActType.RestSelf)
+										{
+											tempReservedStock += 1;
+											if(searchActType != SearchActType.BrainstormRestSelf || PredictMyCompression() > 0)
+											{
+												if (EvaluateNumber("PotentialAttackers", card) >= 2 && player.stock.size >= TotalSavedStock())
+												{
+													searchActTypeCondition = true;
+												}
+											}
+											else
+											{
+												UnityEngine.Debug.Log("Not using brainstorm since there are no climax left in deck.");
+											}
+											tempReservedStock -= 1;
+										}
+
+										if (searchActType == SearchActType.BrainstormRest2 || searchActType == SearchActType.Rest2)
+										{
+											tempReservedStock += 1;
+											if (EvaluateNumber("PotentialAttackers", card) >= 3)
+											{
+												if(searchActType != SearchActType.BrainstormRest2 || PredictMyCompression() > 0)
+												{
+													if (player.stock.size >= TotalSavedStock())
+													{
+														searchActTypeCondition = true;
+													}
+													else
+													{
+														UnityEngine.Debug.Log("not enough saved stock for rest 2 act");
+													}
+												}
+												else
+												{
+													UnityEngine.Debug.Log("not using brainstorm rest 2 since there are no climax left in deck");
+												}
+											}
+											else
+											{
+												UnityEngine.Debug.Log("Not using rest 2 act because there would be too few possible attackers afterwards");
+											}
+											tempReservedStock -= 1;
+										}
+
+										if (searchActTypeCondition)
+										{
+											if(MayUseAct(card, actNumber))
+											{
+												RecordActUsage(card.name, actNumber);
+												UnityEngine.Debug.Log("Using act in the act for cards section");
+												yield return StartCoroutine(player.UseAct(card, action.actEffect));
+											}
+											else
+											{
+												UnityEngine.Debug.Log("The AI would use act here but MayUseAct returned false.");
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		UnityEngine.Debug.Log("Second half of DoSearchActs");
+		foreach (SearchActType searchActType in actTypeOrder)
+		{
+			foreach (string line in section)
+			{
+				int indexOfParens = line.IndexOf("(");
+				if (indexOfParens > 0)
+				{
+					string parensInsides = GetInsideOfParentheses(line, indexOfParens);
+					SearchActType currentType;
+					if (Enum.TryParse(line.Substring(0, indexOfParens), out currentType) && currentType == searchActType)
+					{
+						var linesLinesEntries = SplitAtCommas(parensInsides);
+						int actNumber = int.Parse(linesLinesEntries[0]);
+						string cardName = RemoveEscapeCharactersFromCardName(linesLinesEntries[1]);
+
+						foreach (DeckCard card in player.hand.GetContents())
+						{
+
+							if (card.IsCharacter() && card.name.ToLower() == cardName.ToLower() && card.CanPlayFromHand())
+							{
+								UnityEngine.Debug.Log("Found a " + cardName + " in hand.");
+								
+								bool searchActTypeCondition = false;
+								if (!ResourceIsSavedForPlayingCard(card))
+								{
+									tempReservedStock += card.GetCost(null);
+								}
+
+								if (searchActType == SearchActType.BrainstormPay1 && player.stock.size > TotalSavedStock())
+								{
+									searchActTypeCondition = true;
+								}
+
+								if(searchActType == SearchActType.BrainstormRestSelf || searchActType == SearchActType.RestSelf)
+								{
+									tempReservedStock += 1;
+									if((searchActType != SearchActType.BrainstormRestSelf || PredictMyCompression() > 0) && EvaluateNumber("PotentialAttackers", card) >= 2 && player.stock.size > TotalSavedStock())
+									{
+										searchActTypeCondition = true;
+									}
+									tempReservedStock -= 1;
+								}
+
+								if (searchActType == SearchActType.BrainstormRest2 || searchActType == SearchActType.Rest2)
+								{
+									tempReservedStock += 1;
+									if (EvaluateNumber("PotentialAttackers", card) >= 3)
+									{
+										if(searchActType != SearchActType.BrainstormRest2 || PredictMyCompression() > 0)
+										{
+											if (player.stock.size > TotalSavedStock())
+											{
+												searchActTypeCondition = true;
+											}
+										}
+									}
+									tempReservedStock -= 1;
+								}
+
+								if (!ResourceIsSavedForPlayingCard(card))
+								{
+									tempReservedStock -= card.GetCost(null);
+								}
+								if (searchActTypeCondition)
+								{
+									if (MayUseAct(card, actNumber))
+									{
+										List<DeckCard> onStageCards = player.GetCardsInLocation(GameLocation.Stage);
+										if(onStageCards.Count(a => true) < 5)
+										{
+											UnityEngine.Debug.Log("Playing character to use its act. "+card.name);
+											var emptyZones = player.GetOpenStagePositions();
+											yield return StartCoroutine(player.PayStock(card.GetCost(null)));
+											yield return StartCoroutine(player.PlaceCardOnStage(card, emptyZones[UnityEngine.Random.Range(0, emptyZones.Count)], false, null, null, false));
+											yield return StartCoroutine(player.game.CheckQueue());
+										}
+										else
+										{
+											var overplaySorted = onStageCards.Where(overplay => overplayableCharacters.Contains(overplay) || overplay.position == CardPosition.Rest || overplay.GetCost(null) == 0).OrderByDescending(overplay => (overplayableCharacters.Contains(overplay)?4:0)+(overplay.position == CardPosition.Rest?2:0)+(overplay.GetCost(null)==0?1:0)).ThenByDescending(overplay => GetValueFromCard(overplay, CardValue.OverplayValue, onStageCards));
+											if(overplaySorted.Count() > 0)
+											{
+												UnityEngine.Debug.Log("Playing character to use its act. (overplay) "+card.name);
+												yield return StartCoroutine(player.PayStock(card.GetCost(null)));
+												yield return StartCoroutine(player.PlaceCardOnStage(card, overplaySorted.First().location, false, null, null, false));
+												yield return StartCoroutine(player.game.CheckQueue());
+											}
+										}
+										
+										onStageCards = player.GetCardsInLocation(GameLocation.Stage);
+										if (searchActType == SearchActType.BrainstormRest2 || searchActType == SearchActType.Rest2)
+										{
+											var restTarget = onStageCards.Where(other => other != card && other.position == CardPosition.Stand && GetValueFromCard(other, CardValue.RestPriority, onStageCards) >= 500).OrderByDescending(other => GetValueFromCard(other, CardValue.RestPriority, onStageCards)).FirstOrDefault();
+											if(restTarget == null && onStageCards.Count() < 5)
+											{
+												yield return StartCoroutine(PlayGenericRestTarget());
+											}
+										}
+
+
+										if(card.onStage)
+										{
+											var actions = card.GetActionList(false, player);
+											foreach (CardAction action in actions)
+											{
+												if (action.actionType == CardActionType.UseAct && action.actNumber - 1 == actNumber)
+												{
+													UnityEngine.Debug.Log("Use the act.");
+													RecordActUsage(card.name, actNumber);
+													yield return StartCoroutine(player.UseAct(card, action.actEffect));
+												}
+											}
+										}
+										else
+										{
+											UnityEngine.Debug.Log("Card is not on stage (what?)");
+										}
+									}
+									else
+									{
+										UnityEngine.Debug.Log("Act prevented by MayUseAct");
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		var openBackstage = player.GetStageSlots(true, false, true, true, null);
+
+		foreach (DeckCard card in player.GetCardsInLocation(GameLocation.CenterStage))
+		{
+			if (openBackstage.Count > 0 && card.position == CardPosition.Rest && card.CanMove())
+			{
+				yield return StartCoroutine(CardZone.SwapContents(card.location, openBackstage[0]));
+				openBackstage.RemoveAt(0);
+			}
+		}
+
+
+		yield break;
+	}
+
+	IEnumerator PlayGenericRestTarget()
+	{
+		var onStage = player.GetCardsInLocation(GameLocation.Stage);
+		var options = player.hand.GetContents().Where(card => card.IsCharacter() && card.CanPlayFromHand() && PlayingCharacterIsResourceSafe(card)).OrderByDescending(card => GetValueFromCard(card, CardValue.Backstage, onStage)).ToList();
+		if(options.Count() > 0)
+		{
+
+			if(onStage.Count(a => true) < 5)
+			{
+				var emptyZones = player.GetOpenStagePositions();
+				yield return StartCoroutine(player.PayStock(options.First().GetCost(null)));
+				yield return StartCoroutine(player.PlaceCardOnStage(options.First(), emptyZones[UnityEngine.Random.Range(0, emptyZones.Count)], false, null, null, false));
+				UnityEngine.Debug.Log("Play character as generic rest target. "+options.First().name);
+			}
+			else
+			{
+				var overplayTarget = ChooseOverplayTarget(null, options.First());
+				if(overplayTarget)
+				{
+					yield return StartCoroutine(player.PayStock(options.First().GetCost(null)));
+					yield return StartCoroutine(player.PlaceCardOnStage(options.First(), overplayTarget.location, false, null, null, false));
+					UnityEngine.Debug.Log("Play character as generic rest target. (overplay) "+options.First().name);
+				}
+			}
+		}
+	}
+
+	DeckCard ChooseOverplayTarget(DeckCard excludedCard, DeckCard playedCard)
+	{
+		var onStageCards = player.GetCardsInLocation(GameLocation.Stage);
+		be strength = new be { abf = this, excludedCard = excludedCard, playedCard = playedCard, onStage = onStageCards };
+		var overplayTarget = onStageCards.Where(card => card != excludedCard).Where(card => overplayableCharacters.Contains(card)).OrderByDescending(card => HasValueFromCard(card, CardValue.ElderCard, onStageCards)).ThenByDescending(card => GetValueFromCard(card, CardValue.OverplayValue, onStageCards)).ThenBy(strength.abk);
+		return overplayTarget.FirstOrDefault();
+	}
+
+	/// <summary> true iff the AI file gives the card a positive value (values such as ElderCard default to 0) </summary>
+	bool HasValueFromCard(DeckCard card, CardValue value, List<DeckCard> alreadyChecked)
+	{
+		return GetValueFromCard(card, value, alreadyChecked) > 0;
+	}
+
+	public override IEnumerator AIClimaxPhase()
+	{
+		if(plannedClimax != null && plannedClimax.location != player.hand)
+		{
+			UnityEngine.Debug.LogWarning("The planned climax is no longer in the AI player's hand.");
+		}
+		if (plannedClimax != null && plannedClimax.location == player.hand)
+		{
+			yield return StartCoroutine(player.PlayClimax(plannedClimax, false));
+		}
+	}
+
+	public override IEnumerator AICounterStep(DeckCard attacker, DeckCard defender)
+	{
+		return new bg(0) { attacker = attacker, defender = defender, abq = this };
+	}
+
+	/// <summary> order of the counters in hand for the counter step: lowest BackupPriority first </summary>
+	private int sy(DeckCard card)
+	{
+		return GetValueFromCard(card, CardValue.BackupPriority);
+	}
+	
+	
 }
