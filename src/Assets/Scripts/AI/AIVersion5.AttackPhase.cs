@@ -251,8 +251,8 @@ public partial class AIVersion5 : AI
     /// <summary> value of a slot for the card once played there: open or overplayable slots first, then the row the card prefers, then its predicted power there </summary>
     private int SlotValueAfterPlayingCard(DeckCard card, CardZone zone, bool preferBackstage)
     {
-        bo slot = new bo { adq = this, card = card, onStage = player.GetCardsInLocation(GameLocation.Stage), preferBackstage = preferBackstage };
-        return slot.adr(zone) * 1000000 + slot.ads(zone) * 100000 + slot.adv(zone);
+        SlotValueKeys slot = new SlotValueKeys { ai = this, card = card, onStage = player.GetCardsInLocation(GameLocation.Stage), preferBackstage = preferBackstage };
+        return slot.OpenOrOverplayable(zone) * 1000000 + slot.InPreferredRow(zone) * 100000 + slot.PredictedPower(zone);
     }
 
     /// <summary> plays a card and then chooses targets for the played card's effect activations </summary>

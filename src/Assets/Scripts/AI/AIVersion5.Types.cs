@@ -291,16 +291,16 @@ public partial class AIVersion5 : AI
         LowestOpponentPower
     }
 
-    private class be
+    private class OverplayTargetKeys
     {
-        public AIVersion5 abf;
+        public AIVersion5 ai;
         public DeckCard excludedCard;
         public DeckCard playedCard;
         public List<DeckCard> onStage;
 
-        internal bool abg(DeckCard card)
+        internal bool IsUnplannedOtherCard(DeckCard card)
         {
-            if (!abf.plannedAttackers.Contains(card) && !abf.plannedBackstage.Contains(card))
+            if (!ai.plannedAttackers.Contains(card) && !ai.plannedBackstage.Contains(card))
             {
                 return card != excludedCard;
             }
@@ -308,7 +308,7 @@ public partial class AIVersion5 : AI
             return false;
         }
 
-        internal bool abh(DeckCard card)
+        internal bool IsNotStandingCopyOfPlayedCard(DeckCard card)
         {
             if (!card.SameIdentity(playedCard))
             {
@@ -318,9 +318,9 @@ public partial class AIVersion5 : AI
             return card.position != 0;
         }
 
-        internal int abi(DeckCard card)
+        internal int OverplayableFirst(DeckCard card)
         {
-            if (!abf.overplayableCharacters.Contains(card))
+            if (!ai.overplayableCharacters.Contains(card))
             {
                 return 0;
             }
@@ -328,41 +328,41 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int abj(DeckCard card)
+        internal int OverplayValue(DeckCard card)
         {
-            return abf.GetValueFromCard(card, CardValue.OverplayValue, new List<DeckCard>());
+            return ai.GetValueFromCard(card, CardValue.OverplayValue, new List<DeckCard>());
         }
 
-        internal int abk(DeckCard card)
+        internal int StageValue(DeckCard card)
         {
-            if (abf.player.game.turnPlayer != abf.player || abf.player.game.phase != Phase.Main)
+            if (ai.player.game.turnPlayer != ai.player || ai.player.game.phase != Phase.Main)
             {
-                if (abf.player.game.phase != Phase.Draw)
+                if (ai.player.game.phase != Phase.Draw)
                 {
-                    return abf.GetValueFromCard(card, abf.player.GetCardsInLocation(GameLocation.CenterStage)
+                    return ai.GetValueFromCard(card, ai.player.GetCardsInLocation(GameLocation.CenterStage)
                         .Contains(card)
                         ? CardValue.CenterStage
                         : CardValue.Backstage, new List<DeckCard>());
                 }
             }
 
-            return Mathf.Max(abf.GetValueFromCard(card, CardValue.CenterStage, onStage),
-                abf.GetValueFromCard(card, CardValue.Backstage, onStage));
+            return Mathf.Max(ai.GetValueFromCard(card, CardValue.CenterStage, onStage),
+                ai.GetValueFromCard(card, CardValue.Backstage, onStage));
         }
     }
 
-    private class bg : IEnumerator<object>, IEnumerator, IDisposable
+    private class CounterStepRoutine : IEnumerator<object>, IEnumerator, IDisposable
     {
         private int state;
         private object current;
 
         public DeckCard attacker;
         public DeckCard defender;
-        public AIVersion5 abq;
+        public AIVersion5 ai;
 
         private List<CardAction>.Enumerator actions;
 
-        public bg(int initialState)
+        public CounterStepRoutine(int initialState)
         {
             state = initialState;
         }
@@ -402,7 +402,6 @@ public partial class AIVersion5 : AI
 
         private bool ChooseAndPlayCounter()
         {
-            AIVersion5 ai = abq;
             Debug.Log("AI Counter step version 5");
             int attackerPower = attacker.GetPower();
             int defenderPower = defender.GetPower();
@@ -437,7 +436,7 @@ public partial class AIVersion5 : AI
                 return false;
             }
 
-            DeckCard chosen = counters.OrderBy<DeckCard, int>(ai.sy).First();
+            DeckCard chosen = counters.OrderBy(ai.BackupPriority).First();
             actions = chosen.GetActionList(false, ai.player).GetEnumerator();
             state = -3;
             while (actions.MoveNext())
@@ -491,28 +490,28 @@ public partial class AIVersion5 : AI
         }
     }
 
-    private class bh
+    private class EffectTargetKeys
     {
-        public AIVersion5 abt;
+        public AIVersion5 ai;
         public bool optional;
-        public Func<DeckCard, int> abu;
-        public Func<DeckCard, float> abv;
-        public Func<DeckCard, float> abw;
-        public Func<DeckCard, int> abx;
-        public Func<DeckCard, int> aby;
-        public Func<DeckCard, int> abz;
-        public Func<DeckCard, int> aca;
-        public Func<DeckCard, bool> acb;
-        public Func<DeckCard, int> acc;
-        public Func<DeckCard, int> acd;
+        public Func<DeckCard, int> restValueKey;
+        public Func<DeckCard, float> removalValueKey;
+        public Func<DeckCard, float> waitingRoomValueKey;
+        public Func<DeckCard, int> needsPowerValueKey;
+        public Func<DeckCard, int> centerOrPlannedAttackerKey;
+        public Func<DeckCard, int> inCenterOrPlannedToAttackKey;
+        public Func<DeckCard, int> handValueKey;
+        public Func<DeckCard, bool> hasEffectsOrMarkersKey;
+        public Func<DeckCard, int> markerCountKey;
+        public Func<DeckCard, int> plannedAttackerKey;
 
-        internal int ace(DeckCard card)
+        internal int RestValue(DeckCard card)
         {
-            if (card.Networkowner != abt.player)
+            if (card.Networkowner != ai.player)
             {
                 if (card.position != 0)
                 {
-                    if (!abt.player.GetCardsInLocation(GameLocation.OpponentCenterStage).Contains(card))
+                    if (!ai.player.GetCardsInLocation(GameLocation.OpponentCenterStage).Contains(card))
                     {
                         return 0;
                     }
@@ -524,64 +523,64 @@ public partial class AIVersion5 : AI
             }
 
             return ((card.position == CardPosition.Reverse) ? 1000 : 0) +
-                   abt.GetValueFromCard(card, CardValue.RestPriority);
+                   ai.GetValueFromCard(card, CardValue.RestPriority);
         }
 
-        internal float acf(DeckCard card)
+        internal float RemovalValue(DeckCard card)
         {
-            if (card.Networkowner != abt.player)
+            if (card.Networkowner != ai.player)
             {
                 if (!card.onStage)
                 {
                     return ((card.IsClimax() ? (-500) : 0) + (card.IsCharacter() ? 100 : 0));
                 }
 
-                return abt.PredictDangerLevel(card);
+                return ai.PredictDangerLevel(card);
             }
 
             return (card.IsClimax() ? 1000 : 0) + ((card.GetIdentity().trigger == TriggerIcon.Soul) ? 500 : 0) -
                    ((card.location == card.Networkowner.waitingRoom)
-                       ? abt.GetValueFromCard(card, CardValue.WaitingRoomValue,
-                           abt.player.GetCardsInLocation(GameLocation.WaitingRoom))
+                       ? ai.GetValueFromCard(card, CardValue.WaitingRoomValue,
+                           ai.player.GetCardsInLocation(GameLocation.WaitingRoom))
                        : 0);
         }
 
-        internal float acg(DeckCard card)
+        internal float WaitingRoomValue(DeckCard card)
         {
-            if (card.Networkowner != abt.player)
+            if (card.Networkowner != ai.player)
             {
                 if (!card.onStage)
                 {
                     return (card.IsClimax() && card.realLocation == card.Networkowner.deck) ? 1000 : 0;
                 }
 
-                return abt.PredictDangerLevel(card);
+                return ai.PredictDangerLevel(card);
             }
 
             return card.onStage
-                ? abt.GetValueFromCard(card, CardValue.WaitingRoomValue, abt.player.waitingRoom.GetContents()) / 10 +
+                ? ai.GetValueFromCard(card, CardValue.WaitingRoomValue, ai.player.waitingRoom.GetContents()) / 10 +
                   Mathf.Max(
-                      abt.GetValueFromCard(card, CardValue.Backstage),
-                      abt.GetValueFromCard(card, CardValue.CenterStage))
-                : abt.GetValueFromCard(card, CardValue.WaitingRoomValue, abt.player.waitingRoom.GetContents());
+                      ai.GetValueFromCard(card, CardValue.Backstage),
+                      ai.GetValueFromCard(card, CardValue.CenterStage))
+                : ai.GetValueFromCard(card, CardValue.WaitingRoomValue, ai.player.waitingRoom.GetContents());
         }
 
-        internal int ach(DeckCard card)
+        internal int NeedsPowerValue(DeckCard card)
         {
-            return (abt.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) ? 500 : 0) + (((
+            return (ai.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) ? 500 : 0) + (((
                 card.position == CardPosition.Reverse ||
                 (card.GetFacing() != null && card.GetFacing().GetPower() >= card.GetPower())) ? 1000 : 0) +
-                                                                                                  abt
+                                                                                                  ai
                                                                                                       .GetValueFromCard(
                                                                                                           card,
                                                                                                           CardValue
                                                                                                               .CenterStage));
         }
 
-        internal int aci(DeckCard card)
+        internal int IsCenterOrPlannedAttacker(DeckCard card)
         {
-            if (!abt.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) &&
-                !abt.plannedAttackers.Contains(card))
+            if (!ai.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) &&
+                !ai.plannedAttackers.Contains(card))
             {
                 return 0;
             }
@@ -589,10 +588,10 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int acj(DeckCard card)
+        internal int IsInCenterOrPlannedToAttack(DeckCard card)
         {
-            if (!abt.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) &&
-                !abt.plannedAttackers.Contains(card))
+            if (!ai.player.GetCardsInLocation(GameLocation.CenterStage).Contains(card) &&
+                !ai.plannedAttackers.Contains(card))
             {
                 return 0;
             }
@@ -600,25 +599,25 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int ack(DeckCard card)
+        internal int HandValue(DeckCard card)
         {
-            return abt.GetValueFromCard(card, CardValue.Hand, abt.player.hand.GetContents());
+            return ai.GetValueFromCard(card, CardValue.Hand, ai.player.hand.GetContents());
         }
 
-        internal bool acl(DeckCard card)
+        internal bool HasEffectsOrMarkers(DeckCard card)
         {
-            return card.GetAllAppliedEffects().Count + abt.player.GetCardsInLocation(GameLocation.Marker, card).Count >
+            return card.GetAllAppliedEffects().Count + ai.player.GetCardsInLocation(GameLocation.Marker, card).Count >
                    0 || !optional;
         }
 
-        internal int acm(DeckCard card)
+        internal int MarkerCount(DeckCard card)
         {
-            return abt.player.GetCardsInLocation(GameLocation.Marker, card).Count;
+            return ai.player.GetCardsInLocation(GameLocation.Marker, card).Count;
         }
 
-        internal int acn(DeckCard card)
+        internal int IsPlannedAttacker(DeckCard card)
         {
-            if (!abt.plannedAttackers.Contains(card))
+            if (!ai.plannedAttackers.Contains(card))
             {
                 return 0;
             }
@@ -627,27 +626,27 @@ public partial class AIVersion5 : AI
         }
     }
 
-    private class bi
+    private class HandValueKeys
     {
         public List<DeckCard> alreadyChecked;
-        public bh aco;
-        public Func<DeckCard, int> acp;
+        public EffectTargetKeys targetKeys;
+        public Func<DeckCard, int> handValueKey;
 
-        internal int acq(DeckCard card)
+        internal int HandValue(DeckCard card)
         {
-            return aco.abt.GetValueFromCard(card, CardValue.Hand, alreadyChecked);
+            return targetKeys.ai.GetValueFromCard(card, CardValue.Hand, alreadyChecked);
         }
     }
 
-    private class bl
+    private class LevelChoiceKeys
     {
-        public AIVersion5 acx;
+        public AIVersion5 ai;
         public List<CardColor> neededColors;
         public List<DeckCard> options;
         public int pLevel;
         public int[] values;
 
-        internal int acy(DeckCard card)
+        internal int HasNeededColor(DeckCard card)
         {
             if (!neededColors.Contains(card.GetColor()))
             {
@@ -657,7 +656,7 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int acz(DeckCard card)
+        internal int IsAboveLevel(DeckCard card)
         {
             if (card.GetLevel() <= pLevel)
             {
@@ -667,27 +666,27 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int ada(DeckCard card)
+        internal int LevelValue(DeckCard card)
         {
             return values[this.options.IndexOf(card)] +
-                   ((acx.player.clock.size < 6)
-                       ? acx.GetValueFromCard(card, CardValue.ClockValue, acx.player.clock.GetContents())
+                   ((ai.player.clock.size < 6)
+                       ? ai.GetValueFromCard(card, CardValue.ClockValue, ai.player.clock.GetContents())
                        : 0);
         }
     }
 
-    private class bm
+    private class ClockChoiceKeys
     {
-        public AIVersion5 adb;
+        public AIVersion5 ai;
         public List<CardColor> colorsInFutureClock;
         public List<CardColor> neededColors;
 
-        internal int adc(DeckCard card)
+        internal int MayLevel(DeckCard card)
         {
-            return adb.CheckCardForTag(card, "DontLevel") ? 0 : 1;
+            return ai.CheckCardForTag(card, "DontLevel") ? 0 : 1;
         }
 
-        internal int ade(DeckCard card)
+        internal int HasNeededColor(DeckCard card)
         {
             if (!neededColors.Contains(card.GetColor()))
             {
@@ -697,12 +696,12 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int adf(DeckCard card)
+        internal int WaitingRoomValue(DeckCard card)
         {
-            return adb.GetValueFromCard(card, CardValue.WaitingRoomValue, adb.player.waitingRoom.GetContents());
+            return ai.GetValueFromCard(card, CardValue.WaitingRoomValue, ai.player.waitingRoom.GetContents());
         }
 
-        internal int adg(DeckCard card)
+        internal int AddsMissingColor(DeckCard card)
         {
             if (!neededColors.Contains(card.GetColor()) || colorsInFutureClock.Contains(card.GetColor()))
             {
@@ -713,18 +712,18 @@ public partial class AIVersion5 : AI
         }
     }
 
-    private class bo
+    private class SlotValueKeys
     {
-        public AIVersion5 adq;
+        public AIVersion5 ai;
         public DeckCard card;
         public List<DeckCard> onStage;
         public bool preferBackstage;
 
-        internal int adr(CardZone zone)
+        internal int OpenOrOverplayable(CardZone zone)
         {
             var num = (zone.size == 0) ? 2 : 0;
             int num2;
-            if (zone.size > 0 && adq.overplayableCharacters.Contains(zone.topCard))
+            if (zone.size > 0 && ai.overplayableCharacters.Contains(zone.topCard))
             {
                 num2 = 1;
             }
@@ -736,10 +735,10 @@ public partial class AIVersion5 : AI
             return num + num2;
         }
 
-        internal int ads(CardZone zone)
+        internal int InPreferredRow(CardZone zone)
         {
             if (preferBackstage !=
-                (zone == adq.player.leftBackstage || zone == adq.player.rightBackstage))
+                (zone == ai.player.leftBackstage || zone == ai.player.rightBackstage))
             {
                 return 0;
             }
@@ -747,9 +746,9 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int adt(CardZone zone)
+        internal int IsCenter(CardZone zone)
         {
-            if (zone == adq.player.leftBackstage || zone == adq.player.rightBackstage)
+            if (zone == ai.player.leftBackstage || zone == ai.player.rightBackstage)
             {
                 return 0;
             }
@@ -757,18 +756,18 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal bool adu(CardZone zone)
+        internal bool IsOpenOrNotStandingCenter(CardZone zone)
         {
-            return zone != adq.player.leftBackstage && zone != adq.player.rightBackstage &&
+            return zone != ai.player.leftBackstage && zone != ai.player.rightBackstage &&
                    (zone.topCard == null || zone.topCard.position != 0);
         }
 
-        internal int adv(CardZone zone)
+        internal int PredictedPower(CardZone zone)
         {
-            return adq.PredictPowerInSlot(card, zone);
+            return ai.PredictPowerInSlot(card, zone);
         }
 
-        internal int adw(CardZone zone)
+        internal int IsMoreThanOneLevelAbove(CardZone zone)
         {
             if (!(zone.topCard == null) && card.GetIdentity().level <= 1 + zone.topCard.GetIdentity().level)
             {
@@ -778,9 +777,9 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int adx(CardZone zone)
+        internal int IsBackstage(CardZone zone)
         {
-            if (zone != adq.player.leftBackstage && zone != adq.player.rightBackstage)
+            if (zone != ai.player.leftBackstage && zone != ai.player.rightBackstage)
             {
                 return 0;
             }
@@ -788,46 +787,46 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal int ady(CardZone zone)
+        internal int PredictedPowerInZone(CardZone zone)
         {
-            return adq.PredictPowerInSlot(card, zone);
+            return ai.PredictPowerInSlot(card, zone);
         }
     }
 
-    private class bp
+    private class BackstageSlotKeys
     {
         public int backstageValue;
-        public bo adz;
+        public SlotValueKeys slotKeys;
 
-        internal bool aea(CardZone zone)
+        internal bool IsWeakerBackstage(CardZone zone)
         {
-            if (zone == adz.adq.player.leftBackstage || zone == adz.adq.player.rightBackstage)
+            if (zone == slotKeys.ai.player.leftBackstage || zone == slotKeys.ai.player.rightBackstage)
             {
                 return zone.topCard == null ||
-                       adz.adq.GetValueFromCard(zone.topCard, CardValue.Backstage, adz.onStage) < backstageValue;
+                       slotKeys.ai.GetValueFromCard(zone.topCard, CardValue.Backstage, slotKeys.onStage) < backstageValue;
             }
 
             return false;
         }
     }
 
-    private class br
+    private class BuffSourceKeys
     {
-        public AIVersion5 aek;
+        public AIVersion5 ai;
         public List<CardZone> assistZones;
         public DeckCard card;
 
-        internal bool ael(BuffSource source)
+        internal bool IsUnplannedAssistOnStage(BuffSource source)
         {
             if (source.timing == BuffTiming.Assist && source.power > 0 && source.effectOwner.onStage)
             {
-                return !aek.plannedAttackers.Contains(source.effectOwner);
+                return !ai.plannedAttackers.Contains(source.effectOwner);
             }
 
             return false;
         }
 
-        internal int aem(BuffSource source)
+        internal int IsInAssistZone(BuffSource source)
         {
             if (!assistZones.Contains(source.effectOwner.location))
             {
@@ -837,11 +836,11 @@ public partial class AIVersion5 : AI
             return 1;
         }
 
-        internal bool aen(BuffSource source)
+        internal bool IsAssistInHand(BuffSource source)
         {
             if (source.timing == BuffTiming.Assist || source.timing == BuffTiming.GlobalCont)
             {
-                if (source.effectOwner.location == aek.player.hand)
+                if (source.effectOwner.location == ai.player.hand)
                 {
                     return source.power > 0;
                 }
@@ -850,10 +849,10 @@ public partial class AIVersion5 : AI
             return false;
         }
 
-        internal bool aeo(DeckCard cx)
+        internal bool IsMatchingPowerClimax(DeckCard cx)
         {
             if (cx.IsClimax() &&
-                aek.GetValueFromCard(cx, CardValue.ClimaxPower, new List<DeckCard>()) > 0 &&
+                ai.GetValueFromCard(cx, CardValue.ClimaxPower, new List<DeckCard>()) > 0 &&
                 cx.Networkowner.HasMatchingColor(card) && !cx.Networkowner.climaxBlocked)
             {
                 return true;
@@ -862,9 +861,9 @@ public partial class AIVersion5 : AI
             return false;
         }
 
-        internal int aep(DeckCard cx)
+        internal int HandValue(DeckCard cx)
         {
-            return aek.GetValueFromCard(cx, CardValue.Hand, new List<DeckCard>());
+            return ai.GetValueFromCard(cx, CardValue.Hand, new List<DeckCard>());
         }
     }
 }

@@ -707,8 +707,8 @@ public partial class AIVersion5 : AI
 	DeckCard ChooseOverplayTarget(DeckCard excludedCard, DeckCard playedCard)
 	{
 		var onStageCards = player.GetCardsInLocation(GameLocation.Stage);
-		be strength = new be { abf = this, excludedCard = excludedCard, playedCard = playedCard, onStage = onStageCards };
-		var overplayTarget = onStageCards.Where(card => card != excludedCard).Where(card => overplayableCharacters.Contains(card)).OrderByDescending(card => HasValueFromCard(card, CardValue.ElderCard, onStageCards)).ThenByDescending(card => GetValueFromCard(card, CardValue.OverplayValue, onStageCards)).ThenBy(strength.abk);
+		OverplayTargetKeys keys = new OverplayTargetKeys { ai = this, excludedCard = excludedCard, playedCard = playedCard, onStage = onStageCards };
+		var overplayTarget = onStageCards.Where(card => card != excludedCard).Where(card => overplayableCharacters.Contains(card)).OrderByDescending(card => HasValueFromCard(card, CardValue.ElderCard, onStageCards)).ThenByDescending(card => GetValueFromCard(card, CardValue.OverplayValue, onStageCards)).ThenBy(keys.StageValue);
 		return overplayTarget.FirstOrDefault();
 	}
 
@@ -732,11 +732,11 @@ public partial class AIVersion5 : AI
 
 	public override IEnumerator AICounterStep(DeckCard attacker, DeckCard defender)
 	{
-		return new bg(0) { attacker = attacker, defender = defender, abq = this };
+		return new CounterStepRoutine(0) { attacker = attacker, defender = defender, ai = this };
 	}
 
 	/// <summary> order of the counters in hand for the counter step: lowest BackupPriority first </summary>
-	private int sy(DeckCard card)
+	private int BackupPriority(DeckCard card)
 	{
 		return GetValueFromCard(card, CardValue.BackupPriority);
 	}
