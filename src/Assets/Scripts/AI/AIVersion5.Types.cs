@@ -315,7 +315,7 @@ public partial class AIVersion5 : AI
                 return true;
             }
 
-            return card.position != 0;
+            return card.position != CardPosition.Stand;
         }
 
         internal int OverplayableFirst(DeckCard card)
@@ -509,7 +509,7 @@ public partial class AIVersion5 : AI
         {
             if (card.Networkowner != ai.player)
             {
-                if (card.position != 0)
+                if (card.position != CardPosition.Stand)
                 {
                     if (!ai.player.GetCardsInLocation(GameLocation.OpponentCenterStage).Contains(card))
                     {
@@ -721,18 +721,7 @@ public partial class AIVersion5 : AI
 
         internal int OpenOrOverplayable(CardZone zone)
         {
-            var num = (zone.size == 0) ? 2 : 0;
-            int num2;
-            if (zone.size > 0 && ai.overplayableCharacters.Contains(zone.topCard))
-            {
-                num2 = 1;
-            }
-            else
-            {
-                num2 = 0;
-            }
-
-            return num + num2;
+            return ((zone.size == 0) ? 2 : 0) + ((zone.size > 0 && ai.overplayableCharacters.Contains(zone.topCard)) ? 1 : 0);
         }
 
         internal int InPreferredRow(CardZone zone)
@@ -759,7 +748,7 @@ public partial class AIVersion5 : AI
         internal bool IsOpenOrNotStandingCenter(CardZone zone)
         {
             return zone != ai.player.leftBackstage && zone != ai.player.rightBackstage &&
-                   (zone.topCard == null || zone.topCard.position != 0);
+                   (zone.topCard == null || zone.topCard.position != CardPosition.Stand);
         }
 
         internal int PredictedPower(CardZone zone)
