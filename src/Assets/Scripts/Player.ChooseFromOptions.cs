@@ -39,9 +39,9 @@ public partial class Player : NetworkBehaviour
 			);
 		}
 		this.cardChoiceOptions.Clear();
-		foreach (DeckCard card2 in options)
+		foreach (DeckCard card in options)
 		{
-			this.cardChoiceOptions.Add(card2);
+			this.cardChoiceOptions.Add(card);
 		}
 		this.NetworkmakingChoice = true;
 		this.NetworkchoiceMax = max;
@@ -49,14 +49,14 @@ public partial class Player : NetworkBehaviour
 		yield return new WaitWhile(() => this.makingChoice);
 		// in the middle of the function we get the networked answer handed to us
 		// we then fall through to the next block to cleanup
-		foreach (DeckCard card3 in this.cardChoiceOptions)
+		foreach (DeckCard card in this.cardChoiceOptions)
 		{
 			this.myNetworkPlayer.Target_SetCardSelectable(
-				card: card3,
+				card: card,
 				state: false
 			);
 			this.myNetworkPlayer.Target_SetCardSelected(
-				card: card3,
+				card: card,
 				state: false
 			);
 		}

@@ -743,12 +743,12 @@ public partial class Player : NetworkBehaviour
             }
             if (cost.costType == CostType.ShuffleNonClimax)
             {
-                List<DeckCard> waitingClocks = GetCardsInLocation(GameLocation.WaitingRoom);
+                List<DeckCard> waitingRoomCards = GetCardsInLocation(GameLocation.WaitingRoom);
                 CardRequirement requirement = new CardRequirement("Not IsClimax");
-                requirement.NarrowCardList(waitingClocks, effectOwner);
-                if (waitingClocks.Count >= cost.value1)
+                requirement.NarrowCardList(waitingRoomCards, effectOwner);
+                if (waitingRoomCards.Count >= cost.value1)
                 {
-                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingClocks, waitingRoom.GetContents(), cost.value1, cost.value1,
+                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingRoomCards, waitingRoom.GetContents(), cost.value1, cost.value1,
                         "Choose " + cost.value1 + " non-climax cards from your waiting room to shuffle into your deck",
                         new AIChoiceSettings(AIChoiceContext.ShuffleIntoDeck, 0, effectNumber, cardEffectCategory, effectText), effectOwner));
                     yield return thisCoroutine;
@@ -764,14 +764,14 @@ public partial class Player : NetworkBehaviour
             }
             if (cost.costType == CostType.ShuffleFromWaitingRoom)
             {
-                List<DeckCard> waitingClocks = GetCardsInLocation(GameLocation.WaitingRoom);
+                List<DeckCard> waitingRoomCards = GetCardsInLocation(GameLocation.WaitingRoom);
                 if (cost.requirement != null)
                 {
-                    cost.requirement.NarrowCardList(waitingClocks, effectOwner);
+                    cost.requirement.NarrowCardList(waitingRoomCards, effectOwner);
                 }
-                if (waitingClocks.Count >= cost.value1)
+                if (waitingRoomCards.Count >= cost.value1)
                 {
-                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingClocks, waitingRoom.GetContents(), cost.value1, cost.value1,
+                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingRoomCards, waitingRoom.GetContents(), cost.value1, cost.value1,
                         "Choose " + cost.value1 + " cards from your waiting room to shuffle into your deck",
                         new AIChoiceSettings(AIChoiceContext.ShuffleIntoDeck, 0, effectNumber, cardEffectCategory, effectText), effectOwner));
                     yield return thisCoroutine;
@@ -787,14 +787,14 @@ public partial class Player : NetworkBehaviour
             }
             if (cost.costType == CostType.SendFromWaitingRoom || cost.costType == CostType.SendFromWaitingRoomToBottom)
             {
-                List<DeckCard> waitingClocks = GetCardsInLocation(GameLocation.WaitingRoom);
+                List<DeckCard> waitingRoomCards = GetCardsInLocation(GameLocation.WaitingRoom);
                 if (cost.requirement != null)
                 {
-                    cost.requirement.NarrowCardList(waitingClocks, effectOwner);
+                    cost.requirement.NarrowCardList(waitingRoomCards, effectOwner);
                 }
-                if (waitingClocks.Count >= cost.value1)
+                if (waitingRoomCards.Count >= cost.value1)
                 {
-                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingClocks, waitingRoom.GetContents(), cost.value1, cost.value1,
+                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingRoomCards, waitingRoom.GetContents(), cost.value1, cost.value1,
                         "Choose " + cost.value1 + " cards from your waiting room to send",
                         new AIChoiceSettings(AIChoiceContext.RemoveFromWaitingRoom, 0, effectNumber, cardEffectCategory, effectText), effectOwner));
                     yield return thisCoroutine;
@@ -817,12 +817,12 @@ public partial class Player : NetworkBehaviour
             }
             if (cost.costType == CostType.ShuffleCharacter)
             {
-                List<DeckCard> waitingClocks = GetCardsInLocation(GameLocation.WaitingRoom);
+                List<DeckCard> waitingRoomCards = GetCardsInLocation(GameLocation.WaitingRoom);
                 CardRequirement requirement = new CardRequirement("IsCharacter");
-                requirement.NarrowCardList(waitingClocks, effectOwner);
-                if (waitingClocks.Count >= cost.value1)
+                requirement.NarrowCardList(waitingRoomCards, effectOwner);
+                if (waitingRoomCards.Count >= cost.value1)
                 {
-                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingClocks, waitingRoom.GetContents(), cost.value1, cost.value1,
+                    thisCoroutine = StartCoroutine(ChooseCardsFromListWithDeckViewer(waitingRoomCards, waitingRoom.GetContents(), cost.value1, cost.value1,
                         "Choose " + cost.value1 + " characters from your waiting room to shuffle into your deck",
                         new AIChoiceSettings(AIChoiceContext.ShuffleIntoDeck, 0, effectNumber, cardEffectCategory, effectText), effectOwner));
                     yield return thisCoroutine;

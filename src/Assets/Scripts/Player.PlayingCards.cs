@@ -272,18 +272,18 @@ public partial class Player : NetworkBehaviour
 
         if (card.GetCost() > 0)
         {
-            int num = card.GetCost();
+            int remainingCost = card.GetCost();
             List<DeckCard> markerCarriers = new List<DeckCard>();
             int markerQuantity = 0;
             foreach (DeckCard characterOnStage in GetCardsInLocation(GameLocation.Stage))
             {
-                bool condition = characterOnStage.HasAppliedEffect(AppliedEffectType.CanSendMarkerInsteadOfStockForEventCost);
+                bool canSendMarker = characterOnStage.HasAppliedEffect(AppliedEffectType.CanSendMarkerInsteadOfStockForEventCost);
                 AppliedEffect appliedEffect;
-                if (condition == false && characterOnStage.HasAppliedEffect(AppliedEffectType.CanSendMarkerInsteadOfStockForEventCostIf, null, out appliedEffect) && card.TestIfStatement(appliedEffect.stringParam, characterOnStage))
+                if (canSendMarker == false && characterOnStage.HasAppliedEffect(AppliedEffectType.CanSendMarkerInsteadOfStockForEventCostIf, null, out appliedEffect) && card.TestIfStatement(appliedEffect.stringParam, characterOnStage))
                 {
-                    condition = true;
+                    canSendMarker = true;
                 }
-                if (condition == true && characterOnStage.location.size > 1)
+                if (canSendMarker == true && characterOnStage.location.size > 1)
                 {
                     markerCarriers.Add(characterOnStage);
                     markerQuantity += (characterOnStage.location.size - 1);
@@ -298,14 +298,14 @@ public partial class Player : NetworkBehaviour
                     {
                         markerCarrier.SetSparkles(true);
                         List<DeckCard> markers = GetCardsInLocation(GameLocation.Marker, markerCarrier);
-                        while (markers.Count > 0 && num > 0)
+                        while (markers.Count > 0 && remainingCost > 0)
                         {
                             yield return StartCoroutine(CardZone.MoveCard(markers[0], markerCarrier.Networkowner.waitingRoom, false, false, false, true));
-                            num -= 1;
+                            remainingCost -= 1;
                             markers.RemoveAt(0);
                         }
                         markerCarrier.SetSparkles(false);
-                        if (num == 0)
+                        if (remainingCost == 0)
                         {
                             break;
                         }
@@ -314,7 +314,7 @@ public partial class Player : NetworkBehaviour
                 }
                 else
                 {
-                    int markerAllocation = num - stock.size;
+                    int markerAllocation = remainingCost - stock.size;
                     if (markerAllocation < 0)
                     {
                         markerAllocation = 0;
@@ -343,7 +343,7 @@ public partial class Player : NetworkBehaviour
                             if (yesNoAnswer == true)
                             {
                                 yield return StartCoroutine(CardZone.MoveCard(marker, characterOnStage.Networkowner.waitingRoom, false, false, false, true));
-                                num -= 1;
+                                remainingCost -= 1;
                                 markersList.RemoveAt(0);
                                 remainingChoices -= 1;
                                 markerAllocation -= 1;
@@ -352,13 +352,13 @@ public partial class Player : NetworkBehaviour
                             {
                                 remainingChoices -= 1;
                             }
-                            if (num == 0)
+                            if (remainingCost == 0)
                             {
                                 break;
                             }
                         }
                         characterOnStage.SetSparkles(false);
-                        if (num == 0)
+                        if (remainingCost == 0)
                         {
                             //break out of the foreach
                             break;
@@ -366,7 +366,7 @@ public partial class Player : NetworkBehaviour
                     }
                 }
             }
-            yield return StartCoroutine(PayStock(num));
+            yield return StartCoroutine(PayStock(remainingCost));
         }
         else
         {

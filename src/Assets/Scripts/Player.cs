@@ -217,29 +217,29 @@ public partial class Player : NetworkBehaviour
         {
             if ((!isAI && menu.myDeckName != "") || (isAI && menu.aiDeckName != ""))
             {
-                string myDeckName = "AIDeck";
-                string aiDeckName = "Test";
+                string aiDeckName = "AIDeck";
+                string myDeckName = "Test";
                 if (menu)
                 {
-                    myDeckName = menu.aiDeckName;
-                    aiDeckName = menu.myDeckName;
+                    aiDeckName = menu.aiDeckName;
+                    myDeckName = menu.myDeckName;
                 }
                 if (isAI)
                 {
                     if (isPlayer2)
                     {
-                        deckList = DeckSavingAndLoading.LoadDeck(myDeckName);
-                        LoadLocalSleeveTexture(DeckSavingAndLoading.GetSleeveName(myDeckName));
-                    }
-                    else
-                    {
                         deckList = DeckSavingAndLoading.LoadDeck(aiDeckName);
                         LoadLocalSleeveTexture(DeckSavingAndLoading.GetSleeveName(aiDeckName));
                     }
+                    else
+                    {
+                        deckList = DeckSavingAndLoading.LoadDeck(myDeckName);
+                        LoadLocalSleeveTexture(DeckSavingAndLoading.GetSleeveName(myDeckName));
+                    }
                 } else
                 {
-                    deckList = DeckSavingAndLoading.LoadDeck(aiDeckName);
-                    LoadLocalSleeveTexture(DeckSavingAndLoading.GetSleeveName(aiDeckName));
+                    deckList = DeckSavingAndLoading.LoadDeck(myDeckName);
+                    LoadLocalSleeveTexture(DeckSavingAndLoading.GetSleeveName(myDeckName));
                 }
             }
             else

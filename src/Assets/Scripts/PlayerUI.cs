@@ -253,20 +253,20 @@ public class PlayerUI : MonoBehaviour
 	{
 		this.CloseActionList();
 		List<UnityEngine.UI.Button> buttons = new List<UnityEngine.UI.Button>();
-		RectTransform a = Instantiate(
+		RectTransform actionList = Instantiate(
 			original: this.actionListPrefab
 		);
-		a.SetParent(p: this.transform);
-		a.position = Input.mousePosition;
-		UnityEngine.UI.Button b = a.GetComponentInChildren<UnityEngine.UI.Button>();
-		buttons.Add(b);
+		actionList.SetParent(p: this.transform);
+		actionList.position = Input.mousePosition;
+		UnityEngine.UI.Button firstButton = actionList.GetComponentInChildren<UnityEngine.UI.Button>();
+		buttons.Add(firstButton);
 		for (int i = 1; i < labels.Length && i < events.Length; i++)
 		{
 			UnityEngine.UI.Button button
-				= Instantiate(original: b);
-			button.transform.SetParent(p: a.transform);
+				= Instantiate(original: firstButton);
+			button.transform.SetParent(p: actionList.transform);
 			button.GetComponent<RectTransform>()
-				.position = b.GetComponent<RectTransform>()
+				.position = firstButton.GetComponent<RectTransform>()
 					.position + new Vector3(
 						x: 0.0f,
 						y: i * 34
@@ -288,14 +288,14 @@ public class PlayerUI : MonoBehaviour
 			}
 			buttons.Add(button);
 		}
-		b.GetComponentInChildren<TextMeshProUGUI>().SetText(labels[0]);
+		firstButton.GetComponentInChildren<TextMeshProUGUI>().SetText(labels[0]);
 		if (events[0] != null)
 		{
-			b.onClick.AddListener(
+			firstButton.onClick.AddListener(
 				call: events[0]
 			);
 		}
-		this.openActionList = a.gameObject;
+		this.openActionList = actionList.gameObject;
 		this._actionListOpen = true;
 		return buttons;
 	}
@@ -415,9 +415,9 @@ public class PlayerUI : MonoBehaviour
 			this.cardDescriptionText.SetText(text);
 			this.cardImage.uvRect.Set(0.0f, 0.0f, 1.0f, 1.0f);
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			Debug.LogWarning(arg);
+			Debug.LogWarning(ex);
 		}
 	}
 	public void PreviewCard(WeissCard card, string description)
@@ -469,7 +469,7 @@ public class PlayerUI : MonoBehaviour
 		question = CardLibrary.TryTranslatingTraits(question);
 		this.multipleChoiceQuestionBox.SetActive(true);
 		this.multipleChoiceQuestionText.SetText(question);
-		int num = 0;
+		int choiceIndex = 0;
 		foreach (string str in choices)
 		{
 			Button button
@@ -480,10 +480,10 @@ public class PlayerUI : MonoBehaviour
 			TMP_Text t = button. GetComponentInChildren<TMP_Text>();
 			UIObjectScalerType2 s = button.GetComponent<UIObjectScalerType2>();
 			t.SetText(CardLibrary.TryTranslatingTraits(str));
-			s.topLeftCorner = new Vector2(s.topLeftCorner.x + num * 0.9f / choices.Length, s.topLeftCorner.y);
+			s.topLeftCorner = new Vector2(s.topLeftCorner.x + choiceIndex * 0.9f / choices.Length, s.topLeftCorner.y);
 			s.size = new Vector2(0.8f / choices.Length, s.size.y);
 			s.globalScale = false;
-			int choicenum = num;
+			int choicenum = choiceIndex;
 			button.onClick.AddListener(
 				call:
 				delegate()
@@ -493,7 +493,7 @@ public class PlayerUI : MonoBehaviour
 					this.CloseMultipleChoice();
 				}
 			);
-			num++;
+			choiceIndex++;
 			this.multipleChoiceButtons.Add(button);
 		}
 		return this.multipleChoiceButtons.ToArray();

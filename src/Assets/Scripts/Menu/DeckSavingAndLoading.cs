@@ -372,9 +372,9 @@ public static class DeckSavingAndLoading
         string[] dates = Regex.Split(date, "  ");
         string time = dates[0];
         string dateOnly = dates[1];
-        DateTime.TryParse(time, out DateTime result1);
-        DateTime.TryParse(dateOnly, out DateTime result2);
-        DateTime combined = new DateTime(result2.Year, result2.Month, result2.Day, result1.Hour, result1.Minute, 0);
+        DateTime.TryParse(time, out DateTime parsedTime);
+        DateTime.TryParse(dateOnly, out DateTime parsedDate);
+        DateTime combined = new DateTime(parsedDate.Year, parsedDate.Month, parsedDate.Day, parsedTime.Hour, parsedTime.Minute, 0);
 
         return combined;
     }

@@ -335,16 +335,16 @@ public class DeckSelector : MonoBehaviour
         IOrderedEnumerable<DeckResultData> query = null;
         if (currentSortMethod == SortMethod.Date)
         {
-            query = results.ToArray().Cast<DeckResultData>().OrderByDescending(data => DeckSavingAndLoading.DefaultDeckNames.Contains(data.name) ? 0 : 1).ThenByDescending(data => DeckSavingAndLoading.ConvertDateStringBackToTime(data.date));
+            query = results.ToArray().OrderByDescending(data => DeckSavingAndLoading.DefaultDeckNames.Contains(data.name) ? 0 : 1).ThenByDescending(data => DeckSavingAndLoading.ConvertDateStringBackToTime(data.date));
         }
         if (currentSortMethod == SortMethod.Name)
         {
             Debug.Log("by name");
-            query = results.ToArray().Cast<DeckResultData>().OrderBy(data => data.name);
+            query = results.ToArray().OrderBy(data => data.name);
         }
         if(currentSortMethod == SortMethod.Series)
         {
-            query = results.ToArray().Cast<DeckResultData>().OrderBy(data => data.FirstCardSeriesName()).ThenBy(data => data.name);
+            query = results.ToArray().OrderBy(data => data.FirstCardSeriesName()).ThenBy(data => data.name);
         }
         foreach (DeckResultData data in query)
         {

@@ -49,10 +49,10 @@ public class OnlineChat : MonoBehaviour
 			{
                 input.SetTextWithoutNotify("");
 
-                var player = FindObjectOfType<PlayerUI>();
-                if(player && player.player && player.player.myNetworkPlayer)
+                var playerUI = FindObjectOfType<PlayerUI>();
+                if(playerUI && playerUI.player && playerUI.player.myNetworkPlayer)
 				{
-                    player.player.myNetworkPlayer.Cmd_SendChat(text);
+                    playerUI.player.myNetworkPlayer.Cmd_SendChat(text);
                 }
             }
         }        

@@ -17,7 +17,6 @@ public class RematchWindow : MonoBehaviour
         myNetworkPlayer = networkPlayer;
         yesButton.interactable = true;
 
-        var mainMenu = MainMenuSingleton.instance;
 	}
 
     public void YesClicked()
