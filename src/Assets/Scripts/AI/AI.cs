@@ -1529,7 +1529,7 @@ public class AI : MonoBehaviour
     }
 
     public virtual int TestComparable(ComparableValue vtype) {
-        if (vtype == ComparableValue.AI_COMPARABLE_START) {
+        if (vtype == ComparableValue.AI_PlayableCharactersInHand) {
             int handMons = 0;
             foreach (DeckCard card in player.hand.GetContents()) {
                 if (card.IsCharacter()) {
@@ -1724,7 +1724,7 @@ public class AI : MonoBehaviour
         }
 
         //AI_StockHasClimax
-        if (condition == IfCondition.AI_CONDITIONS_START) {
+        if (condition == IfCondition.AI_ClimaxInStock) {
             foreach (DeckCard card in player.stock.GetContents()) {
                 if (card.locationIsKnowable) {
                     if (card.IsClimax()) {
@@ -1786,7 +1786,7 @@ public class AI : MonoBehaviour
         return actions[0];
 	}
 	public virtual List<DeckCard> ChooseCardsToDiscardAtStart(List<DeckCard> options) {
-        List<DeckCard> mustKeep = new List<DeckCard>();
+        List<DeckCard> toDiscard = new List<DeckCard>();
         List<DeckCard> dontDiscard = new List<DeckCard>();
         foreach (DeckCard card in options) {
             string[] lines = GetRelevantLines(card).ToArray();
@@ -1795,7 +1795,7 @@ public class AI : MonoBehaviour
                 if (actionCommand[0]=="KeepInStartingHand") {
                     if (Int32.TryParse(actionCommand[1], out int keepIfNum)) {
                         if (keepIfNum==0) {
-                            mustKeep.Add(card);
+                            toDiscard.Add(card);
                         }
                         else {
                             int existing = 0;
@@ -1810,7 +1810,7 @@ public class AI : MonoBehaviour
                             }
                             else
                             {
-                                mustKeep.Add(card);
+                                toDiscard.Add(card);
                             }
                         }
                     }
@@ -1819,11 +1819,11 @@ public class AI : MonoBehaviour
                     }
                 }
             }
-            if (!mustKeep.Contains(card) && !dontDiscard.Contains(card) && card.GetLevel() >= 1) {
-                mustKeep.Add(card);
+            if (!toDiscard.Contains(card) && !dontDiscard.Contains(card) && card.GetLevel() >= 1) {
+                toDiscard.Add(card);
             }
         }
-        return mustKeep;
+        return toDiscard;
 	}
 	public virtual DeckCard ChooseCardToLevel(List<DeckCard> options)
     {
@@ -1876,8 +1876,7 @@ public class AI : MonoBehaviour
             }
         }
         if (!clockPhase || player.totalDamage < player.opponent.totalDamage || player.level == 0 || player.hand.size <= 4 || numCharsInHand <= 2) {
-            var options2 = options.OrderByDescending(card => ValueCard_InClock(card, clockPhase)-ValueCard_InHand(card, pLevel));
-            return options2.FirstOrDefault();
+            return options.OrderByDescending(card => ValueCard_InClock(card, clockPhase)-ValueCard_InHand(card, pLevel)).FirstOrDefault();
             
         }
         else {
@@ -2074,9 +2073,9 @@ public class AI : MonoBehaviour
         }
     }
     public virtual List<DeckCard> ChooseCardsToDiscard(List<DeckCard> options, int amount) {
-        var params1 = options.OrderBy(card => ValueCard_InHand(card, player.level));
+        var ordered = options.OrderBy(card => ValueCard_InHand(card, player.level));
         List<DeckCard> ret = new List<DeckCard>();
-        foreach (DeckCard card in params1) {
+        foreach (DeckCard card in ordered) {
             if (amount <= 0) {
                 break;
             }
@@ -2086,9 +2085,9 @@ public class AI : MonoBehaviour
         return ret;
     } 
     public virtual List<DeckCard> ChooseCardsToRest(List<DeckCard> options, int amount) {
-        var params1 = options.OrderBy(card => ValueCard_Standing(card));
+        var ordered = options.OrderBy(card => ValueCard_Standing(card));
         List<DeckCard> ret = new List<DeckCard>();
-        foreach (DeckCard card in params1) {
+        foreach (DeckCard card in ordered) {
             if (amount <= 0) {
                 break;
             }
@@ -2098,9 +2097,9 @@ public class AI : MonoBehaviour
         return ret;
     }
     public List<DeckCard> ChooseRandomCards(List<DeckCard> options, int amount) {
-        var params1 = options.OrderBy(card => UnityEngine.Random.value);
+        var ordered = options.OrderBy(card => UnityEngine.Random.value);
         List<DeckCard> ret = new List<DeckCard>();
-        foreach (DeckCard card in params1) {
+        foreach (DeckCard card in ordered) {
             if (amount <= 0) {
                 break;
             }
@@ -2111,9 +2110,9 @@ public class AI : MonoBehaviour
     }
 
 	public virtual CardZone ChooseSlotToPlaceCard(DeckCard card, List<CardZone> choices, bool rested) {
-        var params1 = choices.OrderByDescending(slot => ValueSlotToPlaceCardIn(card, slot, rested));
-        if (params1.Count() > 0) {
-            return params1.First();
+        var ordered = choices.OrderByDescending(slot => ValueSlotToPlaceCardIn(card, slot, rested));
+        if (ordered.Count() > 0) {
+            return ordered.First();
         }
         return null;
 	}

@@ -1104,9 +1104,7 @@ public partial class AIVersion5 : AI
 
                     if (cardToAttackWith == null)
                     {
-                        List<DeckCard> options9 = possibleAttackers;
-
-                        IOrderedEnumerable<DeckCard> sortedOptions9 = options9
+                        IOrderedEnumerable<DeckCard> sortedOptions9 = possibleAttackers
                             .OrderByDescending(y => GetValueFromCard(y, CardValue.Stock, onStage))
                             .ThenByDescending(z => z.onStage ? 1 : 0);
 

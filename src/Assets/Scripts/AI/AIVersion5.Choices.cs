@@ -570,12 +570,11 @@ public partial class AIVersion5 : AI
         {
             neededColors.Remove(card.GetColor());
         }
-        IEnumerable<DeckCard> options2 = options.OrderByDescending(card => GetValueFromCard(card, CardValue.Level, player.levelZone.GetContents()))
+        return options.OrderByDescending(card => GetValueFromCard(card, CardValue.Level, player.levelZone.GetContents()))
             .ThenBy(card => neededColors.Contains(card.GetColor()) ? 100 : 200)
             .ThenBy(card => card.locationIsKnowable ? (colorsInFutureClock.Contains(card.GetColor()) ? 0 : 1) : 2)
             .ThenBy(card => colorsInFutureClock.Contains(card.GetColor()) ? 0 : 100)
             .ThenBy(card => card.originalLevel)
-            .ThenBy(card => UnityEngine.Random.value);
-        return options2.FirstOrDefault();
+            .ThenBy(card => UnityEngine.Random.value).FirstOrDefault();
     }
 }

@@ -118,22 +118,22 @@ public partial class AIVersion5 : AI
 			}
 		}
 
-		int discardedCount = 0;
+		int keptCount = 0;
 		foreach (DeckCard card in options)
 		{
-			bool discard = false;
+			bool keep = false;
 
 			if(card.IsCharacter() && card.GetIdentity().level == 0 && GetValueFromCard(card, CardValue.Hand, new List<DeckCard>()) > 100 )
 			{
-				discard = true;
+				keep = true;
 			}
-			else if(GetValueFromCard(card, CardValue.Hand, previousOptions) > 500 && level0Count >= 3 && discardedCount < 2)
+			else if(GetValueFromCard(card, CardValue.Hand, previousOptions) > 500 && level0Count >= 3 && keptCount < 2)
 			{
-				discard = true;
-				discardedCount++;
+				keep = true;
+				keptCount++;
 			}
 
-			if (!discard)
+			if (!keep)
 			{
 				discarded.Add(card);
 			}
@@ -244,9 +244,9 @@ public partial class AIVersion5 : AI
 			{
 				int maxActPriority = 0;
 				int actNumber = -1;
-				List<CardAction> actNumbers = card.GetActionList(false, player);
+				List<CardAction> actions = card.GetActionList(false, player);
 
-				foreach(CardAction action in actNumbers)
+				foreach(CardAction action in actions)
 				{
 					if(action.actionType == CardActionType.UseAct && MayUseAct(card, action.actNumber))
 					{

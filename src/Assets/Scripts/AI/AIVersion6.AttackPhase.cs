@@ -28,18 +28,18 @@ public partial class AIVersion6 : AI
         {
             //figure out what the best climax to play is
             List<DeckCard> availableClimax = new List<DeckCard>();
-            List<string> uniqueNumbers = new List<string>();
+            List<string> climaxNames = new List<string>();
             List<DeckCard> duplicatesInHand = new List<DeckCard>();
             foreach (DeckCard card in player.hand.GetContents())
             {
                 if (card.IsClimax())
                 {
-                    if (uniqueNumbers.Contains(card.name))
+                    if (climaxNames.Contains(card.name))
                     {
                         duplicatesInHand.Add(card);
                     }
                     availableClimax.Add(card);
-                    uniqueNumbers.Add(card.name);
+                    climaxNames.Add(card.name);
                 }
             }
             if (availableClimax.Count == 0) //no climax available
@@ -373,12 +373,12 @@ public partial class AIVersion6 : AI
                 }
                 //detect early/low backups higher level Entity_G
                 bool doEarlyBackup = false;
-                List<DeckCard> backstage = player.GetCardsInLocation(GameLocation.OpponentCenterStage);
-                foreach (DeckCard bstage in backstage)
+                List<DeckCard> opponentCenterStage = player.GetCardsInLocation(GameLocation.OpponentCenterStage);
+                foreach (DeckCard opponentCard in opponentCenterStage)
                 {
-                    if (bstage.GetLevel() > player.opponent.level && bstage.HasAppliedEffect(AppliedEffectType.CannotBeChosen) == false)
+                    if (opponentCard.GetLevel() > player.opponent.level && opponentCard.HasAppliedEffect(AppliedEffectType.CannotBeChosen) == false)
                     {
-                        if (bstage.position == CardPosition.Stand || player.opponent.attackingCharacter == bstage)
+                        if (opponentCard.position == CardPosition.Stand || player.opponent.attackingCharacter == opponentCard)
                         {
                             doEarlyBackup = true;
                         }

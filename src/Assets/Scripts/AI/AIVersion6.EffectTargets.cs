@@ -32,7 +32,7 @@ public partial class AIVersion6 : AI
 			{
 				for(int i = 0; i < section.lines.Count; i++)
 				{
-					DivideLine(section.lines[i], out string key, out string value, out string weight);
+					DivideLine(section.lines[i], out string key, out string value, out string condition);
 					var arguments = SplitAtCommasNotInsideParenthesis(value);
 					if(Enum.TryParse(key, true, out CardLabel label))
 					{
@@ -86,8 +86,8 @@ public partial class AIVersion6 : AI
             }
 			return;
 		}
-		bool flag = false;
-		while(player.selectedCards.Count < amount && !flag)
+		bool stopChoosing = false;
+		while(player.selectedCards.Count < amount && !stopChoosing)
 		{
             DeckCard chosenCard = null;
             switch(settings.context)
@@ -140,11 +140,11 @@ public partial class AIVersion6 : AI
                             }
                             else
                             {
-                                flag = true;//renders this while loop pointless
+                                stopChoosing = true;//renders this while loop pointless
                                 AILog("Chose not to add a climax with the gate trigger.");
                             }
                         }
-                        //if so, choose a card. If not, chose not to use the gate trigger and set flag to true to end the loop.
+                        //if so, choose a card. If not, chose not to use the gate trigger and set stopChoosing to true to end the loop.
                     }
                     else
                     {
@@ -347,7 +347,7 @@ public partial class AIVersion6 : AI
 					}
                     else
                     {
-						flag = true;
+						stopChoosing = true;
 						AILog("AI Chose not to standby");
                     }
 					break;
@@ -396,7 +396,7 @@ public partial class AIVersion6 : AI
 				case AIChoiceContext.Standby:
 					break;
 			}
-			if(chosenCard == null && !flag)
+			if(chosenCard == null && !stopChoosing)
 			{
 				chosenCard = options.OrderByDescending(x => x.GetLevel())
 					.ThenBy(x => GetPriority(SectionName.SearchValue, x))
@@ -404,21 +404,20 @@ public partial class AIVersion6 : AI
 			}
 			if(chosenCard != null)
 			{
-                string[] coolString = new string[] { "[", (effectOwner == null ? "???" : effectOwner.name), "] chose [", chosenCard.name, "] with effect #", settings.effectNumber.ToString(), " SearchValue = ", GetPriority(SectionName.SearchValue, chosenCard).ToString() };
-                AILog(string.Concat(coolString));
+                AILog(string.Concat(new string[] { "[", (effectOwner == null ? "???" : effectOwner.name), "] chose [", chosenCard.name, "] with effect #", settings.effectNumber.ToString(), " SearchValue = ", GetPriority(SectionName.SearchValue, chosenCard).ToString() }));
 				player.selectedCards.Add(chosenCard);
 				options.Remove(chosenCard);
 				betterOptions.Remove(chosenCard);
 				committedTargets.Remove(chosenCard);
 			}
 		}
-		if(effectOwner && CheckForCardLabel(effectOwner, CardLabel.AutoAssign, settings.effectNumber, out string randomLabel))
+		if(effectOwner && CheckForCardLabel(effectOwner, CardLabel.AutoAssign, settings.effectNumber, out string autoAssignLabel))
 		{
 			foreach(DeckCard card in player.selectedCards)
 			{
 				if(card.Networkowner == player)
 				{
-					card.ApplyEffect(new AppliedEffect(AppliedEffectType.AILabel, randomLabel, true, false));
+					card.ApplyEffect(new AppliedEffect(AppliedEffectType.AILabel, autoAssignLabel, true, false));
 				}
 			}
 		}

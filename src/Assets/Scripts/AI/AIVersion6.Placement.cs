@@ -140,7 +140,7 @@ public partial class AIVersion6 : AI
 			{
 				if (backstageAvailable)
 				{
-					var suited = backstages.Cast<CardZone>().Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.transform.position.x);
+					var suited = backstages.Where(zone => zone.size == 0 && choices.Contains(zone)).OrderBy(zone => zone.transform.position.x);
 					if (suited.Count() > 0)
 					{
 						return suited.First();
@@ -148,7 +148,7 @@ public partial class AIVersion6 : AI
 				}
 				else
 				{
-					var overplay = backstages.Cast<CardZone>().Where(zone => choices.Contains(zone) && !CheckForCardLabel(zone.topCard, CardLabel.BackstageCategory) && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, card))
+					var overplay = backstages.Where(zone => choices.Contains(zone) && !CheckForCardLabel(zone.topCard, CardLabel.BackstageCategory) && zone.topCard.GetPower() < GetPriority(SectionName.BackstageValue, card))
 					                         .OrderBy(zone => GetPriority(SectionName.BackstageValue, zone.topCard))
 					                         .ThenBy(zone => zone.transform.position.x);
 					if (overplay.Count() > 0)
@@ -163,7 +163,7 @@ public partial class AIVersion6 : AI
 			{
 				if (restedAvailable)
 				{
-					var replaceChoices = stages.Cast<CardZone>()
+					var replaceChoices = stages
 					                           .Where(zone => choices.Contains(zone) &&
 					                                          (zone.size == 0 ||
 					                                           zone.topCard.position != CardPosition.Stand &&
@@ -284,10 +284,10 @@ public partial class AIVersion6 : AI
 
 	private int GetPowerFacingZone(CardZone zone)
 	{
-		var val = GetOpponentFacing(zone);
-		if (val != null)
+		var facingCard = GetOpponentFacing(zone);
+		if (facingCard != null)
 		{
-			return val.GetPower();
+			return facingCard.GetPower();
 		}
 
 		return 0;
@@ -366,12 +366,12 @@ public partial class AIVersion6 : AI
 				{
 					keepOpenBackstage = true;
 					AILog("KEEP OPEN BACKSTAGE");
-					var position = new List<DeckCard>();
+					var attackerCandidates = new List<DeckCard>();
 					foreach (DeckCard backRowCard in stagecards)
 					{
 						if (backRowCard.position == CardPosition.Stand && !CardIsPlannedAttacker(backRowCard))
 						{
-							position.Add(backRowCard);
+							attackerCandidates.Add(backRowCard);
 						}
 					}
 
@@ -381,12 +381,12 @@ public partial class AIVersion6 : AI
 						{
 							if (stagecards.Count < 4 || GetPriority(SectionName.AttackerValue, card) >= 400)
 							{
-								position.Add(card);
+								attackerCandidates.Add(card);
 							}
 						}
 					}
 
-					var orderedBackRowOptions = position.OrderByDescending(card =>
+					var orderedBackRowOptions = attackerCandidates.OrderByDescending(card =>
 						                                                       GetPriority(SectionName.AttackerValue, card) +
 						                                                       (!card.onStage
 							                                                        ? (GetPriority(SectionName.BackstageValue, card) +

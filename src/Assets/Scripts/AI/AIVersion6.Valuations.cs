@@ -621,7 +621,7 @@ public partial class AIVersion6 : AI
         {
             threat += 2000;
         }
-        if (card.HasAppliedEffect(AppliedEffectType.GreatPerformance, (List<CardEffect>)null))
+        if (card.HasAppliedEffect(AppliedEffectType.GreatPerformance, null))
         {
             threat += 100000;
         }
@@ -632,7 +632,7 @@ public partial class AIVersion6 : AI
     {
         foreach (CardEffect effect in card.GetAutoEffects(null))
         {
-            if (effect.label == 17 && !effect.text.Contains("CxCombo"))
+            if (effect.label == (int)AutoEffectLabel.OnReverseOpponent && !effect.text.Contains("CxCombo"))
             {
                 bool blocked = false;
                 foreach (string line in effect.lines)
@@ -739,7 +739,7 @@ public partial class AIVersion6 : AI
 
     private bool IsPlayableCharacterByLevelAndColor(DeckCard handCard)
     {
-        return handCard.IsCharacter() && handCard.GetLevel(null) <= player.level && (handCard.GetLevel(null) == 0 || player.HasColor(handCard.GetColor(null)) || handCard.HasAppliedEffect(AppliedEffectType.IgnoreColorRequirement, (List<CardEffect>)null));
+        return handCard.IsCharacter() && handCard.GetLevel(null) <= player.level && (handCard.GetLevel(null) == 0 || player.HasColor(handCard.GetColor(null)) || handCard.HasAppliedEffect(AppliedEffectType.IgnoreColorRequirement, null));
     }
 
     private int GetSearchValue(DeckCard card)

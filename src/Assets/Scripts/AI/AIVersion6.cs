@@ -353,8 +353,8 @@ public partial class AIVersion6 : AI {
             if (parameters.Length >= 2) {
                 int desiredAmount = (int)TestValue(parameters[0], card);
                 int currentAmount = 0;
-                foreach (DeckCard wrCard in player.hand.GetContents()) {
-                    if (wrCard != card && TestCondition(parameters[1], wrCard))
+                foreach (DeckCard handCard in player.hand.GetContents()) {
+                    if (handCard != card && TestCondition(parameters[1], handCard))
                         currentAmount++;
                 }
                 if (currentAmount >= desiredAmount)
@@ -368,8 +368,8 @@ public partial class AIVersion6 : AI {
         } else if (condition == ConditionFunction.DeckContains) {
             int desiredAmount = (int)TestValue(parameters[0], card);
             int currentAmount = 0;
-            foreach (DeckCard wrCard in player.deck.GetContents()) {
-                if (wrCard != card && TestCondition(parameters[1], wrCard))
+            foreach (DeckCard deckCard in player.deck.GetContents()) {
+                if (deckCard != card && TestCondition(parameters[1], deckCard))
                     currentAmount++;
             }
             if (currentAmount >= desiredAmount)
@@ -384,8 +384,8 @@ public partial class AIVersion6 : AI {
                     if (handCard != card && TestCondition(parameters[1], handCard))
                         currentAmount++;
                 }
-                foreach (DeckCard stageCards in player.GetCardsInLocation(GameLocation.Stage)) {
-                    if (stageCards != card && stageCards.position != CardPosition.Reverse && TestCondition(parameters[1], stageCards))
+                foreach (DeckCard stageCard in player.GetCardsInLocation(GameLocation.Stage)) {
+                    if (stageCard != card && stageCard.position != CardPosition.Reverse && TestCondition(parameters[1], stageCard))
                         currentAmount++;
                 }
                 if (currentAmount >= desiredAmount)

@@ -56,17 +56,17 @@ public class DeckSpecificAI: AI
         for (int lineNum = 0; lineNum < aiFileLines.Length; lineNum++)
         {
             string line = aiFileLines[lineNum];
-            string j = Regex.Split(line, "//")[0];
-            j = j.Trim();
+            string trimmedLine = Regex.Split(line, "//")[0];
+            trimmedLine = trimmedLine.Trim();
 
-            if (j.Length > 0)
+            if (trimmedLine.Length > 0)
             {
-                if (j == "AddToHand:")
+                if (trimmedLine == "AddToHand:")
                 {
                     inAddToHandSegment = true;
                     continue;
                 }
-                if (j == "MainPhase:" || j == "BackstagePriority:" || j == "Combo:" || j == "EndSection")
+                if (trimmedLine == "MainPhase:" || trimmedLine == "BackstagePriority:" || trimmedLine == "Combo:" || trimmedLine == "EndSection")
                 {
                     inAddToHandSegment = false;
                     continue;
@@ -74,23 +74,23 @@ public class DeckSpecificAI: AI
 
                 if (inAddToHandSegment)
                 {
-                    print("AI choosing card line: " + j);
-                    if (j == "Level 0:")
+                    print("AI choosing card line: " + trimmedLine);
+                    if (trimmedLine == "Level 0:")
                     {
                         parsingLevel = 0;
                         continue;
                     }
-                    if (j == "Level 1:")
+                    if (trimmedLine == "Level 1:")
                     {
                         parsingLevel = 1;
                         continue;
                     }
-                    if (j == "Level 2:")
+                    if (trimmedLine == "Level 2:")
                     {
                         parsingLevel = 2;
                         continue;
                     }
-                    if (j == "Level 3:")
+                    if (trimmedLine == "Level 3:")
                     {
                         parsingLevel = 3;
                         continue;
@@ -98,10 +98,10 @@ public class DeckSpecificAI: AI
 
                     if (player.level == parsingLevel)
                     {
-                        if (j.Contains("="))
+                        if (trimmedLine.Contains("="))
                         {
-                            string condition = Regex.Split(j, "=")[1].Trim();
-                            string cardName = Regex.Split(j, "=")[0].Trim();
+                            string condition = Regex.Split(trimmedLine, "=")[1].Trim();
+                            string cardName = Regex.Split(trimmedLine, "=")[0].Trim();
                             DeckCard testCard = player.myCards[0]; //needed to start the statement parsing
                             if (testCard.TestIfStatement(condition))
                             {
@@ -456,8 +456,8 @@ public class DeckSpecificAI: AI
 
         try
         {
-            int minLvl = 3;
-            int maxLvl = 0;
+            int maxLvl = 3;
+            int minLvl = 0;
             List<CardAndLocation> comboCards = null;
             bool inComboSequence = false;
             bool comboDisqualified = false;
@@ -484,13 +484,13 @@ public class DeckSpecificAI: AI
                     string[] split = Regex.Split(line, "\\s+");
                     if (line.StartsWith("Level"))
                     {
-                        int.TryParse(split[1], out maxLvl);
-                        int.TryParse(split[3], out minLvl);
+                        int.TryParse(split[1], out minLvl);
+                        int.TryParse(split[3], out maxLvl);
                         continue;
                     }
                     if (line == "EndCombo")
                     {
-                        if (!comboDisqualified) comboList.Add(new Combo(maxLvl, minLvl, comboCards.ToArray()));
+                        if (!comboDisqualified) comboList.Add(new Combo(minLvl, maxLvl, comboCards.ToArray()));
                         inComboSequence = false;
                         continue;
                     }
@@ -594,17 +594,17 @@ public class DeckSpecificAI: AI
         for (int lineNum = 0; lineNum < aiFileLines.Length; lineNum++)
         {
             string line = aiFileLines[lineNum];
-            string j = Regex.Split(line, "//")[0];
-            j = j.Trim();
+            string trimmedLine = Regex.Split(line, "//")[0];
+            trimmedLine = trimmedLine.Trim();
 
-            if (j.Length > 0)
+            if (trimmedLine.Length > 0)
             {
-                if (j == "MainPhase:")
+                if (trimmedLine == "MainPhase:")
                 {
                     inMainPhaseSegment = true;
                     continue;
                 }
-                if (j == "AddToHand:" || j == "BackstagePriority:" || j == "Combo:" || j == "EndSection")
+                if (trimmedLine == "AddToHand:" || trimmedLine == "BackstagePriority:" || trimmedLine == "Combo:" || trimmedLine == "EndSection")
                 {
                     inMainPhaseSegment = false;
                     continue;
@@ -612,22 +612,22 @@ public class DeckSpecificAI: AI
                     
                 if (inMainPhaseSegment)
                 {
-                    if (j == "Level 0:")
+                    if (trimmedLine == "Level 0:")
                     {
                         parsingLevel = 0;
                         continue;
                     }
-                    if (j == "Level 1:")
+                    if (trimmedLine == "Level 1:")
                     {
                         parsingLevel = 1;
                         continue;
                     }
-                    if (j == "Level 2:")
+                    if (trimmedLine == "Level 2:")
                     {
                         parsingLevel = 2;
                         continue;
                     }
-                    if (j == "Level 3:")
+                    if (trimmedLine == "Level 3:")
                     {
                         parsingLevel = 3;
                         continue;
@@ -635,14 +635,14 @@ public class DeckSpecificAI: AI
 
                     if (player.level == parsingLevel)
                     {
-                        string[] splits = Regex.Split(j, "=");
+                        string[] splits = Regex.Split(trimmedLine, "=");
                         string[] s = Regex.Split(splits[0].Trim(), "\\s+");
                         string[] thirdSplit = null;
                         if (splits.Length >= 3)
                             thirdSplit = Regex.Split(splits[2].Trim(), "\\s+");
                         if (Enum.TryParse(s[0], out AICommands command))
                         {
-                            print("AI Parsing " + j);
+                            print("AI Parsing " + trimmedLine);
                             string cardName = "";
                             for (int i = GetAICommandsIntParameterCount(command) + 1; i < s.Length; i++)
                             {
@@ -1013,17 +1013,17 @@ public class DeckSpecificAI: AI
             for (int lineNum = 0; lineNum < aiFileLines.Length; lineNum++)
             {
                 string line = aiFileLines[lineNum];
-                string j = Regex.Split(line, "//")[0];
-                j = j.Trim();
+                string trimmedLine = Regex.Split(line, "//")[0];
+                trimmedLine = trimmedLine.Trim();
 
-                if (j.Length > 0)
+                if (trimmedLine.Length > 0)
                 {
-                    if (j == "BackstagePriority:")
+                    if (trimmedLine == "BackstagePriority:")
                     {
                         inBackstagePrioritySegment = true;
                         continue;
                     }
-                    if (j == "AddToHand:" || j == "MainPhase:" || j=="Combo:" || j == "EndSection")
+                    if (trimmedLine == "AddToHand:" || trimmedLine == "MainPhase:" || trimmedLine=="Combo:" || trimmedLine == "EndSection")
                     {
                         inBackstagePrioritySegment = false;
                         continue;
@@ -1031,9 +1031,9 @@ public class DeckSpecificAI: AI
 
                     if (inBackstagePrioritySegment)
                     {
-                        string name = Regex.Split(j, "=")[0].Trim();
+                        string name = Regex.Split(trimmedLine, "=")[0].Trim();
                         priorityOrder.Add(name);
-                        if(j.Contains("= 1"))
+                        if(trimmedLine.Contains("= 1"))
                         {
                             backstageCardNames.Add(name);
                         }
@@ -1248,17 +1248,17 @@ public class DeckSpecificAI: AI
         for (int lineNum = 0; lineNum < aiFileLines.Length; lineNum++)
         {
             string line = aiFileLines[lineNum];
-            string j = Regex.Split(line, "//")[0];
-            j = j.Trim();
+            string trimmedLine = Regex.Split(line, "//")[0];
+            trimmedLine = trimmedLine.Trim();
 
-            if (j.Length > 0)
+            if (trimmedLine.Length > 0)
             {
-                if (j == sectionName)
+                if (trimmedLine == sectionName)
                 {
                     inSectionContent = true;
                     continue;
                 }
-                if (j.EndsWith(":") || j == "EndSection")
+                if (trimmedLine.EndsWith(":") || trimmedLine == "EndSection")
                 {
                     inSectionContent = false;
                     continue;
@@ -1266,7 +1266,7 @@ public class DeckSpecificAI: AI
                     
                 if (inSectionContent)
                 {
-                    results.Add(j);
+                    results.Add(trimmedLine);
                 }
             }
 
