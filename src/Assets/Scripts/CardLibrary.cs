@@ -400,7 +400,7 @@ public static class CardLibrary
         choiceEffect.AddLine("}");
         
         
-        encore3 = new CardEffect(CardEffectCategory.Auto, 11, "3");
+        encore3 = new CardEffect(CardEffectCategory.Auto, (int)AutoEffectLabel.Encore, "3");
         encore3.text = "Auto: Encore [(3)]";
 
         ReadCommonEffects();
@@ -1464,12 +1464,12 @@ public static class CardLibrary
                 if (rootDirectory.Exists)
                 {
 
-                    foreach (var txtFile in rootDirectory.GetFiles())
+                    foreach (var artworkFile in rootDirectory.GetFiles())
                     {
-                        if (txtFile.Extension == ".jpg" || txtFile.Extension == ".png")
+                        if (artworkFile.Extension == ".jpg" || artworkFile.Extension == ".png")
                         {
 
-                            string fileNameNoExtension = txtFile.Name.Substring(0, txtFile.Name.IndexOf(txtFile.Extension));
+                            string fileNameNoExtension = artworkFile.Name.Substring(0, artworkFile.Name.IndexOf(artworkFile.Extension));
 
                             string cardIDNoRarity = fileNameNoExtension.Substring(0, fileNameNoExtension.Length - 1);
                             if (cardIDNoRarity.Contains("_"))
@@ -1505,7 +1505,7 @@ public static class CardLibrary
                                     card.category = basedOn.category;
                                     card.CopyFrom(basedOn);
                                     card.imageID = null;
-                                    card.altImage = txtFile;
+                                    card.altImage = artworkFile;
                                     seriesFolder.cards.Add(card);
                                 }
                                 else
@@ -1516,9 +1516,9 @@ public static class CardLibrary
                         }
 
                         //Animation?
-                        if (txtFile.Extension == ".txt")
+                        if (artworkFile.Extension == ".txt")
                         {
-                            string fileNameNoExtension = txtFile.Name.Substring(0, txtFile.Name.IndexOf(txtFile.Extension));
+                            string fileNameNoExtension = artworkFile.Name.Substring(0, artworkFile.Name.IndexOf(artworkFile.Extension));
 
                             string cardIDNoRarity = fileNameNoExtension.Substring(0, fileNameNoExtension.Length - 1);
                             string normalCardID = folderName + "-" + cardIDNoRarity;
@@ -1538,7 +1538,7 @@ public static class CardLibrary
 								card.animatedArtworkData.textureAddress = filePath + "/" + fileNameNoExtension + "/sheet.jpg";
 								Debug.Log("texture address: "+card.animatedArtworkData.textureAddress);
 
-								foreach (string str in File.ReadAllLines(txtFile.FullName))
+								foreach (string str in File.ReadAllLines(artworkFile.FullName))
 								{
 									if (str.StartsWith("Frames "))
 									{

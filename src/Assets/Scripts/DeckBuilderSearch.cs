@@ -68,21 +68,21 @@ public class DeckBuilderSearch : MonoBehaviour
         List<WeissCard> sortedResults = new List<WeissCard>();
         if (sortingTypeDropdown.value == 0)
         {
-            foreach (WeissCard card in results.Cast<WeissCard>().OrderBy(card => card.color).ThenBy(card => card.category).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name)) // Normal sorting
+            foreach (WeissCard card in results.OrderBy(card => card.color).ThenBy(card => card.category).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name)) // Normal sorting
             {
                 sortedResults.Add(card);
             }
         }
         if (sortingTypeDropdown.value == 1)
         {
-            foreach (WeissCard card in results.Cast<WeissCard>().OrderBy(card => card.id.Replace("-E", "-").Replace("-PE", "-P").ToLower()))
+            foreach (WeissCard card in results.OrderBy(card => card.id.Replace("-E", "-").Replace("-PE", "-P").ToLower()))
             {
                 sortedResults.Add(card);
             }
         }
         if (sortingTypeDropdown.value == 2)
         {
-            foreach (WeissCard card in results.Cast<WeissCard>().OrderBy(card => card.name.ToLower().Replace("\"", "")))
+            foreach (WeissCard card in results.OrderBy(card => card.name.ToLower().Replace("\"", "")))
             {
                 sortedResults.Add(card);
             }
@@ -140,7 +140,7 @@ public class DeckBuilderSearch : MonoBehaviour
                 if (traitGroup.Count <= (0.8f * characterCount))
                 {
                     Debug.Log("Group " + traitName);
-                    foreach (WeissCard card in traitGroup.Cast<WeissCard>().OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
+                    foreach (WeissCard card in traitGroup.OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
                     {
                         if (!sortedResults.Contains(card))
                             sortedResults.Add(card);
@@ -161,17 +161,17 @@ public class DeckBuilderSearch : MonoBehaviour
                     }
                 }
 
-                foreach (WeissCard card in otherCharacters.Cast<WeissCard>().OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
+                foreach (WeissCard card in otherCharacters.OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
                 {
                     sortedResults.Add(card);
                 }
 
-                foreach (WeissCard card in noTraitCharacters.Cast<WeissCard>().OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
+                foreach (WeissCard card in noTraitCharacters.OrderBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.power).ThenBy(card => card.name))
                 {
                     sortedResults.Add(card);
                 }
 
-                foreach (WeissCard card in events.Cast<WeissCard>().OrderBy(card => card.category).ThenBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.trigger).ThenBy(card => card.name))
+                foreach (WeissCard card in events.OrderBy(card => card.category).ThenBy(card => card.color).ThenBy(card => card.level).ThenBy(card => card.cost).ThenBy(card => card.trigger).ThenBy(card => card.name))
                 {
                     sortedResults.Add(card);
                 }

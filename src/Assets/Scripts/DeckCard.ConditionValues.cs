@@ -119,7 +119,7 @@ public partial class DeckCard : NetworkBehaviour
         if (vtype == ComparableValue.CardsInOpponentsMemory) {
             return effectOwner.Networkowner.opponent.memory.size;
         }
-        if ((int)vtype >= 56 && (int)vtype <= 59)
+        if (vtype >= ComparableValue.AI_COMPARABLE_START && vtype <= ComparableValue.AI_COMPARABLE_END)
         {
             if (Networkowner.ai) {
                 return Networkowner.ai.TestComparable(vtype);

@@ -260,9 +260,9 @@ public partial class DeckCard : NetworkBehaviour
                     }
                     if (!int.TryParse(words[1], out int second))
                     {
-                        if (Enum.TryParse(words[1], true, out ComparableValue firstComparable))
+                        if (Enum.TryParse(words[1], true, out ComparableValue secondComparable))
                         {
-                            second = GetComparableValue(firstComparable, effectOwner, targetList, ignoredEffects);
+                            second = GetComparableValue(secondComparable, effectOwner, targetList, ignoredEffects);
                         }
                         else
                         {

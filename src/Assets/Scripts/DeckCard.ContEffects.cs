@@ -623,11 +623,11 @@ public partial class DeckCard : NetworkBehaviour
 
                         j++;
                     }
-                    CardEffect gainedEffectNote = CardLibrary.ParseSingleEffect(givenText.ToArray());
-                    if (gainedEffectNote != null)
+                    CardEffect gainedEffect = CardLibrary.ParseSingleEffect(givenText.ToArray());
+                    if (gainedEffect != null)
                     {
-                        gainedEffectNote.originCard = effectOwner;
-                        gainedEffectNote.originCategory = CardEffectCategory.Cont;
+                        gainedEffect.originCard = effectOwner;
+                        gainedEffect.originCategory = CardEffectCategory.Cont;
                         int timesFoundInCorrectCategory = 0;
                         foreach (CardEffect writtenEffect in effectOwner.writtenEffects)
                         {
@@ -635,12 +635,12 @@ public partial class DeckCard : NetworkBehaviour
                             {
                                 if (effect == writtenEffect)
                                 {
-                                    gainedEffectNote.originEffectNumber = timesFoundInCorrectCategory;
+                                    gainedEffect.originEffectNumber = timesFoundInCorrectCategory;
                                 }
                                 timesFoundInCorrectCategory++;
                             }
                         }
-                        gainedEffects.Add(new AppliedEffect(AppliedEffectType.GiveEffect, gainedEffectNote, false, false));
+                        gainedEffects.Add(new AppliedEffect(AppliedEffectType.GiveEffect, gainedEffect, false, false));
                     }
                 }
                 if (command == ContEffectLine.TargetFacing)

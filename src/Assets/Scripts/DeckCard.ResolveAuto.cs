@@ -30,7 +30,7 @@ public partial class DeckCard : NetworkBehaviour
         }
         bool effectBlockIsSkipped = false;
         int effectBlockIsSkippedUntilDepth = 0;
-        DeckCard[] targetsToReturn = new DeckCard[0];
+        DeckCard[] savedTargets = new DeckCard[0];
         List<DeckCard> targets = null; ;
         if (startingTargetOverride != null)
         {
@@ -75,9 +75,9 @@ public partial class DeckCard : NetworkBehaviour
                 effectLine = effectLine.Replace("CHOSEN_TRAIT", chosenTrait);
             }
             
-            if (targetsToReturn.Length > 0)
+            if (savedTargets.Length > 0)
             {
-                effectLine = effectLine.Replace("SAVED_TARGET_NAME", targetsToReturn[0].identity.name);
+                effectLine = effectLine.Replace("SAVED_TARGET_NAME", savedTargets[0].identity.name);
             }
             else
             {
@@ -128,9 +128,9 @@ public partial class DeckCard : NetworkBehaviour
                                 if (loopTypes.Peek() == AutoActEffectLine.ForEachTarget)
                                 {
                                     targets.Clear();
-                                    if (++targetIndexForEachTargetLoop < targetsToReturn.Length)
+                                    if (++targetIndexForEachTargetLoop < savedTargets.Length)
                                     {
-                                        targets.Add(targetsToReturn[targetIndexForEachTargetLoop]);
+                                        targets.Add(savedTargets[targetIndexForEachTargetLoop]);
                                     }
                                 }
                             }
@@ -139,18 +139,18 @@ public partial class DeckCard : NetworkBehaviour
                     }
                     if (resolveInAnyOrderStack.Count > 0)
                     {
-                        ResolveInAnyOrderData x = resolveInAnyOrderStack.Peek();
-                        if (x.blockDepth == currentDepth)
+                        ResolveInAnyOrderData resolveData = resolveInAnyOrderStack.Peek();
+                        if (resolveData.blockDepth == currentDepth)
                         {
-                            if (x.effectStartLineNumbers.Count == 0)
+                            if (resolveData.effectStartLineNumbers.Count == 0)
                             {
                                 resolveInAnyOrderStack.Pop();
                             }
-                            else if (x.effectStartLineNumbers.Count == 1)
+                            else if (resolveData.effectStartLineNumbers.Count == 1)
                             {
-                                effectLineNumber = x.effectStartLineNumbers[0];
-                                x.effectStartLineNumbers.RemoveAt(0);
-                                x.effectNames.RemoveAt(0);
+                                effectLineNumber = resolveData.effectStartLineNumbers[0];
+                                resolveData.effectStartLineNumbers.RemoveAt(0);
+                                resolveData.effectNames.RemoveAt(0);
                                 currentDepth++;
                                 savedConditionFailed.Push(false);
                             }
@@ -158,15 +158,15 @@ public partial class DeckCard : NetworkBehaviour
                             {
                                 List<string> multipleChoiceStrings = new List<string>();
                                 string question = "Choose order to resolve effects:";
-                                for (int i = 0; i < x.effectNames.Count; i++)
+                                for (int i = 0; i < resolveData.effectNames.Count; i++)
                                 {
                                     multipleChoiceStrings.Add("" + (i + 1));
-                                    question = question + "\n" + (i + 1) + ". " + x.effectNames[i];
+                                    question = question + "\n" + (i + 1) + ". " + resolveData.effectNames[i];
                                 }
                                 yield return StartCoroutine(Networkowner.AskMultipleChoiceQuestion(question, multipleChoiceStrings.ToArray(), this, null, targets, effect));
-                                effectLineNumber = x.effectStartLineNumbers[Networkowner.multipleChoiceAnswer];
-                                x.effectStartLineNumbers.RemoveAt(Networkowner.multipleChoiceAnswer);
-                                x.effectNames.RemoveAt(Networkowner.multipleChoiceAnswer);
+                                effectLineNumber = resolveData.effectStartLineNumbers[Networkowner.multipleChoiceAnswer];
+                                resolveData.effectStartLineNumbers.RemoveAt(Networkowner.multipleChoiceAnswer);
+                                resolveData.effectNames.RemoveAt(Networkowner.multipleChoiceAnswer);
                                 currentDepth++;
                                 savedConditionFailed.Push(false);
                             }
@@ -204,7 +204,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.If)
                             {
-                                if (!TestIfStatement(condition, this, targets, null, targetsToReturn))
+                                if (!TestIfStatement(condition, this, targets, null, savedTargets))
                                 {
                                     effectBlockIsSkipped = true;
                                     effectBlockIsSkippedUntilDepth = currentDepth;
@@ -220,7 +220,7 @@ public partial class DeckCard : NetworkBehaviour
                                 bool targetIsTrue = false;
                                 if (targets.Count > 0)
                                 {
-                                    if (targets[0].TestIfStatement(condition, this, targets, null, targetsToReturn))
+                                    if (targets[0].TestIfStatement(condition, this, targets, null, savedTargets))
                                     {
                                         targetIsTrue = true;
                                     }
@@ -238,7 +238,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.IfOther)
                             {
-                                if (otherCard == null || !otherCard.TestIfStatement(condition, this, targets, null, targetsToReturn))
+                                if (otherCard == null || !otherCard.TestIfStatement(condition, this, targets, null, savedTargets))
                                 {
                                     effectBlockIsSkipped = true;
                                     effectBlockIsSkippedUntilDepth = currentDepth;
@@ -311,14 +311,14 @@ public partial class DeckCard : NetworkBehaviour
                             {
                                 if (targets.Count > 0)
                                 {
-                                    targetsToReturn = targets.ToArray();
-                                    loopCounters.Push(targetsToReturn.Length);
+                                    savedTargets = targets.ToArray();
+                                    loopCounters.Push(savedTargets.Length);
                                     loopLineNumbers.Push(effectLineNumber);
                                     loopBlockDepths.Push(currentDepth);
                                     loopTypes.Push(effectLineCommand);
                                     targets.Clear();
                                     targetIndexForEachTargetLoop = 0;
-                                    targets.Add(targetsToReturn[0]);
+                                    targets.Add(savedTargets[0]);
                                 }
                                 else
                                 {
@@ -345,7 +345,7 @@ public partial class DeckCard : NetworkBehaviour
                                 targets.Clear();
                                 foreach (DeckCard card in Networkowner.GetCardsInLocation(GameLocation.AnyStage))
                                 {
-                                    if (card.TestIfStatement(condition, this, currentTargets, null, targetsToReturn))
+                                    if (card.TestIfStatement(condition, this, currentTargets, null, savedTargets))
                                     {
                                         targets.Add(card);
                                     }
@@ -548,7 +548,7 @@ public partial class DeckCard : NetworkBehaviour
                                 List<DeckCard> choices = new List<DeckCard>();
                                 foreach (DeckCard card in Networkowner.GetCardsInLocation(GameLocation.AnyStage))
                                 {
-                                    if (card.TestIfStatement(condition, this, currentTargets, null, targetsToReturn))
+                                    if (card.TestIfStatement(condition, this, currentTargets, null, savedTargets))
                                     {
                                         if (card.Networkowner == Networkowner || !card.HasAppliedEffect(AppliedEffectType.CannotBeChosen))
                                         {
@@ -716,7 +716,7 @@ public partial class DeckCard : NetworkBehaviour
                                     List<DeckCard> choices = new List<DeckCard>();
                                     foreach (DeckCard card in Networkowner.GetCardsInLocation(GameLocation.AnyStage))
                                     {
-                                        if (card.TestIfStatement(validCharacters, this, currentTargets, null, targetsToReturn))
+                                        if (card.TestIfStatement(validCharacters, this, currentTargets, null, savedTargets))
                                         {
                                             choices.Add(card);
                                         }
@@ -786,7 +786,7 @@ public partial class DeckCard : NetworkBehaviour
                                         List<DeckCard> choices = new List<DeckCard>();
                                         foreach (DeckCard card in targets)
                                         {
-                                            if (validCards == "" || card.TestIfStatement(validCards, this, targets, null, targetsToReturn))
+                                            if (validCards == "" || card.TestIfStatement(validCards, this, targets, null, savedTargets))
                                             {
                                                 if (card.Networkowner == Networkowner || !card.HasAppliedEffect(AppliedEffectType.CannotBeChosen))
                                                 {
@@ -951,7 +951,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.NarrowTargets)
                             {
-                                new CardRequirement(condition).NarrowCardList(targets, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(targets, this, null, targets, savedTargets);
 
                             }
                             if (effectLineCommand == AutoActEffectLine.Reorder)
@@ -1086,7 +1086,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.SearchDeck)
                             {
                                 List<DeckCard> choices = Networkowner.deck.GetContents();
-                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, savedTargets);
                                 yield return StartCoroutine(Networkowner.SearchDeck(Networkowner.deck, choices, true, effect.text));
                                 if (Networkowner.selectedCards.Count > 0)
                                 {
@@ -1098,7 +1098,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.SearchDeckForTarget)
                             {
                                 List<DeckCard> choices = Networkowner.deck.GetContents();
-                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, savedTargets);
                                 yield return StartCoroutine(Networkowner.SearchDeck(Networkowner.deck, choices, true, effect.text));
                                 targets.Clear();
                                 if (Networkowner.selectedCards.Count > 0)
@@ -1110,7 +1110,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.SearchWaitingRoom)
                             {
                                 List<DeckCard> choices = Networkowner.waitingRoom.GetContents();
-                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, savedTargets);
                                 yield return StartCoroutine(Networkowner.SearchDeck(Networkowner.waitingRoom, choices, true, effect.text));
                                 if (Networkowner.selectedCards.Count > 0)
                                 {
@@ -1122,7 +1122,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.SearchWaitingRoomForTarget)
                             {
                                 List<DeckCard> choices = Networkowner.waitingRoom.GetContents();
-                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, savedTargets);
                                 yield return StartCoroutine(Networkowner.SearchDeck(Networkowner.waitingRoom, choices, true, effect.text));
                                 targets.Clear();
                                 if (Networkowner.selectedCards.Count > 0)
@@ -1140,7 +1140,7 @@ public partial class DeckCard : NetworkBehaviour
                                     CardRequirement requirement = new CardRequirement(CombineRemainder(words, 4));
                                     List<DeckCard> realZone = Networkowner.GetCardsInLocation(parsedLocation);
                                     List<DeckCard> choices = Networkowner.GetCardsInLocation(parsedLocation);
-                                    requirement.NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                    requirement.NarrowCardList(choices, this, null, targets, savedTargets);
                                     string message = "";
                                     if (recentMessage != null)
                                     {
@@ -1185,7 +1185,7 @@ public partial class DeckCard : NetworkBehaviour
                                     CardRequirement requirement = new CardRequirement(CombineRemainder(words, 4));
                                     List<DeckCard> realZone = Networkowner.opponent.GetCardsInLocation(parsedLocation);
                                     List<DeckCard> choices = Networkowner.opponent.GetCardsInLocation(parsedLocation);
-                                    requirement.NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                    requirement.NarrowCardList(choices, this, null, targets, savedTargets);
                                     string message = "";
                                     if (recentMessage != null)
                                     {
@@ -1328,7 +1328,7 @@ public partial class DeckCard : NetworkBehaviour
                                             }
                                             if (noteType == EffectNoteType.NoRealEffectsIf)
                                             {
-                                                if (TestIfStatement(noteLine.Trim(), this, targets, null, targetsToReturn))
+                                                if (TestIfStatement(noteLine.Trim(), this, targets, null, savedTargets))
                                                 {
                                                     noRealEffects = true;
                                                 }
@@ -1459,7 +1459,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.Bond)
                             {
                                 List<DeckCard> waitingRoom = Networkowner.GetCardsInLocation(GameLocation.WaitingRoom);
-                                new CardRequirement("NameEquals " + condition).NarrowCardList(waitingRoom, this, null, targets, targetsToReturn);
+                                new CardRequirement("NameEquals " + condition).NarrowCardList(waitingRoom, this, null, targets, savedTargets);
                                 if (waitingRoom.Count > 0)
                                 {
                                     Networkowner.ClearSelectedCards();
@@ -1983,7 +1983,7 @@ public partial class DeckCard : NetworkBehaviour
                                 {
                                     ErrorMessage("Sacrifice has null sent card." + lineInfo);
                                 }
-                                if (onStage && otherCard != null && otherCard.location == Networkowner.waitingRoom && TestIfStatement(condition, this, new List<DeckCard>() { otherCard }, null, targetsToReturn))
+                                if (onStage && otherCard != null && otherCard.location == Networkowner.waitingRoom && TestIfStatement(condition, this, new List<DeckCard>() { otherCard }, null, savedTargets))
                                 {
                                     if (Networkowner.isAI)
                                     {
@@ -2248,7 +2248,7 @@ public partial class DeckCard : NetworkBehaviour
                                 }
                                 Networkowner.UpdateStageStats();
                             }
-                            if ((effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceUp || effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceDown) && targetsToReturn.Length > 0 && targetsToReturn[0].onStage)
+                            if ((effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceUp || effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceDown) && savedTargets.Length > 0 && savedTargets[0].onStage)
                             {
                                 foreach (DeckCard card in targets)
                                 {
@@ -2261,15 +2261,15 @@ public partial class DeckCard : NetworkBehaviour
                                     {
                                         card.NetworkspecialFaceDown = true;
                                     }
-                                    yield return StartCoroutine(CardZone.MoveCardToBottom(card, targetsToReturn[0].location, false, effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceDown));
+                                    yield return StartCoroutine(CardZone.MoveCardToBottom(card, savedTargets[0].location, false, effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceDown));
 
-                                    targetsToReturn[0].CheckForAutoEffects(AutoEffectLabel.OnGainMarker, card);
+                                    savedTargets[0].CheckForAutoEffects(AutoEffectLabel.OnGainMarker, card);
                                     if (effectLineCommand == AutoActEffectLine.MarkerTargetsUnderSavedTarget_FaceUp)
                                     {
-                                        card.CheckForAutoEffects(AutoEffectLabel.OnBecomeMarker, targetsToReturn[0]);
+                                        card.CheckForAutoEffects(AutoEffectLabel.OnBecomeMarker, savedTargets[0]);
                                         if (markerWasStaged)
                                         {
-                                            card.CheckForAutoEffects(AutoEffectLabel.OnBecomeMarkerFromStage, targetsToReturn[0]);
+                                            card.CheckForAutoEffects(AutoEffectLabel.OnBecomeMarkerFromStage, savedTargets[0]);
                                         }
                                     }
 
@@ -2433,7 +2433,7 @@ public partial class DeckCard : NetworkBehaviour
                                     }
                                 }
                                 DeckCard card = targets[0];
-                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, targetsToReturn)))
+                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, savedTargets)))
                                 {
                                     effectLineNumber++;
                                     continue;
@@ -2483,7 +2483,7 @@ public partial class DeckCard : NetworkBehaviour
                                     }
                                 }
                                 DeckCard card = targets[0];
-                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, targetsToReturn)))
+                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, savedTargets)))
                                 {
                                     effectLineNumber++;
                                     continue;
@@ -2516,7 +2516,7 @@ public partial class DeckCard : NetworkBehaviour
                             if ((effectLineCommand == AutoActEffectLine.MoveToOpenPositionWithOpponent || effectLineCommand == AutoActEffectLine.MoveToOpenPositionWithoutOpponent) && targets.Count > 0)
                             {
                                 DeckCard card = targets[0];
-                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, targetsToReturn)))
+                                if (card.HasAppliedEffect(AppliedEffectType.CannotMove) || (card.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, card, targets, null, savedTargets)))
                                 {
                                     effectLineNumber++;
                                     continue;
@@ -2781,9 +2781,9 @@ public partial class DeckCard : NetworkBehaviour
                                     targets.Clear();
                                     for (int i = 0; i < numMilled; i++)
                                     {
-                                        DeckCard topCard = Networkowner.deck.bottomCard;
-                                        targets.Add(topCard);
-                                        yield return StartCoroutine(CardZone.MoveCard(topCard, Networkowner.waitingRoom, false, false, false, true));
+                                        DeckCard bottomCard = Networkowner.deck.bottomCard;
+                                        targets.Add(bottomCard);
+                                        yield return StartCoroutine(CardZone.MoveCard(bottomCard, Networkowner.waitingRoom, false, false, false, true));
                                         yield return StartCoroutine(Networkowner.CheckForEmptyDeck(false));
                                     }
                                     Networkowner.InGameMessage("You milled:", targets);
@@ -2803,9 +2803,9 @@ public partial class DeckCard : NetworkBehaviour
                                     targets.Clear();
                                     for (int i = 0; i < numMilled; i++)
                                     {
-                                        DeckCard topCard = Networkowner.opponent.deck.bottomCard;
-                                        targets.Add(topCard);
-                                        yield return StartCoroutine(CardZone.MoveCard(topCard, Networkowner.opponent.waitingRoom, false, false, false, true));
+                                        DeckCard bottomCard = Networkowner.opponent.deck.bottomCard;
+                                        targets.Add(bottomCard);
+                                        yield return StartCoroutine(CardZone.MoveCard(bottomCard, Networkowner.opponent.waitingRoom, false, false, false, true));
                                         yield return StartCoroutine(Networkowner.opponent.CheckForEmptyDeck(false));
                                     }
                                     Networkowner.InGameMessage("Opponent milled:", targets);
@@ -2942,7 +2942,7 @@ public partial class DeckCard : NetworkBehaviour
                             {
                                 List<DeckCard> choices = Networkowner.GetCardsInLocation(GameLocation.Stage);
                                 Debug.Log("#of characters If " + condition);
-                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, targetsToReturn);
+                                new CardRequirement(condition).NarrowCardList(choices, this, null, targets, savedTargets);
                                 DeckCard.valueOfX = choices.Count;
                             }
                             if (effectLineCommand == AutoActEffectLine.MultipleChoiceQuestion)
@@ -3086,7 +3086,7 @@ public partial class DeckCard : NetworkBehaviour
                                     target2 = targets[1];
                                     if (target1.onStage && target2.onStage)
                                     {
-                                        if (target1.HasAppliedEffect(AppliedEffectType.CannotMove) || target2.HasAppliedEffect(AppliedEffectType.CannotMove) || (target1.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, target1, targets, null, targetsToReturn)) || (target2.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect b) && !TestIfStatement(b.stringParam, target2, targets, null, targetsToReturn)))
+                                        if (target1.HasAppliedEffect(AppliedEffectType.CannotMove) || target2.HasAppliedEffect(AppliedEffectType.CannotMove) || (target1.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect e) && !TestIfStatement(e.stringParam, target1, targets, null, savedTargets)) || (target2.HasAppliedEffect(AppliedEffectType.CannotMoveExceptBy, null, out AppliedEffect b) && !TestIfStatement(b.stringParam, target2, targets, null, savedTargets)))
                                         {
                                             effectLineNumber++;
                                             continue;
@@ -3141,7 +3141,7 @@ public partial class DeckCard : NetworkBehaviour
                                 List<DeckCard> choices = new List<DeckCard>();
                                 foreach (DeckCard card in Networkowner.GetCardsInLocation(GameLocation.Stage))
                                 {
-                                    if (card.TestIfStatement(condition, this, targets, null, targetsToReturn))
+                                    if (card.TestIfStatement(condition, this, targets, null, savedTargets))
                                     {
                                         choices.Add(card);
                                     }
@@ -3215,12 +3215,12 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.SaveTargets)
                             {
-                                targetsToReturn = targets.ToArray();
+                                savedTargets = targets.ToArray();
                             }
                             if (effectLineCommand == AutoActEffectLine.LoadTargets)
                             {
                                 targets.Clear();
-                                targets = new List<DeckCard>(targetsToReturn);
+                                targets = new List<DeckCard>(savedTargets);
                             }
                             if (effectLineCommand == AutoActEffectLine.CostOptions)
                             {
@@ -3314,9 +3314,9 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.TargetFacingTargets)
                             {
-                                DeckCard[] x = targets.ToArray();
+                                DeckCard[] currentTargets = targets.ToArray();
                                 targets.Clear();
-                                foreach (DeckCard card in x)
+                                foreach (DeckCard card in currentTargets)
                                 {
                                     DeckCard facing = card.GetFacing();
                                     if (facing != null)
@@ -3327,7 +3327,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.AddSavedToCurrentTargets)
                             {
-                                foreach (DeckCard card in targetsToReturn)
+                                foreach (DeckCard card in savedTargets)
                                 {
                                     if (!targets.Contains(card))
                                     {
@@ -3613,7 +3613,7 @@ public partial class DeckCard : NetworkBehaviour
                             if (effectLineCommand == AutoActEffectLine.RearrangeStage && !Networkowner.isAI)
                             {
                                 List<DeckCard> characters = Networkowner.GetCardsInLocation(GameLocation.Stage);
-                                new CardRequirement("CanMove").NarrowCardList(characters, this, null, targets, targetsToReturn);
+                                new CardRequirement("CanMove").NarrowCardList(characters, this, null, targets, savedTargets);
                                 if(characters.Count > 0)
                                 {
                                     bool quitMoving = false;
@@ -3711,16 +3711,16 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.PushSavedTargets)
                             {
-                                targetStack.Push(targetsToReturn);
+                                targetStack.Push(savedTargets);
                             }
                             if (effectLineCommand == AutoActEffectLine.PopSavedTargets)
                             {
-                                targetsToReturn = targetStack.Pop();
+                                savedTargets = targetStack.Pop();
                             }
                             if (effectLineCommand == AutoActEffectLine.CopyNamesFromSavedTargets)
                             {
                                 List<string> usedNames = new List<string>();
-                                foreach (DeckCard card in targetsToReturn)
+                                foreach (DeckCard card in savedTargets)
                                 {
                                     foreach (string name in card.GetAllNames())
                                     {
@@ -3790,14 +3790,14 @@ public partial class DeckCard : NetworkBehaviour
                                                 {
                                                     string item = split[i];
                                                     Debug.Log("split: " + item);
-                                                    int split2 = item.IndexOf('>');
-                                                    if (split2 == -1)
+                                                    int closingBracketIndex = item.IndexOf('>');
+                                                    if (closingBracketIndex == -1)
                                                     {
-                                                        split2 = item.IndexOf('》');
+                                                        closingBracketIndex = item.IndexOf('》');
                                                     }
-                                                    if (split2 >= 0)
+                                                    if (closingBracketIndex >= 0)
                                                     {
-                                                        string trimmed = item.Substring(0, split2).Trim();
+                                                        string trimmed = item.Substring(0, closingBracketIndex).Trim();
                                                         if ((trimmed != "b" && !trimmed.StartsWith("/")))
                                                         {
                                                             Debug.Log(trimmed);
@@ -3925,16 +3925,16 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.RemoveCurrentFromSavedTargets)
                             {
-                                List<DeckCard> remaining = new List<DeckCard>(targetsToReturn);
+                                List<DeckCard> remaining = new List<DeckCard>(savedTargets);
                                 foreach (DeckCard card in targets)
                                 {
                                     remaining.Remove(card);
                                 }
-                                targetsToReturn = remaining.ToArray();
+                                savedTargets = remaining.ToArray();
                             }
                             if (effectLineCommand == AutoActEffectLine.AddCurrentToSavedTargets)
                             {
-                                List<DeckCard> remaining = new List<DeckCard>(targetsToReturn);
+                                List<DeckCard> remaining = new List<DeckCard>(savedTargets);
                                 foreach (DeckCard card in targets)
                                 {
                                     if (!remaining.Contains(card))
@@ -3942,7 +3942,7 @@ public partial class DeckCard : NetworkBehaviour
                                         remaining.Add(card);
                                     }
                                 }
-                                targetsToReturn = remaining.ToArray();
+                                savedTargets = remaining.ToArray();
                             }
                             if (effectLineCommand == AutoActEffectLine.ManualTimingTrigger)
                             {
@@ -3996,8 +3996,7 @@ public partial class DeckCard : NetworkBehaviour
                             }
                             if (effectLineCommand == AutoActEffectLine.RememberSlotFacingThis)
                             {
-                                CardZone facing = Networkowner.GetZone(GameLocation.Facing, this);
-                                rememberedSlot = facing;
+                                rememberedSlot = Networkowner.GetZone(GameLocation.Facing, this);
                             }
                             if (effectLineCommand == AutoActEffectLine.TakeNoDamageFromAutoThisPhase)
                             {

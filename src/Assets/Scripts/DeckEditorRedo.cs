@@ -799,7 +799,7 @@ public class DeckEditorRedo : MonoBehaviour
         }
         if (cards.Count > 0)
         {
-            var sortedCards = cards.Cast<DeckEditorCard>().OrderBy(card => card.IsClimax() ? 1 : 0).ThenBy
+            var sortedCards = cards.OrderBy(card => card.IsClimax() ? 1 : 0).ThenBy
                       (card => card.GetIdentity().level).ThenBy(card => card.GetIdentity().category).
                      ThenBy(card => card.GetIdentity().color).ThenBy(card => card.GetIdentity().name);
             int zoneInd = 0;

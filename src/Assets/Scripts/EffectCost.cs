@@ -100,7 +100,7 @@ public class EffectCost
                         currentCost.and = new EffectCost(costType);
                         currentCost = currentCost.and;
                         if (Enum.TryParse<GameLocation>(wordArray[argIndicator + 1], true, out var loc)) { currentCost.value1 = (int)loc; }
-                        else { ErrorMessage(costType + " cost parameter must be [Location]" + errorData); currentCost.value1 = 1; return costHead; }
+                        else { ErrorMessage(costType + " cost parameter must be [Location]" + errorData); currentCost.value1 = (int)GameLocation.WaitingRoom; return costHead; }
                         argIndicator++;
                         break;
 

@@ -367,7 +367,7 @@ public class GameManager : MonoBehaviour
             if (actionPool.Count == 0) break;
 
             //Order by speed
-            var orderedBySpeed = actionPool.GroupBy(x => (int)(x.effectSpeed == EffectSpeedType.Instant ? 8 : 0) + (int)(x.player == turnPlayer ? 4 : 0) + (int)(x.effectSpeed == EffectSpeedType.Quick ? 2 : 0) + (int)((x.effectSpeed == EffectSpeedType.Slow) ? 0 : 1)).OrderByDescending(g => g.Key);
+            var orderedBySpeed = actionPool.GroupBy(x => (x.effectSpeed == EffectSpeedType.Instant ? 8 : 0) + (x.player == turnPlayer ? 4 : 0) + (x.effectSpeed == EffectSpeedType.Quick ? 2 : 0) + ((x.effectSpeed == EffectSpeedType.Slow) ? 0 : 1)).OrderByDescending(g => g.Key);
 
             var highestSpeed = orderedBySpeed.First();
 
