@@ -231,17 +231,10 @@ public partial class AIVersion5 : AI
         {
             Debug.Log("Using base class to choose target.");
             base.ChooseEffectTargets(remainingOptions, settings, optional, amount - chosenCards.Count, effectOwner);
-            foreach (DeckCard card in chosenCards)
-            {
-                player.selectedCards.Add(card);
-            }
         }
-        else
+        foreach (DeckCard card in chosenCards)
         {
-            foreach (DeckCard card in chosenCards)
-            {
-                player.selectedCards.Add(card);
-            }
+            player.selectedCards.Add(card);
         }
     }
     public override bool AnswerYesNoQuestion(DeckCard card, AIChoiceSettings choiceSettings, List<DeckCard> targets, CardEffect effect)
