@@ -232,7 +232,8 @@ public class DeckViewer : MonoBehaviour
 	bool FlipNextCard()
 	{
 		StartCoroutine(DisableFlipButtonUntilMovementHappens(peekedZone));
-		DeckCard card = revealFromBottom ? peekedZone.bottomCard : peekedZone.topCard;
+		List<DeckCard> notShown = peekedZone.GetContents().FindAll(c => !cardButtons.Exists(b => b.linkedCard == c)); //online, a shown card leaves the zone only when the server moves it
+		DeckCard card = revealFromBottom ? notShown.FirstOrDefault() : notShown.LastOrDefault();
 
 		if (card != null && cardButtons.Count < max)
 		{

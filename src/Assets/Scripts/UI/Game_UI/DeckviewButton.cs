@@ -10,7 +10,7 @@ public class DeckviewButton : MonoBehaviour, IPointerEnterHandler
 	Image buttonImage;
 	RawImage cardImage;
 
-	DeckCard linkedCard;
+	public DeckCard linkedCard;
 
 	Player player;
 
