@@ -220,6 +220,21 @@ public class DuelRulesTests
 		Assert.Equal(500, CardValue(cpu.ai, queen, "Backstage"));   // no line: the default
 	}
 
+	// AIVersion5's main phase first plays each level 0 character from its hand into an open slot, for its own cost.
+	[Fact]
+	public void AIVersion5PlaysItsLevel0CharactersIntoOpenSlotsForTheirCost()
+	{
+		Start("AI_Azure");
+		foreach (DeckCard card in cpu.hand.GetContents()) Move(card, cpu.deck);
+		Move(Find(cpu.deck, c => c.name == "Azure Recruit"), cpu.hand);
+		Move(Find(cpu.deck, c => c.name == "Azure Recruit"), cpu.hand);
+		Move(Find(cpu.deck, c => c.name == "Azure Queen"), cpu.stock);
+		game.turnPlayer = cpu;
+		Play(cpu, cpu.ai.AIMainPhase());
+		Assert.Equal(2, cpu.GetCardsInLocation(GameLocation.Stage).Count(c => c.name == "Azure Recruit"));
+		Assert.Equal(1, cpu.stock.size);
+	}
+
 	[Fact]
 	public void AnAIVersion6FileHeaderIsReadAndMissingCardSectionsOrParenthesesAreReported()
 	{

@@ -146,10 +146,10 @@ public partial class AIVersion5 : AI
 	{
 		foreach(DeckCard card in player.hand.GetContents())
 		{
-			if(card.IsCharacter() && card.GetIdentity().level == 0)
+			if(card.IsCharacter() && card.GetIdentity().level == 0 && player.GetStageSlots(true, true, false).Count > 0)
 			{
-				yield return StartCoroutine(player.PayStock(1));
-				yield return StartCoroutine(player.PlaceCardOnStage(card, player.middleCenterStage, false, null, null, false));
+				yield return StartCoroutine(player.PayStock(card.GetCost(null)));
+				yield return StartCoroutine(player.PlaceCardOnStage(card, ChooseSlotToPlaceCard(card, player.GetStageSlots(true, true, false), false), false, null, null, false));
 			}
 		}
 		bool mayUseSearchActs = true;
